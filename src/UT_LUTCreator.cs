@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+public class UT_LUTCreator
+{ }

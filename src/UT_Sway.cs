@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UT_Sway : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
