@@ -6,6 +6,7 @@ using Drawing;
 using Unity.Mathematics;
 using Color = UnityEngine.Color;
 
+#if ACTIVATABLE_COPY // built from src/Activatable.cs
 public interface Activatable
 {
     public void Deactivate();
@@ -18,6 +19,7 @@ public interface Activatable
     public void SetLocked(bool l);
 
 }
+#endif
 /// <summary>
 /// Drives groups of objects that must each carry an Activatable component, or these calls throw.
 /// Because it is Activatable itself, controllers can be nested.

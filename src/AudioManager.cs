@@ -109,7 +109,7 @@ public class AudioManager : MonoBehaviour
     }
 
     // Play sound function
-    public static void PlaySound(AudioClip clip, Vector3 position, float volume = 1f, float pitch = 1f, float spacial = 1f, bool bypass = false, float reverbMix = 1, AudioMixerGroup mixerGroup = null)
+    public static void PlaySound(AudioClip clip, Vector3 position, float volume = 1f, float pitch = 1f, float spacial = 1f, bool bypass = false, float reverbZone = 1, AudioMixerGroup mixerGroup = null)
     {
         if (clip == null) return;
 
@@ -130,7 +130,7 @@ public class AudioManager : MonoBehaviour
         audioSource.pitch = pitch;
         audioSource.clip = clip;
         audioSource.spatialBlend = spacial;
-        audioSource.reverbZoneMix = reverbMix;
+        audioSource.reverbZoneMix = reverbZone;
         // Pooled sources are reused, so every property must be set on each play. Game sounds pause
         // with the listener, while UI sounds set this to true and keep playing through a pause.
         audioSource.ignoreListenerPause = false;

@@ -24,6 +24,8 @@ public class CL_EventManager : MonoBehaviour
         currentRegion = null;
         currentLevel = null;
         currentSubregion = null;
+        CommandConsole.AddCommand("startevent", StartEventCommand, true);
+        CommandConsole.AddCommand("listevents", ListSessionEvents, true);
     }
 
     private void Update()
@@ -167,9 +169,9 @@ public class CL_EventManager : MonoBehaviour
             }
         }
         
-        if (currentSubregion != null)
+        if (currentLevel != null)
         {
-            foreach (SessionEventList l in currentSubregion.sessionEventLists)
+            foreach (SessionEventList l in currentLevel.sessionEventLists)
             {
                 foreach (SessionEvent e in l.events)
                 {

@@ -75,7 +75,7 @@ public class CL_Handhold : MonoBehaviour, Clickable
 
     }
     
-    public bool CanInteract(ENT_Player p) {
+    public bool CanInteract(ENT_Player p, ENT_Player.Hand hand) {
         return active;
     }
 

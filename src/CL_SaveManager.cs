@@ -562,7 +562,7 @@ public class CL_SaveManager : MonoBehaviour
 
         LoadSession();
         // The file is deleted right after it is loaded, so a resume can be used once.
-        DeleteSessionSave(CL_GameManager.GetGamemodeName(), SettingsManager.settings.g_hard);
+        DeleteSessionSave(CL_GameManager.GetGamemodeName(false, true), SettingsManager.settings.g_hard);
 
     }
 
@@ -578,7 +578,7 @@ public class CL_SaveManager : MonoBehaviour
         {
             hard += "-hardmode";
         }
-        string s = CL_GameManager.GetGamemodeName().ToLower() + hard;
+        string s = CL_GameManager.GetGamemodeName(false, true).ToLower() + hard;
         SessionSave session = LoadSessionFromFile(s);
 
         CL_GameManager.gMan.sessionFlags = session.sessionFlags;
@@ -596,6 +596,7 @@ public class CL_SaveManager : MonoBehaviour
         // From here the static list is the session's own list, not a copy.
         saveStates = session.saveStates;
         StatManager.sessionStats = session.sessionStats;
+        StatManager.sessionStats.InitializeDictionary();
 
         CL_GameManager.gMan.SetGameTime(session.gameTime);
 

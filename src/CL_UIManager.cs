@@ -302,7 +302,7 @@ public class CL_UIManager : MonoBehaviour
         var subtitleStrings = new List<string>();
         subtitleStrings.AddRange(text.Split("<br>"));
         instance.StopCoroutine("SubtitleDisplay");
-        instance.StartCoroutine(SubtitleDisplay(subtitleStrings));
+        instance.StartCoroutine("SubtitleDisplay", subtitleStrings);
     }
 
     [System.Serializable]

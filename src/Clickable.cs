@@ -3,7 +3,7 @@ using UnityEngine;
 
 public interface Clickable
 {
-    public void Interact(ENT_Player p, string s) { }
+    public void Interact(ENT_Player p, string s = "") { }
     /// <summary>
     /// Forwards only the first entry. An empty list throws.
     /// </summary>

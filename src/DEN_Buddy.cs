@@ -192,7 +192,7 @@ public class DEN_Buddy : MonoBehaviour
 
     public void PlaySound(AudioClip c)
     {
-        clipHandler.GetGroup("buddy").GetSet("event").PlaySound(c: c);
+        clipHandler.GetGroup("buddy").GetSet("event").PlaySound(1, c);
     }
     public void SetTarget(Transform t)
     {

@@ -543,7 +543,7 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
         {
             if (reachPath.vectorPath != null)
             {
-                if (reachPath.vectorPath.Count >= currentWaypoint)
+                if (reachPath.vectorPath.Count > currentWaypoint)
                 {
                     if (currentWaypoint >= 1)
                     {

@@ -21,6 +21,16 @@ public class ENT_Hitbox : MonoBehaviour, Damageable
         return entity.gameObject;
     }
 
+    public void Kill()
+    {
+        entity.Kill();
+    }
+
+    public void ResetHealth()
+    {
+        entity.ResetHealth();
+    }
+
     public GameEntity GetEntity()
     {
         return entity;

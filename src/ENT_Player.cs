@@ -1966,7 +1966,7 @@ public class ENT_Player : GameEntity
 
         if (curhand.interactState == InteractType.item)
         {
-            if (curhand.inventoryHand.currentItem.interactType != HandItem.InteractType.none)
+            if (curhand.inventoryHand.currentItem.interactType != Item.InteractType.none)
             {
                 canInteractReason += "Item Has Interactor";
                 canInteract = true;

@@ -94,7 +94,7 @@ public class ENV_VendingMachine : MonoBehaviour, Seedable, SaveableObject
             // Permanently drops entries that need a tag the inventory lacks or whose item is still
             // locked; entries without an itemObject stay. Iterates downward so RemoveAt doesn't
             // shift entries not yet visited.
-            for (int i = purchaseList.Count - 1; i > 0; i--)
+            for (int i = purchaseList.Count - 1; i >= 0; i--)
             {
                 if (purchaseList[i].itemObject != null)
                 {

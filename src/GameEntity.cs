@@ -130,6 +130,17 @@ public class GameEntity : MonoBehaviourGizmos, Damageable
         }
         health = 0;
     }
+
+    void Damageable.Kill()
+    {
+        Kill();
+    }
+
+    public void ResetHealth()
+    {
+        health = maxHealth;
+        dead = false;
+    }
     public virtual bool IsDead()
     {
         return dead;

@@ -39,9 +39,11 @@ public class HandItem_Food : HandItem
         item.SetItemAsset(usedObject);
 
         if (useBuff)
+        {
             buff.Initialize();
 
-        CL_GameManager.gMan.localPlayer.Buff(buff);
+            CL_GameManager.gMan.localPlayer.Buff(buff);
+        }
 
         UpdateStats();
     }

@@ -87,7 +87,7 @@ public class Item_Object_Flashlight : Item_Object
 
         if (itemData.data == null || itemData.data.Count == 0)
         {
-            itemData.data = new List<string>(1);
+            itemData.data = new List<string> { "" };
         }
         itemData.data[0] = "charge:" + charge.ToString(CultureInfo.InvariantCulture);
 

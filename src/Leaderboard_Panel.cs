@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Color = UnityEngine.Color;
 
 //Lord forgive me for the uneeded complexity I have added to this script...
 public class Leaderboard_Panel : MonoBehaviour
@@ -196,7 +197,7 @@ public class Leaderboard_Panel : MonoBehaviour
             if(scoreType == ScoreType.time)
             {
                 TimeSpan t = TimeSpan.FromSeconds(scores[i].Score);
-                if(gamemode.timeMeasure == TimeMeasureMode.centiseconds)
+                if(gamemode.timeMeasure == M_Gamemode.TimeScoreMeasure.milliseconds)
                 {
                     // Centiseconds: a score of 12350 is 123.5 s, shown "02:03:50".
                     t = TimeSpan.FromSeconds(scores[i].Score / 100f);

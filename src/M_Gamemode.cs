@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Steamworks.Data;
+using Color = UnityEngine.Color;
 using System.Threading.Tasks;
 using Sirenix.Utilities;
 

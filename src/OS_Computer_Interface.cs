@@ -40,6 +40,7 @@ public class OS_Computer_Interface : MonoBehaviour, SaveableObject, Seedable
         // Spawned at the scene root rather than as a child, so OnDisable and OnDestroy here switch
         // it off and destroy it by hand.
         os = Instantiate(managerPrefab, null);
+        os.name = "OSManager";
         os.cameraControl = screenTakeover;
         systemData.leverPulled = false;
         os.worldInterface = this;

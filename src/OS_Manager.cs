@@ -331,9 +331,9 @@ public class OS_Manager : MonoBehaviour
         StartCoroutine(ActivateComputer());
     }
 
-    public void SetInteractable(bool b)
+    public void SetInteractable(bool activate)
     {
-        computerGroup.interactable = b;
+        computerGroup.interactable = activate;
     }
 
     public void DeactivateEventSystem()
@@ -596,7 +596,7 @@ public class OS_Manager : MonoBehaviour
                                     string fileName = command[2];
                                     string fileData = command[3];
 
-                                    OS_Filesystem.FileInfo newFile = os.GetFilesystem().GetDefaultFiletype(fileType);
+                                    OS_Filesystem.FileInfo newFile = ObjectExtensions.Copy(os.GetFilesystem().GetDefaultFiletype(fileType));
                                     newFile.name = fileName;
                                     newFile.data = fileData;
                                     Vector2 pos = new Vector2();

@@ -105,7 +105,7 @@ public class PerkModule_ObjectSpawner : PerkModule
                 parent = WorldLoader.instance.GetCurrentLevel().level.transform;
             }
 
-            GameObject spawnObject = Instantiate(asset, finalHit.point + (finalHit.normal * hitOffset), Quaternion.Euler(spawnRotation), parent);
+            GameObject spawnObject = GameObject.Instantiate(asset, finalHit.point + (finalHit.normal * hitOffset), Quaternion.Euler(spawnRotation), parent);
 
             // Grows the object from zero to full scale over about one second. It runs on the
             // player's MonoBehaviour, so it stops if the player object is disabled.

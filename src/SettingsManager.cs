@@ -218,7 +218,7 @@ public class SettingsManager : MonoBehaviour
     /// args[1] represents a string, that will get parsed to the variable type automatically.
     ///
     /// </summary>
-    public static void SetSetting(String[] args)
+    public static void SetSetting(params String[] args)
     {
         // Expects a pair such as ["playerFOV", "90"]. The name must match a public field of
         // GameSettings exactly, including case.

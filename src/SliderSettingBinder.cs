@@ -42,14 +42,14 @@ public class SliderSettingBinder : MonoBehaviour
             if (d == null || slider == null) return;
 
             // The stored value must parse as a float.
-            slider.value = float.Parse(d);
+            slider.value = lastValue = float.Parse(d);
         }
         else
         {
             double v = System.Math.Round(submitSlider.value, 2);
             if (d == null || submitSlider == null) return;
 
-            submitSlider.value = float.Parse(d);
+            submitSlider.value = lastValue = float.Parse(d);
         }
     }
 
@@ -73,7 +73,7 @@ public class SliderSettingBinder : MonoBehaviour
             newValue = (float)System.Math.Round(submitSlider.value, 2);
         }
 
-        // Changes of 0.01 or less are not written. lastValue starts at 0.
+        // Changes of 0.01 or less are not written. lastValue starts at the loaded setting.
         if (Mathf.Abs(newValue - lastValue) > 0.01f)
         {
             lastValue = newValue;

@@ -51,7 +51,7 @@ public class SoftParent
     /// <summary>
     /// transform must be set before Parent, because Parent reads its position.
     /// </summary>
-    public void Initialize(Transform target, Transform parentTarget)
+    public void Initialize(Transform target, Transform parentTarget = null)
     {
         transform = target;
         Parent(parentTarget);

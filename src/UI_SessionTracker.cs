@@ -174,7 +174,7 @@ public class UI_SessionTracker : MonoBehaviour
             }
 
             // Get position
-            Vector3 ePos = ConvertPositionVector(CL_GameTracker.DecomposeData(curEvent));
+            Vector3 ePos = ConvertPositionVector((Vector3)CL_GameTracker.DecomposeData(curEvent));
             newTracker.trackerGameObject = GameObject.Instantiate(trackerObject, transform);
             newTracker.trackerGameObject.name = newTracker.objectType + " " + newTracker.name + " " + newTracker.id;
             newTracker.trackerGameObject.transform.localPosition = ePos;
@@ -194,12 +194,12 @@ public class UI_SessionTracker : MonoBehaviour
             // removed here.
             if(curEvent.type == CL_GameTracker.Session.Tick.Event.EventType.destroy || curEvent.type == CL_GameTracker.Session.Tick.Event.EventType.kill){
                 // Destroy
-                Vector3 ePos = ConvertPositionVector(CL_GameTracker.DecomposeData(curEvent));
+                Vector3 ePos = ConvertPositionVector((Vector3)CL_GameTracker.DecomposeData(curEvent));
                 targetTracker.SetIcon(targetTracker.curIcon.destroyIcon);
                 targetTracker.SetTargetPosition(ePos);
             } else if(curEvent.type == CL_GameTracker.Session.Tick.Event.EventType.move){
                 // move to position
-                Vector3 ePos = ConvertPositionVector(CL_GameTracker.DecomposeData(curEvent));
+                Vector3 ePos = ConvertPositionVector((Vector3)CL_GameTracker.DecomposeData(curEvent));
                 targetTracker.SetTargetPosition(ePos);
             }
         }

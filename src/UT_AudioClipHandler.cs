@@ -366,7 +366,7 @@ public class UT_AudioClipHandler : MonoBehaviour
 		/// <summary>
 		/// Plays audio clip.
 		/// </summary>
-		public void Play(float globalVolume, AudioSource src = null)
+		public void Play(float globalVolume = 1, AudioSource src = null)
 		{
 			//If there is no audio source, play through the audio manager.
 			if (src == null && aud == null)

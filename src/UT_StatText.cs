@@ -106,7 +106,7 @@ public class UT_StatText : MonoBehaviour
                 // becomes "13". Other stats keep the text from GetString.
                 if (s.type == StatManager.Statistic.DataType.Float)
                 {
-                    if(s.displayType == StatManager.Statistic.DisplayType.Regular)
+                    if(s.displayType == StatManager.Statistic.DisplayType.Default)
                     {
                         t = Mathf.RoundToInt((float)stats.GetStatistic(statistic).GetValue()).ToString();
                     }

@@ -475,14 +475,14 @@ public class WorldLoader : MonoBehaviour
 
             branch.levelTracker.Add(newLevelInfo);
 
-            if (branch.levelTracker[i] != branch.currentLevel)
+            if (branch.levelTracker[startingLevel + i] != branch.currentLevel)
             {
-                branch.levelTracker[i].level.gameObject.SetActive(false);
+                branch.levelTracker[startingLevel + i].level.gameObject.SetActive(false);
             }
             
             // A stop or pause piece ends this batch. No further pieces are placed beyond it until
             // generation resumes.
-            if(branch.levelTracker[i].stopLevel || newLevelObj.DoesPauseGeneration())
+            if(branch.levelTracker[startingLevel + i].stopLevel || newLevelObj.DoesPauseGeneration())
             {
                 break;
             }
