@@ -768,6 +768,7 @@ public class CL_GameManager : MonoBehaviour
             {
                 f.state = state;
                 f.data = data;
+                if (save) StatManager.saveData.SaveFlag(name, state, data);
                 return;
             }
         }

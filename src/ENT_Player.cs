@@ -3634,7 +3634,7 @@ public class ENT_Player : GameEntity
                 if (finished == true)
                 {
                     currentBuffs.Remove(currentBuffs[i]);
-                    return;
+                    i--;
                 }
             }
         }

@@ -443,8 +443,8 @@ public class M_Gamemode : ScriptableObject, WorldGenerator
     }
 
     /// <summary>
-    /// Save data is keyed by the plain gamemodeName, so hard and competitive runs share one wins
-    /// count. A missing save entry counts as not won.
+    /// Save data is keyed by the mode name with its options, as StatManager.SaveStats writes it,
+    /// so hard and competitive runs keep their own wins count. A missing save entry counts as not won.
     /// </summary>
     public bool HasWonGamemode()
     {
@@ -456,7 +456,7 @@ public class M_Gamemode : ScriptableObject, WorldGenerator
     
     public StatManager.SaveData.GameModeData GetGamemodeSaveData()
     {
-        return StatManager.saveData.GetGameMode(gamemodeName);
+        return StatManager.saveData.GetGameMode(GetGamemodeName());
     }
 
     public bool HasTag(string s)
