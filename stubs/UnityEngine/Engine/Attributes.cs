@@ -43,14 +43,6 @@ namespace UnityEngine
         public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
     }
 
-    /// <summary>Named by src/Event_Cold.cs without an import of its maker (an inspector plugin).</summary>
-    public partial class MinMaxSliderAttribute : PropertyAttribute
-    {
-        public readonly float min;
-        public readonly float max;
-        public MinMaxSliderAttribute(float min, float max) { this.min = min; this.max = max; }
-    }
-
     public partial class SerializeField : Attribute { }
 
     public partial class SerializeReference : Attribute { }

@@ -69,7 +69,6 @@ namespace UnityEngine
     public partial class Renderer : Component
     {
         Material[] mats = new Material[0];
-        bool instanced;
 
         public bool enabled { get; set; } = true;
 
@@ -95,10 +94,10 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get => mats.Length > 0 ? mats[0] : null;
-            set { mats = new[] { value }; instanced = false; }
+            set { mats = new[] { value }; }
         }
 
-        /// <summary>Like Unity: the first access makes instance copies of the shared materials.</summary>
+        /// <summary>Like Unity: the first access (also on a clone) makes instance copies of the shared materials.</summary>
         public Material material
         {
             get => materials.Length > 0 ? mats[0] : null;
@@ -109,17 +108,23 @@ namespace UnityEngine
         {
             get
             {
-                if (!instanced)
+                for (int i = 0; i < mats.Length; i++)
                 {
-                    for (int i = 0; i < mats.Length; i++)
+                    if (mats[i] != null && !ReferenceEquals(mats[i].owner, this))
                     {
-                        if (mats[i] != null) mats[i] = new Material(mats[i]) { name = mats[i].name + " (Instance)" };
+                        mats[i] = new Material(mats[i]) { name = mats[i].name + " (Instance)", owner = this };
                     }
-                    instanced = true;
                 }
                 return (Material[])mats.Clone();
             }
-            set { mats = value == null ? new Material[0] : (Material[])value.Clone(); instanced = true; }
+            set
+            {
+                mats = value == null ? new Material[0] : (Material[])value.Clone();
+                foreach (Material m in mats)
+                {
+                    if (m != null && m.owner == null) m.owner = this;
+                }
+            }
         }
 
         public void SetMaterials(List<Material> materials) { this.materials = materials.ToArray(); }
@@ -152,6 +157,9 @@ namespace UnityEngine
     public partial class Material : Object
     {
         readonly MaterialPropertyBlock props = new MaterialPropertyBlock();
+
+        // The renderer this material is the instance of (set by Renderer.material/materials).
+        internal Renderer owner;
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
 
@@ -268,6 +276,9 @@ namespace UnityEngine
     {
         Vector3[] verts = new Vector3[0];
 
+        // The MeshFilter this mesh is the instance of (set by MeshFilter.mesh).
+        internal MeshFilter owner;
+
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = value == null ? new Vector3[0] : (Vector3[])value.Clone(); } }
         public int[] triangles { get; set; } = new int[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
@@ -298,25 +309,25 @@ namespace UnityEngine
 
     public partial class MeshFilter : Component
     {
-        Mesh shared;
-        bool instanced;
+        public Mesh sharedMesh { get; set; }
 
-        public Mesh sharedMesh { get => shared; set { shared = value; instanced = false; } }
-
-        /// <summary>Like Unity: the first access makes an instance copy of the shared mesh.</summary>
+        /// <summary>Like Unity: the first access (also on a clone) makes an instance copy of the shared mesh.</summary>
         public Mesh mesh
         {
             get
             {
-                if (!instanced && shared != null)
+                Mesh m = sharedMesh;
+                if (m != null && !ReferenceEquals(m.owner, this))
                 {
-                    var m = new Mesh { name = shared.name + " Instance", vertices = shared.vertices, triangles = shared.triangles, normals = shared.normals, uv = shared.uv, bounds = shared.bounds };
-                    shared = m;
+                    sharedMesh = new Mesh { name = m.name + " Instance", vertices = m.vertices, triangles = m.triangles, normals = m.normals, uv = m.uv, bounds = m.bounds, owner = this };
                 }
-                instanced = true;
-                return shared;
+                return sharedMesh;
             }
-            set { shared = value; instanced = true; }
+            set
+            {
+                sharedMesh = value;
+                if (value != null && value.owner == null) value.owner = this;
+            }
         }
     }
 
