@@ -1,0 +1,472 @@
+// The host: does Unity's part for the game in src/ (registers what the built game would load,
+// builds the scenes, runs the frames, and is the keyboard and screen through the game's console).
+using System;
+using System.Collections.Generic;
+using Febucci.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Obj = UnityEngine.Object;
+
+namespace Host
+{
+    public static class Game
+    {
+        public const string MainMenu = "Main-Menu", GameMain = "Game-Main";
+
+        // Where the screen's lines go (stdout in the program; tests may capture them).
+        public static Action<string> Output = Console.WriteLine;
+
+        static InputActionAsset actions;
+        static AudioMixer mixer;
+        static M_Gamemode gamemode;
+        static AchievementCollection achievements;
+        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab;
+        static int printed;
+        static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
+
+        #region Setup
+
+        /// <summary>
+        /// Registers what Unity loads from the built game: the asset database, the input actions,
+        /// the script execution order and one builder per scene. Call again after StubHost.Reset.
+        /// </summary>
+        public static void Setup()
+        {
+            printed = 0;
+            shown.Clear();
+
+            // Project settings: script execution order the code needs but does not declare.
+            Type[] early = { typeof(CommandConsole), typeof(InputManager), typeof(SettingsManager), typeof(StatManager), typeof(SteamManager), typeof(AudioManager), typeof(WorldLoader) };
+            for (int i = 0; i < early.Length; i++)
+            {
+                StubHost.SetExecutionOrder(early[i], -100 + i * 10);
+            }
+            StubHost.SetExecutionOrder(typeof(DebugMenu), -1);
+
+            actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            actions.name = "Controls";
+            InputActionMap player = actions.AddActionMap("Player");
+            foreach (string a in new[] { "Move", "Look", "Fly" })
+            {
+                player.AddAction(a, InputActionType.Value).expectedControlType = "Vector2";
+            }
+            foreach (string a in new[] { "Jump", "Sprint", "Crouch", "Inventory", "Hand-Swap", "Fire1", "Fire2", "q", "Rotate", "Pause", "Pocket1", "Pocket2" })
+            {
+                player.AddAction(a, InputActionType.Button);
+            }
+            InputActionMap ui = actions.AddActionMap("UI");
+            ui.AddAction("Navigate", InputActionType.Value).expectedControlType = "Vector2";
+            ui.AddAction("Cancel", InputActionType.Button);
+            ui.AddAction("UIBackButton", InputActionType.Button);
+
+            mixer = ScriptableObject.CreateInstance<AudioMixer>();
+            mixer.name = "Mixer";
+            foreach (string g in new[] { "Game", "Soundtrack", "UI" })
+            {
+                mixer.AddGroup(g);
+            }
+
+            // Prefabs are assets, not scene objects: they sit active under an inactive root that
+            // survives scene loads, so they never wake, while their clones do.
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            Obj.DontDestroyOnLoad(prefabs);
+
+            scoreScreen = Prefab("UI_ScoreScreen");
+            UI_ScoreScreen screen = scoreScreen.AddComponent<UI_ScoreScreen>();
+            screen.deathText = Text("DeathText", scoreScreen.transform);
+            screen.tipText = Text("TipText", scoreScreen.transform);
+            backgroundPrefab = Prefab("MenuBackground");
+            audioSourcePrefab = Prefab("PooledAudioSource");
+            audioSourcePrefab.AddComponent<AudioSource>();
+            handholdPrefab = Prefab("HH_Standard");
+            handholdPrefab.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+            handholdPrefab.AddComponent<ObjectTagger>().tags.Add("Handhold");
+            handholdPrefab.AddComponent<CL_Handhold>();
+            popupPrefab = Prefab("UI_ProgressionPopup");
+            popupPrefab.AddComponent<RectTransform>();
+            popupPrefab.AddComponent<UI_ProgressionPopup>();
+
+            // The achievement the start reads (settings check it before allowing hard mode).
+            achievements = ScriptableObject.CreateInstance<AchievementCollection>();
+            achievements.achievements = new List<CL_AchievementManager.GameAchievement> { new CL_AchievementManager.GameAchievement { id = "ACH_ABYSS", name = "Abyss", announceText = "", steamAchievementID = "" } };
+
+            M_Level level = BlankLevel();
+            gamemode = ScriptableObject.CreateInstance<M_Gamemode>();
+            gamemode.name = "GM_Ascend";
+            gamemode.gamemodeName = gamemode.introText = "ASCEND";
+            gamemode.gamemodeScene = GameMain;
+            // A single-level mode: generation yields the one blank level.
+            gamemode.modeType = M_Gamemode.GameType.single;
+            gamemode.playlistLevels = new List<M_Level> { level };
+            gamemode.winScreen = gamemode.loseScreen = scoreScreen.GetComponent<UI_ScoreScreen>();
+
+            WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
+            db.name = "WK_AssetDatabase";
+            db.id = "base";
+            db.levelPrefabs.Add(level.gameObject);
+            db.gamemodeAssets.Add(gamemode);
+            Resources.Register("WK_AssetDatabase", db);
+            // After a Reset the game's asset manager still holds the old database: swap in the new.
+            if (CL_AssetManager.instance != null)
+            {
+                CL_AssetManager.RemoveDatabase(db.id);
+                CL_AssetManager.AddNewDatabase(db.id, db);
+            }
+
+            StubHost.RegisterScene(MainMenu, BuildMainMenu);
+            StubHost.RegisterScene(GameMain, BuildGameMain);
+        }
+
+        // The placeholder level: entrance, exit, spawn point, a floor and three handholds.
+        static M_Level BlankLevel()
+        {
+            GameObject root = Prefab("M_Level_Blank");
+            M_Level level = root.AddComponent<M_Level>();
+            level.levelName = "Blank";
+            // Generation stops after this piece.
+            level.lastLevel = true;
+            level.levelEntrance = Child("Entrance", root.transform, Vector3.zero).transform;
+            level.levelExit = Child("Exit", root.transform, new Vector3(0, 10, 0)).transform;
+            level.spawnPosition = Child("Spawn", root.transform, new Vector3(0, 1, 0)).transform;
+            BoxCollider floor = Child("Floor", root.transform, new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>();
+            floor.size = new Vector3(10, 1, 10);
+            for (int i = 0; i < 3; i++)
+            {
+                Child(i == 0 ? "handhold" : "handhold." + i.ToString("000"), root.transform, new Vector3(i - 1, 2 + i, 2));
+            }
+            return level;
+        }
+
+        #endregion
+
+        #region Scenes
+
+        public static void BuildMainMenu()
+        {
+            BuildCommon(false);
+            MenuManager menu = New("MenuManager").AddComponent<MenuManager>();
+            menu.seedWindow = Child("SeedWindow", menu.transform, Vector3.zero);
+            menu.seedWindow.SetActive(false);
+            menu.backgroundScenes.Add(new MenuManager.BackgroundScene { name = "default", unlockFlagID = "", asset = backgroundPrefab });
+        }
+
+        public static void BuildGameMain()
+        {
+            GameObject canvas = New("Canvas");
+            CL_UIManager ui = canvas.AddComponent<CL_UIManager>();
+            ui.canvas = canvas.transform;
+            foreach (string v in new[] { "fade", "hurt", "bloodied", "whiteout", "roids", "goop", "pills", "freezing", "warming" })
+            {
+                ui.vignettes.Add(new CL_UIManager.Vignette { name = v, image = Child("Vignette-" + v, canvas.transform, Vector3.zero).AddComponent<Image>() });
+            }
+            ui.subtitles = Text("Subtitles", canvas.transform);
+            ui.subtitleBacking = Child("SubtitleBacking", canvas.transform, Vector3.zero).AddComponent<Image>();
+            ui.timer = Text("Timer", canvas.transform);
+            ui.ascentTracker = Text("AscentTracker", Child("AscentPanel", canvas.transform, Vector3.zero).transform);
+            ui.header = Scrawl("Header", canvas.transform);
+            ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
+            ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
+            ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
+            ui.cheatTracker.SetActive(false);
+            ui.loadingPopup = Child("LoadingPopup", canvas.transform, Vector3.zero);
+            ui.debugMenu = Child("DebugMenu", canvas.transform, Vector3.zero).AddComponent<DebugMenu>();
+            Text("DebugText", ui.debugMenu.transform);
+            GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);
+            pause.SetActive(false);
+            Child("ObjectiveViewer", canvas.transform, Vector3.zero).AddComponent<UI_ObjectiveViewer>();
+
+            ENT_Player player = BuildPlayer();
+            CL_GameManager gm = BuildCommon(true);
+            gm.localPlayer = player;
+            gm.uiMan = ui;
+            gm.pauseMenu = pause;
+            gm.fxMan = New("FXManager").AddComponent<FXManager>();
+            gm.deathTypes.Add(new CL_GameManager.DeathType { name = "default", deathText = "Died" });
+            gm.generalTips = ScriptableObject.CreateInstance<TipList>();
+            gm.generalTips.tips = new List<string> { "Keep climbing." };
+
+            New("GameTracker").AddComponent<CL_GameTracker>();
+            New("SaveManager").AddComponent<CL_SaveManager>();
+            CL_ProgressionManager progression = New("ProgressionManager").AddComponent<CL_ProgressionManager>();
+            progression.deathList = Child("DeathList", canvas.transform, Vector3.zero).AddComponent<UI_ProgressionUnlockList>();
+            progression.deathList.unlockPopupAsset = popupPrefab.GetComponent<UI_ProgressionPopup>();
+            progression.deathList.unlockListRoot = progression.deathList.transform;
+            New("EventManager").AddComponent<CL_EventManager>();
+            GameObject world = New("WorldLoader");
+            HandholdManager holds = world.AddComponent<HandholdManager>();
+            holds.handholdTypes.Add(new HandholdManager.HandholdType { name = "standard", prefab = handholdPrefab, spawnPrefab = true });
+            world.AddComponent<WorldLoader>();
+            New("NavigationManager").AddComponent<DarkMachine.AI.AI_NavigationManager>();
+            New("DebugView").AddComponent<CL_DebugView>();
+        }
+
+        // The objects both scenes have; returns the scene's game manager.
+        static CL_GameManager BuildCommon(bool inGame)
+        {
+            GameObject console = New("CommandConsole");
+            CommandConsole cc = console.AddComponent<CommandConsole>();
+            cc.consoleUI = Child("ConsoleUI", console.transform, Vector3.zero);
+            cc.historyText = Text("History", cc.consoleUI.transform);
+            cc.inputField = Child("Input", cc.consoleUI.transform, Vector3.zero).AddComponent<TMP_InputField>();
+            cc.historyScrollRect = Child("Scroll", cc.consoleUI.transform, Vector3.zero).AddComponent<ScrollRect>();
+
+            GameObject input = New("InputManager");
+            PlayerInput pi = input.AddComponent<PlayerInput>();
+            pi.actions = actions;
+            pi.defaultControlScheme = "KeyboardMouse";
+            input.AddComponent<InputManager>();
+
+            New("SettingsManager").AddComponent<SettingsManager>().musicMixer = mixer;
+            StatManager stats = New("StatManager").AddComponent<StatManager>();
+            New("AchievementManager").AddComponent<CL_AchievementManager>().achievementCollections.Add(achievements);
+            AudioManager audio = New("AudioManager").AddComponent<AudioManager>();
+            audio.mixer = mixer;
+            audio.gameMixer = Group("Game");
+            audio.soundtrackMixer = Group("Soundtrack");
+            audio.UIMixer = Group("UI");
+            SetField(audio, "audioSourcePrefab", audioSourcePrefab);
+            New("SteamManager").AddComponent<SteamManager>();
+
+            CL_GameManager gm = New("GameManager").AddComponent<CL_GameManager>();
+            gm.defaultGamemode = gamemode;
+            gm.statManager = stats;
+            gm.audMan = audio;
+            gm.canPause = gm.allowScores = inGame;
+            return gm;
+        }
+
+        static ENT_Player BuildPlayer()
+        {
+            GameObject go = New("ENT_Player");
+            int playerLayer = Mathf.Max(0, LayerMask.NameToLayer("Player"));
+            go.layer = playerLayer;
+            go.AddComponent<ObjectTagger>();
+            CharacterController cc = go.AddComponent<CharacterController>();
+            go.AddComponent<AudioSource>();
+            Inventory inv = go.AddComponent<Inventory>();
+            UT_AudioClipHandler clips = go.AddComponent<UT_AudioClipHandler>();
+            ENT_Player p = go.AddComponent<ENT_Player>();
+            p.cCon = cc;
+            p.clipHandler = clips;
+            LayerMask world = ~(1 << playerLayer);
+            p.interactMask = p.jumpMask = p.stepMask = p.inventoryItemMask = world;
+
+            p.mainCamTarget = Child("CamTarget", go.transform, new Vector3(0, 0.45f, 0)).transform;
+            p.camRoot = Child("CamRoot", go.transform, new Vector3(0, 0.45f, 0)).AddComponent<CL_CameraControl>();
+            GameObject camGo = Child("Main Camera", Child("CamShake", p.camRoot.transform, Vector3.zero).transform, Vector3.zero);
+            camGo.tag = "MainCamera";
+            p.cam = camGo.AddComponent<Camera>();
+            p.camTransform = camGo.transform;
+            p.inventoryCam = Child("InventoryCamera", camGo.transform, Vector3.zero).AddComponent<Camera>();
+            p.invRoot = Child("InvRoot", camGo.transform, Vector3.zero).transform;
+            p.aimCircle = Child("AimCircle", go.transform, Vector3.zero).AddComponent<SpriteRenderer>();
+            p.windAudio = Child("WindAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
+
+            for (int i = 0; i < 2; i++)
+            {
+                ENT_Player.Hand h = p.hands[i];
+                h.id = i;
+                h.fireButton = "Fire" + (i + 1);
+                GameObject model = Child("Hand" + i, camGo.transform, new Vector3(i * 0.6f - 0.3f, -0.4f, 0.5f));
+                model.AddComponent<ViewSway>();
+                h.handModel = model.transform;
+                h.handSprite = Child("HandSprite", model.transform, Vector3.zero).AddComponent<SpriteRenderer>();
+                h.uiInteract = Child("HandIcon" + i, go.transform, Vector3.zero).AddComponent<Image>();
+                h.openSprite = Sprite("hand-open");
+                h.grabSprite = Sprite("hand-grabbed");
+                h.normalSprite = Sprite("hand-normal");
+            }
+            p.grabAnywhereFakeHandholds = new CL_Handhold[2];
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject fake = Child("FakeHandhold" + i, go.transform, Vector3.zero);
+                fake.AddComponent<ObjectTagger>().tags.Add("Handhold");
+                p.grabAnywhereFakeHandholds[i] = fake.AddComponent<CL_Handhold>();
+                fake.SetActive(false);
+            }
+            foreach (string s in new[] { "hand-open", "hand-point", "hand-grabbed", "hand-item", "lock" })
+            {
+                p.interactionSprites.Add(new ENT_Player.InteractionSprite { name = s, sprite = Sprite(s) });
+            }
+            p.footsteps.Add(new ENT_Player.Footsteps { name = "default", audio = new List<AudioClip> { Clip("footstep") } });
+
+            // The sounds the player plays, as "group:set,set...".
+            foreach (string g in new[] { "fatigue:level,drop", "movement:jump,fem-jump,land-soft,land-medium,land-heavy,fem-land-heavy,mantle", "climbing:handhold,drop",
+                "perk:jumpboost-prime,jumpboost,doublejump,doublejump-recharge", "player:hurt,fem-hurt,hurt-falling,hurt-heat,cough,fem-cough,death,death-splatter",
+                "inventory:inventory-swap,inventory-drop,inventory-toobig,inventory-overencumbered" })
+            {
+                string[] parts = g.Split(':');
+                var group = new UT_AudioClipHandler.AudioGroup { name = parts[0], audioSets = new List<UT_AudioClipHandler.AudioSet>() };
+                foreach (string set in parts[1].Split(','))
+                {
+                    group.audioSets.Add(new UT_AudioClipHandler.AudioSet { name = set, clips = new List<AudioClip> { Clip(parts[0] + "-" + set) } });
+                }
+                clips.groups.Add(group);
+            }
+            // The fatigue loop has its own source, whose volume follows grip strength.
+            clips.groups[0].audioSets[0].aud = Child("FatigueAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
+
+            inv.itemRoot = Child("ItemRoot", go.transform, Vector3.zero).transform;
+            inv.inventory = Child("Inventory", go.transform, Vector3.zero).transform;
+            inv.inventoryCenterLocator = Child("InventoryCenter", inv.inventory, Vector3.zero).transform;
+            MeshRenderer bag = Child("Bag", inv.inventory, Vector3.zero).AddComponent<MeshRenderer>();
+            bag.material = new Material(Shader.Find("Standard"));
+            inv.bagRenderer = bag;
+            for (int i = 0; i < 2; i++)
+            {
+                inv.itemHands[i].handInventoryRoot = Child("HandInventory" + i, camGo.transform, Vector3.zero).transform;
+                inv.pockets.Add(new Inventory.Pocket { key = "Pocket" + (i + 1), targetHandID = i, transform = Child("Pocket" + (i + 1), inv.inventory, new Vector3(i - 0.5f, -1, 0)).transform });
+            }
+            return p;
+        }
+
+        #endregion
+
+        #region Frames, keyboard and screen
+
+        /// <summary>Ends the run as Unity quits: every object is destroyed (OnDestroy saves).</summary>
+        public static void Quit()
+        {
+            StubHost.Reset();
+        }
+
+        /// <summary>Loads a scene by name now, as Unity loads the first scene.</summary>
+        public static void Load(string scene)
+        {
+            StubHost.LoadFirstScene(scene);
+            Print();
+        }
+
+        /// <summary>Runs frames of 1/60 s, printing what the screen shows after each.</summary>
+        public static void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames && !StubHost.QuitRequested; i++)
+            {
+                StubHost.Step();
+                Print();
+            }
+        }
+
+        /// <summary>
+        /// Types a line into the game's console as a player does: Shift+BackQuote opens it, the
+        /// line goes into its input field and Return submits it; then a few frames run.
+        /// </summary>
+        public static void Type(string line, int frames = 120)
+        {
+            if (CommandConsole.instance == null)
+            {
+                return;
+            }
+            if (!CommandConsole.IsConsoleVisible())
+            {
+                Input.StubPressKey(KeyCode.LeftShift);
+                Input.StubPressKey(KeyCode.BackQuote);
+                Step();
+                Input.StubReleaseKey(KeyCode.BackQuote);
+                Input.StubReleaseKey(KeyCode.LeftShift);
+            }
+            CommandConsole.instance.inputField.text = line;
+            Input.StubPressKey(KeyCode.Return);
+            Step();
+            Input.StubReleaseKey(KeyCode.Return);
+            Step(frames);
+        }
+
+        // Prints new console lines, header texts once fully typed, and a shown score screen.
+        static void Print()
+        {
+            if (CommandConsole.instance != null)
+            {
+                string h = CommandConsole.instance.historyText.text;
+                if (h.Length < printed)
+                {
+                    printed = 0;
+                }
+                if (h.Length > printed)
+                {
+                    Output(h.Substring(printed).TrimStart('\n'));
+                    printed = h.Length;
+                }
+            }
+            CL_UIManager ui = CL_UIManager.instance;
+            if (ui != null)
+            {
+                Show("header", ui.header);
+                Show("ascent", ui.ascentHeader);
+                Show("highscore", ui.highscoreHeader);
+            }
+            if (StatManager.instance != null && StatManager.instance.GetScoreScreen() != null)
+            {
+                UI_ScoreScreen s = StatManager.instance.GetScoreScreen();
+                Show("score", s.gameObject.activeInHierarchy ? s.deathText.text + " - " + s.tipText.text : "");
+            }
+        }
+
+        static void Show(string key, UT_TextScrawl scrawl)
+        {
+            Febucci.UI.Core.TypewriterCore tw = scrawl.GetComponent<Febucci.UI.Core.TypewriterCore>();
+            if (!tw.isShowingText && !tw.isHidingText)
+            {
+                Show(key, scrawl.GetComponent<TMP_Text>().text);
+            }
+        }
+
+        static void Show(string key, string text)
+        {
+            shown.TryGetValue(key, out string last);
+            if (text != (last ?? ""))
+            {
+                shown[key] = text;
+                if (text != "")
+                {
+                    Output("[" + key + "] " + text);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Placeholders and helpers
+
+        static GameObject New(string name) => new GameObject(name);
+
+        static GameObject Child(string name, Transform parent, Vector3 localPosition)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        static TMP_Text Text(string name, Transform parent) => Child(name, parent, Vector3.zero).AddComponent<TextMeshProUGUI>();
+
+        static UT_TextScrawl Scrawl(string name, Transform parent)
+        {
+            GameObject go = Text(name, parent).gameObject;
+            go.AddComponent<TypewriterByCharacter>();
+            return go.AddComponent<UT_TextScrawl>();
+        }
+
+        static AudioClip Clip(string name) => AudioClip.Create(name, 22050, 1, 44100, false);
+
+        static Sprite Sprite(string name)
+        {
+            Sprite s = UnityEngine.Sprite.Create(null, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
+            s.name = name;
+            return s;
+        }
+
+        static AudioMixerGroup Group(string name) => mixer.FindMatchingGroups(name)[0];
+
+        static GameObject Prefab(string name) => Child(name, prefabs.transform, Vector3.zero);
+
+        static void SetField(object target, string field, object value) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+        #endregion
+    }
+}

@@ -1,0 +1,45 @@
+using System.IO;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void MainMenu_WritesSettingsAndSave_AndHelpListsCommands()
+    {
+        World.Start(Game.MainMenu);
+
+        string help = World.Type("help");
+        Assert.Contains("cheats", help);
+        Assert.Contains("help", help);
+        Game.Quit();
+        Assert.True(File.Exists(World.DataFile("settings.json")));
+        Assert.True(File.Exists(World.DataFile("save.json")));
+    }
+
+    [Fact]
+    public void GameMain_SetsUpTheModeAndGeneratesTheLevel()
+    {
+        World.Start();
+
+        Assert.Contains(World.Screen, l => l.Contains("CURRENT GAMEMODE"));
+        Assert.Contains(World.Screen, l => l == "[header] ASCEND");
+        Assert.Equal(1f, Time.timeScale);
+        World.Type("cheats true");
+        Assert.Contains("m_level_blank", World.Type("listloadedlevels"));
+    }
+
+    [Fact]
+    public void Kill_EndsTheRunWithTheScoreScreen_AndSavesIt()
+    {
+        World.Start();
+
+        World.Type("kill");
+
+        Assert.Contains(World.Screen, l => l.StartsWith("[score] "));
+        string save = File.ReadAllText(World.DataFile("save.json"));
+        Assert.Contains("ASCEND", save);
+        Assert.Contains("deaths", save);
+    }
+}

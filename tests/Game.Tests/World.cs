@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using UnityEngine;
+
+/// <summary>
+/// Starts the game the way the host does, in a fresh data folder, and keeps what the screen showed.
+/// </summary>
+public static class World
+{
+    public static readonly List<string> Screen = new List<string>();
+
+    public static void Start(string scene = Game.GameMain, int frames = 180)
+    {
+        StubHost.Reset();
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
+        CommandConsole.cheatsEnabled = false;
+        CommandConsole.hasCheated = false;
+        Screen.Clear();
+        Game.Output = Screen.Add;
+        Game.Setup();
+        Game.Load(scene);
+        Game.Step(frames);
+    }
+
+    /// <summary>Types a console line and returns what the screen showed for it.</summary>
+    public static string Type(string line, int frames = 120)
+    {
+        int from = Screen.Count;
+        Game.Type(line, frames);
+        return string.Join("\n", Screen.GetRange(from, Screen.Count - from));
+    }
+
+    public static string DataFile(string name)
+    {
+        return Path.Combine(Application.persistentDataPath, name);
+    }
+}
