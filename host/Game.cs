@@ -244,7 +244,8 @@ namespace Host
             GameObject go = New("ENT_Player");
             int playerLayer = Mathf.Max(0, LayerMask.NameToLayer("Player"));
             go.layer = playerLayer;
-            go.AddComponent<ObjectTagger>();
+            go.tag = "Player";
+            go.AddComponent<ObjectTagger>().tags.Add("Player");
             CharacterController cc = go.AddComponent<CharacterController>();
             go.AddComponent<AudioSource>();
             Inventory inv = go.AddComponent<Inventory>();
@@ -260,6 +261,7 @@ namespace Host
             GameObject camGo = Child("Main Camera", Child("CamShake", p.camRoot.transform, Vector3.zero).transform, Vector3.zero);
             camGo.tag = "MainCamera";
             p.cam = camGo.AddComponent<Camera>();
+            camGo.AddComponent<FX_CameraShaderController>().useCameraFX = true;
             p.camTransform = camGo.transform;
             p.inventoryCam = Child("InventoryCamera", camGo.transform, Vector3.zero).AddComponent<Camera>();
             p.invRoot = Child("InvRoot", camGo.transform, Vector3.zero).transform;

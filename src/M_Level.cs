@@ -250,7 +250,8 @@ public class M_Level : MonoBehaviourGizmos
 
             save.saveInfos = new List<SaveableInfo>();
 
-            var saveableObjects = targetLevel.GetComponentsInChildren<SaveableObject>();
+            // Inactive ones too: a spawner that has fired switches itself off and saves that.
+            var saveableObjects = targetLevel.GetComponentsInChildren<SaveableObject>(true);
 
             foreach (SaveableObject saveable in saveableObjects)
             {

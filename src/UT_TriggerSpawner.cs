@@ -165,7 +165,7 @@ public class UT_TriggerSpawner : MonoBehaviourGizmos, SaveableObject
         
     }
 
-    public bool CanSave()
+    public bool CanSave(string[] flags = null)
     {
         return saveState;
     }

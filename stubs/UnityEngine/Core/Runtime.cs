@@ -667,7 +667,7 @@ namespace UnityEngine
         }
 
         // Frame loop
-        static void Phase(string message, bool startPass)
+        internal static void Phase(string message, bool startPass)
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
@@ -712,6 +712,14 @@ namespace UnityEngine
             Phase(null, true);
             Phase("LateUpdate", false);
             ProcessDestroys();
+            // Rendering: each enabled camera raises its pre-render messages and OnRenderObject (nothing is drawn).
+            foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+            {
+                if (cam.enabled)
+                {
+                    cam.Render();
+                }
+            }
             Coroutines.EndOfFramePass();
             ProcessDestroys();
         }

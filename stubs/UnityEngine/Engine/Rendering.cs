@@ -50,7 +50,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Host-facing: raises onPreRender and OnRenderObject-style work with current set (draws nothing).</summary>
+        /// <summary>Host-facing: raises onPreRender, OnPreRender on the camera's scripts and OnRenderObject on all scripts, with current set (draws nothing).</summary>
         public void Render()
         {
             Camera before = current;
@@ -58,6 +58,15 @@ namespace UnityEngine
             try
             {
                 onPreRender?.Invoke(this);
+                foreach (Component c in GetComponents<MonoBehaviour>())
+                {
+                    MonoBehaviour mb = (MonoBehaviour)c;
+                    if (mb.enabled && mb.started)
+                    {
+                        Runtime.CallMessage(mb, "OnPreRender");
+                    }
+                }
+                Runtime.Phase("OnRenderObject", false);
             }
             finally
             {
