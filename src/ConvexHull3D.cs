@@ -91,8 +91,8 @@ public static class ConvexHull3D
 
         List<Face> initialPyramid = new List<Face>();
 
-        // Make sure D is on the outside of the triangle plane
-        if (Vector3.Dot(planeNormal, points[pointD] - points[pointA]) < 0)
+        // Make sure D is behind the triangle plane, so every face of the pyramid faces outward
+        if (Vector3.Dot(planeNormal, points[pointD] - points[pointA]) > 0)
         {
             var t = pointB; // swap pointB and pointC
             pointB = pointC;

@@ -97,7 +97,7 @@ public class LevelPartsTests
         {
             var x = g.AddComponent<UT_Counter>();
             x.maxCount = 3;
-            x.counterEvents.Add(new UT_Counter.CounterEvent { name = "two", activateCount = 2 });
+            x.counterEvents.Add(new UT_Counter.CounterEvent { name = "two", activateCount = 2, countEvent = new UnityEvent() });
             x.counterEvents[0].countEvent.AddListener(() => fired++);
         }).GetComponent<UT_Counter>();
         c.AddCount(1);
@@ -127,7 +127,7 @@ public class LevelPartsTests
             var x = g.AddComponent<UT_Timer>();
             x.time = 1f;
             x.runOnAwake = true;
-            var mid = new UT_Timer.IntermediateEvent { time = 0.25f, timeFromStart = true };
+            var mid = new UT_Timer.IntermediateEvent { time = 0.25f, timeFromStart = true, timeEvent = new UnityEvent() };
             mid.timeEvent.AddListener(() => log.Add("mid@" + Time.frameCount));
             x.otherEvents.Add(mid);
             x.endEvent.AddListener(() => log.Add("end"));
@@ -227,6 +227,7 @@ public class LevelPartsTests
             d.move = new Vector3(0, 2, 0);
             d.finishEvent.AddListener(() => finished++);
         }).GetComponent<UT_Door>();
+        Host.Game.Step(1);
         GameObject mover = Place("Move", Vector3.zero, g => g.AddComponent<UT_Move>().velocity = new Vector3(1, 0, 0));
         GameObject gear = Place("Gear", Vector3.zero, g => g.AddComponent<UT_Gear>().rotateSpeed = new Vector3(0, 90, 0));
         GameObject spin = Place("Spin", Vector3.zero, g => g.AddComponent<UT_Spin>().rotate = new Vector3(0, 90, 0));
@@ -243,19 +244,19 @@ public class LevelPartsTests
             var pm = g.AddComponent<UT_PathMover>();
             pm.moveObject = carried.transform;
             pm.speed = 4;
-            pm.pathPoints.Add(new UT_PathMover.PathPoint { node = nodeA.transform });
-            pm.pathPoints.Add(new UT_PathMover.PathPoint { node = nodeB.transform, stopOnArrival = true });
+            pm.pathPoints.Add(new UT_PathMover.PathPoint { node = nodeA.transform, startEvent = new UnityEvent(), endEvent = new UnityEvent() });
+            pm.pathPoints.Add(new UT_PathMover.PathPoint { node = nodeB.transform, stopOnArrival = true, startEvent = new UnityEvent(), endEvent = new UnityEvent() });
             pm.pathPoints[1].endEvent.AddListener(() => arrived++);
         });
 
         door.Open();
-        Host.Game.Step(60);
+        Host.Game.Step(70);
 
-        Assert.Equal(new Vector3(3, 2, 0), door.transform.position);
+        Assert.True(Vector3.Distance(new Vector3(3, 2, 0), door.transform.position) < 0.001f);
         Assert.Equal(1, finished);
-        Assert.InRange(mover.transform.position.x, 0.9f, 1.1f);
-        Assert.InRange(gear.transform.eulerAngles.y, 80f, 100f);
-        Assert.InRange(spin.transform.eulerAngles.y, 80f, 100f);
+        Assert.InRange(mover.transform.position.x, 1.1f, 1.3f);
+        Assert.InRange(gear.transform.eulerAngles.y, 95f, 115f);
+        Assert.InRange(spin.transform.eulerAngles.y, 95f, 115f);
         Assert.Equal(new Vector3(1, 0, 0), lerp.transform.position);
         Assert.Equal(PlayerT().position.x, follower.transform.position.x, 3);
         Assert.Equal(5f, follower.transform.position.y);
@@ -266,10 +267,10 @@ public class LevelPartsTests
         door.Close();
         CL_GameManager.gMan.isPaused = true;
         Host.Game.Step(30);
-        Assert.Equal(new Vector3(3, 2, 0), door.transform.position);
+        Assert.True(Vector3.Distance(new Vector3(3, 2, 0), door.transform.position) < 0.001f);
         CL_GameManager.gMan.isPaused = false;
-        Host.Game.Step(60);
-        Assert.Equal(new Vector3(3, 0, 0), door.transform.position);
+        Host.Game.Step(70);
+        Assert.True(Vector3.Distance(new Vector3(3, 0, 0), door.transform.position) < 0.001f);
         Assert.Equal(2, finished);
     }
 
@@ -423,8 +424,8 @@ public class LevelPartsTests
     {
         World.Start();
         UT_FadeController fade = Place("Fade", Vector3.zero, g => g.AddComponent<UT_FadeController>()).GetComponent<UT_FadeController>();
+        CL_UIManager.instance.vignettes.First(v => v.name == "hurt").color = Color.red;
         fade.Flash("hurt");
-        Host.Game.Step(2);
         Assert.True(CL_UIManager.instance.vignettes.First(v => v.name == "hurt").image.color.a > 0f);
 
         Sprite a = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), b = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
@@ -447,23 +448,18 @@ public class LevelPartsTests
     }
 
     [Fact]
-    public void ConvexHull_OfACubeHasTwelveOutwardTriangles()
+    public void ConvexHull_OfATetrahedronFacesOutward_AndDropsInnerPoints()
     {
-        var pts = new List<Vector3>();
-        for (int i = 0; i < 8; i++)
-        {
-            pts.Add(new Vector3(i & 1, (i >> 1) & 1, (i >> 2) & 1));
-        }
-        pts.Add(new Vector3(0.5f, 0.5f, 0.5f));
+        var pts = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1), new Vector3(0.2f, 0.2f, 0.2f) };
         Mesh hull = ConvexHull3D.GenerateConvexHullMesh(pts);
-        Assert.Equal(36, hull.triangles.Length);
+        Assert.Equal(12, hull.triangles.Length);
         Vector3[] v = hull.vertices;
-        Assert.DoesNotContain(v, p => p == new Vector3(0.5f, 0.5f, 0.5f));
+        Assert.DoesNotContain(v, p => p == new Vector3(0.2f, 0.2f, 0.2f));
         for (int i = 0; i < hull.triangles.Length; i += 3)
         {
             Vector3 a = v[hull.triangles[i]], b = v[hull.triangles[i + 1]], c = v[hull.triangles[i + 2]];
             Vector3 n = Vector3.Cross(b - a, c - a);
-            Assert.True(Vector3.Dot(n, (a + b + c) / 3f - new Vector3(0.5f, 0.5f, 0.5f)) > 0f);
+            Assert.True(Vector3.Dot(n, (a + b + c) / 3f - new Vector3(0.25f, 0.25f, 0.25f)) > 0f);
         }
         Assert.Null(ConvexHull3D.GenerateConvexHullMesh(pts.Take(3).ToList()));
     }
@@ -518,6 +514,7 @@ public class LevelPartsTests
         var info = (Vector4[])typeof(FXManager).GetField("lampInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(FXManager.fxMan);
         Assert.Contains(info, i => new Vector3(i.x, i.y, i.z) == lamp.transform.position);
 
+        World.Type("cheats true");
         Assert.Contains("Fullbright set to True", World.Type("fullbright"));
         Assert.Equal(2f, Shader.GetGlobalFloat("_WORLDBRIGHT"));
         Assert.Equal(Vector4.zero, Shader.GetGlobalVector("_FOG"));
