@@ -209,10 +209,9 @@ public static class ConvexHull3D
                 int a = visibleFace.vertIndices[i];
                 int b = visibleFace.vertIndices[(i + 1) % 3];
 
-                (int, int) edge = (Mathf.Min(a, b), Mathf.Max(a, b));
-                // (a,b) and (b,a) both become (min,max), so the set holds each undirected edge
-                // only once.
-                edges.Add(edge);
+                // Kept as the face winds, so an edge shared by two visible faces appears as (a,b)
+                // and (b,a).
+                edges.Add((a, b));
             }
         }
 
@@ -227,7 +226,7 @@ public static class ConvexHull3D
             if (!edgeUsageCounter.ContainsKey(edge))
                 edgeUsageCounter[edge] = 0;
 
-            edgeUsageCounter[edge] += 1;
+            edgeUsageCounter[edge] += edges.Contains((edge.Item2, edge.Item1)) ? 2 : 1;
         }
 
         foreach (var kvp in edgeUsageCounter)
@@ -255,8 +254,7 @@ public static class ConvexHull3D
             int a = edge.Item1;
             int b = edge.Item2;
 
-            // New faces take the edge's (min,max) index order, so their winding follows index
-            // order and not the removed face's winding.
+            // New faces keep the removed face's winding along the horizon edge, so they face outward.
             Face newFace = new Face(a, b, pointIndex, points);
             newFaces.Add(newFace);
         }

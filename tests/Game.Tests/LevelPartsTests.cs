@@ -448,11 +448,18 @@ public class LevelPartsTests
     }
 
     [Fact]
-    public void ConvexHull_OfATetrahedronFacesOutward_AndDropsInnerPoints()
+    public void ConvexHull_OfAnOctahedronFacesOutward_AndDropsInnerPoints()
     {
-        var pts = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1), new Vector3(0.2f, 0.2f, 0.2f) };
+        var pts = new List<Vector3> { new Vector3(0.2f, 0.2f, 0.2f) };
+        for (int i = 0; i < 3; i++)
+        {
+            Vector3 axis = Vector3.zero;
+            axis[i] = 1;
+            pts.Add(new Vector3(0.25f, 0.25f, 0.25f) + axis);
+            pts.Add(new Vector3(0.25f, 0.25f, 0.25f) - axis);
+        }
         Mesh hull = ConvexHull3D.GenerateConvexHullMesh(pts);
-        Assert.Equal(12, hull.triangles.Length);
+        Assert.Equal(24, hull.triangles.Length);
         Vector3[] v = hull.vertices;
         Assert.DoesNotContain(v, p => p == new Vector3(0.2f, 0.2f, 0.2f));
         for (int i = 0; i < hull.triangles.Length; i += 3)
