@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Roaches (vending, disk vendor, counters), perks and the in-world computer with its apps.
+/// </summary>
+public class ComputerTests
+{
+    static GameObject prefabs;
+
+    /// <summary>Prefabs sit active under an inactive root, as the host keeps them.</summary>
+    static GameObject Prefab(string name)
+    {
+        if (prefabs == null)
+        {
+            prefabs = new GameObject("TestPrefabs");
+            prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(prefabs);
+        }
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(prefabs.transform);
+        return go;
+    }
+
+    static GameObject Child(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    static T Add<T>(string name, Transform parent) where T : Component => Child(name, parent).AddComponent<T>();
+
+    static Item_Object ItemPrefab(string name, Item.InteractType type = Item.InteractType.none, params string[] data)
+    {
+        GameObject go = Prefab(name);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<ObjectTagger>();
+        Item_Object io = go.AddComponent<Item_Object>();
+        io.itemData.itemName = name;
+        io.itemData.prefabName = name;
+        io.itemData.interactType = type;
+        io.itemData.data = new List<string>(data);
+        return io;
+    }
+
+    static void SetRoaches(int n)
+    {
+        CL_GameManager.AddRoaches(n - CL_GameManager.roaches);
+    }
+
+    #region Roaches
+
+    static ENV_VendingMachine Vendor(int buttons, params ENV_VendingMachine.Purchase[] purchases)
+    {
+        GameObject go = new GameObject("Vendor");
+        go.SetActive(false);
+        go.AddComponent<UT_AudioClipHandler>();
+        ENV_VendingMachine vm = go.AddComponent<ENV_VendingMachine>();
+        vm.vendorId = "vendor-1";
+        vm.fillFromPurchaseListInOrder = true;
+        vm.spawnSpot = Child("Spawn", go.transform).transform;
+        vm.spawnSpot.position = new Vector3(3, 1, 0);
+        vm.purchaseList = new List<ENV_VendingMachine.Purchase>(purchases);
+        vm.buttons = new ENV_VendingMachine.VendingButton[buttons];
+        for (int i = 0; i < buttons; i++)
+        {
+            vm.buttons[i] = new ENV_VendingMachine.VendingButton { available = true, purchase = new ENV_VendingMachine.Purchase(), sprite = Add<SpriteRenderer>("Button" + i, go.transform), text = Add<TextMeshPro>("Price" + i, go.transform) };
+        }
+        return vm;
+    }
+
+    [Fact]
+    public void Roaches_SlotPaysIn_VendorSellsAndChargesAndClosesTheButton_StockSavedAndRestored()
+    {
+        World.Start();
+        Item_Object food = ItemPrefab("Item_Food");
+        Item_Object roach = ItemPrefab("Item_Roach", Item.InteractType.roach, "3");
+        var locked = new ENV_VendingMachine.Purchase { name = "locked", itemObject = food, price = 1, requiredItemTag = "no-such-tag" };
+        var sale = new ENV_VendingMachine.Purchase { name = "food", itemObject = food, price = 2, requiredItemTag = "" };
+        ENV_VendingMachine vm = Vendor(2, locked, sale);
+        ENV_VendingMachine_Slot slot = new GameObject("Slot").AddComponent<ENV_VendingMachine_Slot>();
+        slot.vendingMachine = vm;
+        vm.gameObject.SetActive(true);
+        Game.Step(2);
+
+        // Entry 0 needs a tag nobody holds, so both buttons offer the second entry.
+        Assert.Same(sale, vm.buttons[0].purchase);
+        Assert.Same(sale, vm.buttons[1].purchase);
+        Assert.Equal("..", vm.buttons[0].text.text);
+
+        // A roach item hands its data to the slot, as Item_Interactor does.
+        ((Clickable)slot).Interact(ENT_Player.playerObject, roach.itemData.data);
+        Assert.Equal(3, CL_GameManager.roaches);
+
+        vm.Buy(0);
+        Game.Step(2);
+        Assert.Equal(1, CL_GameManager.roaches);
+        Assert.False(vm.buttons[0].available);
+        Assert.Contains(Object.FindObjectsOfType<Item_Object>(), o => o.name.StartsWith("Item_Food") && Vector3.Distance(o.transform.position, new Vector3(3, 1, 0)) < 1f);
+        // Too poor for the second button: nothing changes.
+        vm.Buy(1);
+        Assert.Equal(1, CL_GameManager.roaches);
+        Assert.True(vm.buttons[1].available);
+
+        SaveableInfo info = vm.GetSaveInfo();
+        Assert.False(vm.CanSave(new[] { "savetype:disk" }));
+        ENV_VendingMachine restored = Vendor(2, locked, sale);
+        restored.SetSaveInfo(info);
+        restored.gameObject.SetActive(true);
+        Game.Step(2);
+        Assert.Same(sale, restored.buttons[0].purchase);
+        Assert.False(restored.buttons[0].available);
+        Assert.True(restored.buttons[1].available);
+    }
+
+    [Fact]
+    public void Roaches_DiskVendorSellsOncePerStation_ByFlag()
+    {
+        World.Start();
+        Item_Object disk = ItemPrefab("Item_Floppy");
+        ENV_Vendor_Disk Station()
+        {
+            GameObject go = new GameObject("DiskVendor");
+            go.SetActive(false);
+            ENV_Vendor_Disk v = go.AddComponent<ENV_Vendor_Disk>();
+            v.purchaseObject = disk;
+            v.cost = 4;
+            v.id = "d1";
+            v.purchaseSprite = Add<SpriteRenderer>("Sprite", go.transform);
+            v.costText = Add<TextMeshPro>("Cost", go.transform);
+            v.purchaseButton = Add<CL_Button>("Button", go.transform);
+            v.diskSpawn = Child("DiskSpawn", go.transform).transform;
+            go.SetActive(true);
+            return v;
+        }
+        ENV_Vendor_Disk vendor = Station();
+        Game.Step(2);
+        Assert.Equal("Cost:4 Bank:0", vendor.costText.text);
+
+        vendor.Purchase();
+        Assert.Equal(0, CL_GameManager.roaches);
+        Assert.Null(CL_GameManager.GetGameFlag("boughtdisk-d1-station"));
+
+        SetRoaches(6);
+        Game.Step(2);
+        Assert.True(vendor.purchaseButton.active);
+        vendor.purchaseButton.activeEvent.AddListener(vendor.Purchase);
+        vendor.purchaseButton.activeEvent.Invoke();
+        Game.Step(70);
+        Assert.Equal(2, CL_GameManager.roaches);
+        Assert.True(CL_GameManager.GetGameFlag("boughtdisk-d1-station").state);
+        Assert.Equal("THANK YOU FOR YOUR PURCHASE", vendor.costText.text);
+        Assert.Contains(Object.FindObjectsOfType<Item_Object>(), o => o.name.StartsWith("Item_Floppy"));
+
+        // Another vendor of the same station reads the flag and stays sold.
+        ENV_Vendor_Disk again = Station();
+        Game.Step(2);
+        Assert.Equal("THANK YOU FOR YOUR PURCHASE", again.costText.text);
+        Assert.False(again.purchaseButton.active);
+    }
+
+    [Fact]
+    public void Roaches_CountersReadersAndTheBank()
+    {
+        World.Start();
+        GameObject go = new GameObject("Counters");
+        go.SetActive(false);
+        UT_RoachCounter dials = go.AddComponent<UT_RoachCounter>();
+        dials.counters = new[] { Child("Ones", go.transform).transform, Child("Tens", go.transform).transform };
+        TMP_Text text = Add<TextMeshPro>("Text", go.transform);
+        text.gameObject.AddComponent<UT_RoachTextCounter>();
+        UT_RoachBankReader reader = go.AddComponent<UT_RoachBankReader>();
+        int fired = 0;
+        var above = new UT_RoachBankReader.CheckEvent { type = UT_RoachBankReader.CheckEvent.CheckType.greater, checkAmount = 10, succeedEvent = new UnityEngine.Events.UnityEvent() };
+        above.succeedEvent.AddListener(() => fired++);
+        reader.checkEvents = new List<UT_RoachBankReader.CheckEvent> { above };
+        CH_RoachCollector collector = go.AddComponent<CH_RoachCollector>();
+        collector.bankTarget = 12;
+        collector.successText = "BANKED";
+        go.SetActive(true);
+        Game.Step(2);
+
+        SetRoaches(10);
+        Game.Step(2);
+        Assert.Equal(0, fired);
+        SetRoaches(12);
+        Game.Step(120);
+        Assert.Equal("12", text.text);
+        Assert.Equal(1, fired);
+        Assert.InRange(Quaternion.Angle(Quaternion.Euler(-72, 0, 0), dials.counters[0].localRotation), 0f, 1f);
+        Assert.InRange(Quaternion.Angle(Quaternion.Euler(-36, 0, 0), dials.counters[1].localRotation), 0f, 1f);
+        Assert.Contains(World.Screen, l => l.Contains("BANKED"));
+
+        // The run's end banks the session's roaches; the bank reader shows them.
+        World.Type("kill");
+        Assert.Contains("standard-bank", File.ReadAllText(World.DataFile("save.json")));
+        TMP_Text bank = new GameObject("Bank").AddComponent<TextMeshPro>();
+        bank.gameObject.SetActive(false);
+        bank.gameObject.AddComponent<UI_RoachBankAmount>().roachBankID = "standard-bank";
+        bank.gameObject.SetActive(true);
+        Assert.Equal("12", bank.text);
+    }
+
+    #endregion
+}
