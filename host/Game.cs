@@ -23,7 +23,7 @@ namespace Host
         static AudioMixer mixer;
         static M_Gamemode gamemode;
         static AchievementCollection achievements;
-        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab;
+        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab;
         static int printed;
         static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
 
@@ -89,6 +89,9 @@ namespace Host
             popupPrefab = Prefab("UI_ProgressionPopup");
             popupPrefab.AddComponent<RectTransform>();
             popupPrefab.AddComponent<UI_ProgressionPopup>();
+            perkIconPrefab = Prefab("UI_Perk_Icon");
+            perkIconPrefab.AddComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            perkIconPrefab.AddComponent<UI_Perk_Icon>().text = Text("Stacks", perkIconPrefab.transform);
 
             // The achievement the start reads (settings check it before allowing hard mode).
             achievements = ScriptableObject.CreateInstance<AchievementCollection>();
@@ -109,6 +112,12 @@ namespace Host
             db.id = "base";
             db.levelPrefabs.Add(level.gameObject);
             db.gamemodeAssets.Add(gamemode);
+            // One plain placeholder perk, so `addperk` and the perk shop have a perk to give.
+            Perk perk = ScriptableObject.CreateInstance<Perk>();
+            perk.name = perk.id = "Perk_Placeholder";
+            perk.title = "Placeholder";
+            perk.icon = perk.perkCard = perk.perkFrame = Sprite("perk-placeholder");
+            db.perkAssets.Add(perk);
             Resources.Register("WK_AssetDatabase", db);
             // After a Reset the game's asset manager still holds the old database: swap in the new.
             if (CL_AssetManager.instance != null)
@@ -267,6 +276,8 @@ namespace Host
             p.invRoot = Child("InvRoot", camGo.transform, Vector3.zero).transform;
             p.aimCircle = Child("AimCircle", go.transform, Vector3.zero).AddComponent<SpriteRenderer>();
             p.windAudio = Child("WindAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
+            p.perkIconAsset = perkIconPrefab.GetComponent<UI_Perk_Icon>();
+            p.perkIconHolder = Child("PerkIcons", go.transform, Vector3.zero).transform;
 
             for (int i = 0; i < 2; i++)
             {

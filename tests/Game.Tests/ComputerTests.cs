@@ -47,6 +47,9 @@ public class ComputerTests
         io.itemData.prefabName = name;
         io.itemData.interactType = type;
         io.itemData.data = new List<string>(data);
+        // Items are found by prefab name in the asset database, as the built game's are.
+        Database.itemPrefabs.Add(go);
+        CL_AssetManager.RefreshDatabaseList();
         return io;
     }
 
@@ -206,6 +209,83 @@ public class ComputerTests
         bank.gameObject.AddComponent<UI_RoachBankAmount>().roachBankID = "standard-bank";
         bank.gameObject.SetActive(true);
         Assert.Equal("12", bank.text);
+    }
+
+    #endregion
+
+    #region Perks
+
+    static WKAssetDatabase Database => Resources.Load<WKAssetDatabase>("WK_AssetDatabase");
+
+    static Perk NewPerk(string id, int cost = 0, Perk.PerkPool pool = Perk.PerkPool.regular, params PerkModule[] modules)
+    {
+        Perk perk = ScriptableObject.CreateInstance<Perk>();
+        perk.name = perk.id = perk.title = id;
+        perk.description = "";
+        perk.cost = cost;
+        perk.spawnPool = pool;
+        perk.modules.AddRange(modules);
+        return perk;
+    }
+
+    [Fact]
+    public void Perks_ListperksAndAddperk_GiveTheDatabasePerk_AndItsIconCountsStacks()
+    {
+        World.Start();
+        World.Type("cheats true");
+
+        Assert.Contains("Perk: perk_placeholder", World.Type("listperks"));
+        World.Type("addperk placeholder");
+        World.Type("addperk placeholder");
+
+        Perk held = ENT_Player.playerObject.GetPerk("Perk_Placeholder");
+        Assert.Equal(2, held.GetStackAmount());
+        Assert.Single(ENT_Player.playerObject.perks);
+        UI_Perk_Icon icon = ENT_Player.playerObject.perkIconHolder.GetComponentInChildren<UI_Perk_Icon>();
+        Assert.Equal("2x", icon.text.text);
+
+        ENT_Player.playerObject.RemovePerk(held);
+        Game.Step(2);
+        Assert.True(icon == null);
+    }
+
+    [Fact]
+    public void Perks_PerkGiver_ModulesAddItems_SpawnObjects_RemoveItems_AndTheTimerEndsThePerk()
+    {
+        World.Start();
+        Item_Object food = ItemPrefab("Item_Food");
+        food.itemData.itemTag = "food";
+        GameObject mushroom = Prefab("Mushroom");
+        GameObject floor = new GameObject("BigFloor");
+        floor.transform.position = ENT_Player.playerObject.transform.position + Vector3.down * 1.5f;
+        floor.AddComponent<BoxCollider>().size = new Vector3(400, 1, 400);
+
+        var timer = new PerkModule_RemovalTimer { removeTime = 2f };
+        var spawner = new PerkModule_ObjectSpawner { asset = mushroom, hitMask = ~0, minimumDistance = 0, checkStepDistance = 3f };
+        Perk gifts = NewPerk("Perk_Gifts", 0, Perk.PerkPool.regular, new PerkModule_ItemAdder { itemsToAdd = new List<Item_Object> { food } }, timer, spawner);
+        Perk thief = NewPerk("Perk_Thief", 0, Perk.PerkPool.regular, new PerkModule_ItemRemover { itemTagToRemove = "food" });
+
+        UT_PerkGiver giver = new GameObject("Giver").AddComponent<UT_PerkGiver>();
+        giver.perks = new List<Perk> { gifts };
+        giver.GivePerksToPlayer();
+        Game.Step(5);
+
+        Perk held = ENT_Player.playerObject.GetPerk("Perk_Gifts");
+        Assert.Contains(Inventory.instance.bagItems, i => i.itemTag == "food");
+        Assert.DoesNotContain(held.modules, m => m is PerkModule_ItemAdder);
+        Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Mushroom"));
+        Game.Step(60);
+        Assert.InRange(held.GetBarValue(), 0.4f, 0.6f);
+
+        giver.perks = new List<Perk> { thief };
+        giver.GivePerksToPlayer();
+        Game.Step(5);
+        Assert.DoesNotContain(Inventory.instance.bagItems, i => i.itemTag == "food");
+        Assert.Contains(Object.FindObjectsOfType<Item_Object>(), o => o.itemData.itemTag == "food");
+
+        Game.Step(70);
+        Assert.False(ENT_Player.playerObject.HasPerk("Perk_Gifts"));
+        Assert.True(ENT_Player.playerObject.HasPerk("Perk_Thief"));
     }
 
     #endregion
