@@ -181,6 +181,10 @@ namespace Host
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
             ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
             ui.cheatTracker.SetActive(false);
+            // The game's UI input module, which an in-world computer swaps for its own.
+            ui.standardInputModule = New("EventSystem");
+            ui.standardInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            ui.crosshair = Child("Crosshair", canvas.transform, Vector3.zero).AddComponent<Image>();
             ui.loadingPopup = Child("LoadingPopup", canvas.transform, Vector3.zero);
             ui.debugMenu = Child("DebugMenu", canvas.transform, Vector3.zero).AddComponent<DebugMenu>();
             Text("DebugText", ui.debugMenu.transform);

@@ -289,4 +289,239 @@ public class ComputerTests
     }
 
     #endregion
+
+    #region The computer
+
+    static Sprite Picture(string name, int size)
+    {
+        Sprite sprite = Sprite.Create(null, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f));
+        sprite.name = name;
+        return sprite;
+    }
+
+    static GameObject UI(string name, Transform parent)
+    {
+        GameObject go = Child(name, parent);
+        go.AddComponent<RectTransform>();
+        return go;
+    }
+
+    static OS_Window Window<T>(string name, out T app) where T : Component
+    {
+        GameObject go = Prefab(name);
+        go.AddComponent<RectTransform>();
+        go.AddComponent<CanvasGroup>();
+        OS_Window window = go.AddComponent<OS_Window>();
+        app = go.AddComponent<T>();
+        return window;
+    }
+
+    static Message MessagePrefab<T>(string name) where T : Message
+    {
+        GameObject go = Prefab(name);
+        go.AddComponent<RectTransform>();
+        T m = go.AddComponent<T>();
+        m.textObject = Add<Text>("Text", go.transform);
+        m.closeText = Add<Text>("Close", Add<Button>("CloseButton", go.transform).transform);
+        m.optionAText = Add<Text>("A", Add<Button>("AButton", go.transform).transform);
+        m.firstSelect = m.closeText.GetComponentInParent<Button>();
+        if (m is Message_Loading loading)
+        {
+            loading.loadingBar = Add<Image>("Bar", go.transform);
+            loading.loadingBar.material = new Material(Shader.Find("UI/Default"));
+        }
+        return m;
+    }
+
+    static App_PerkPage_Card CardPrefab()
+    {
+        GameObject go = Prefab("PerkCard");
+        go.AddComponent<RectTransform>();
+        go.AddComponent<Button>();
+        go.AddComponent<Tooltip>();
+        App_PerkPage_Card card = go.AddComponent<App_PerkPage_Card>();
+        card.titleText = Add<TextMeshProUGUI>("Title", go.transform);
+        card.costRoot = UI("CostRoot", go.transform).transform;
+        card.costText = Add<TextMeshProUGUI>("Cost", card.costRoot);
+        card.purchasedText = UI("Purchased", go.transform).transform;
+        card.cardArt = Add<Image>("Art", go.transform);
+        card.frameArt = Add<Image>("Frame", go.transform);
+        card.outline = go.AddComponent<Outline>();
+        return card;
+    }
+
+    /// <summary>
+    /// An in-world computer as a level places it: OS_Computer_Interface with its OS_Manager prefab
+    /// (filesystem, windows, messages, apps) built from the game's classes with the inspector values
+    /// the code reads, and a desktop disk holding a document, a picture, a folder and the perk shop.
+    /// </summary>
+    static OS_Computer_Interface Computer(string id)
+    {
+        GameObject root = Prefab("OS_Manager");
+        GameObject screen = UI("Screen", root.transform);
+        screen.SetActive(false);
+        GameObject osRoot = UI("OSRoot", screen.transform);
+        root.AddComponent<UT_AudioClipHandler>();
+        OS_Filesystem fs = root.AddComponent<OS_Filesystem>();
+        OS_Manager os = root.AddComponent<OS_Manager>();
+        os.osRoot = osRoot;
+        os.audioClipHandler = root.GetComponent<UT_AudioClipHandler>();
+        os.computerGroup = osRoot.AddComponent<CanvasGroup>();
+        os.renderTexture = new RenderTexture(320, 240, 0);
+        os.cursor = UI("Cursor", osRoot.transform).AddComponent<OS_Pointer>();
+        os.cursor.gameObject.AddComponent<Image>();
+        os.customInputModule = Child("InputModule", root.transform);
+        os.customInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        os.customInputModule.SetActive(false);
+        os.appParent = UI("Apps", osRoot.transform).transform;
+        os.resources = Child("Resources", root.transform).AddComponent<OS_ResourceManager>();
+        os.resources.pictures = new List<Sprite> { Picture("cat", 64) };
+        os.messageManager = UI("Messages", osRoot.transform).AddComponent<Message_Manager>();
+        os.messageManager.messageParent = os.messageManager.transform;
+        os.messageManager.blocker = UI("Blocker", osRoot.transform).transform;
+        os.messageManager.messageTypes = new List<Message_Manager.MessageType>
+        {
+            new Message_Manager.MessageType { name = "default", messageAsset = MessagePrefab<Message>("Message") },
+            new Message_Manager.MessageType { name = "loading", messageAsset = MessagePrefab<Message_Loading>("Message_Loading") },
+        };
+
+        GameObject fileGo = Prefab("OS_File");
+        fileGo.AddComponent<RectTransform>();
+        fileGo.AddComponent<Image>();
+        OS_File file = fileGo.AddComponent<OS_File>();
+        file.nameText = Add<InputField>("Name", fileGo.transform);
+        file.nameText.textComponent = Add<Text>("Text", file.nameText.transform);
+        file.nameTextBackplate = UI("Backplate", fileGo.transform).GetComponent<RectTransform>();
+        fs.filePrefab = file;
+
+        OS_Folder FolderWindow(GameObject go)
+        {
+            go.AddComponent<CanvasGroup>();
+            OS_Folder folder = go.AddComponent<OS_Folder>();
+            folder.contents = UI("Contents", go.transform);
+            return folder;
+        }
+        fs.desktop = FolderWindow(UI("Desktop", osRoot.transform));
+        GameObject folderApp = Prefab("FolderApp");
+        folderApp.AddComponent<RectTransform>();
+        fs.folderApp = FolderWindow(folderApp);
+        Sprite folderIcon = Picture("folder", 16), diskIcon = Picture("disk", 16);
+        fs.icons = new List<OS_Filesystem.IconType>
+        {
+            new OS_Filesystem.IconType { name = "folder", icon = folderIcon, openIcon = folderIcon },
+            new OS_Filesystem.IconType { name = "disk", icon = diskIcon, openIcon = diskIcon },
+        };
+
+        OS_Window reader = Window("DocumentReader", out App_DocumentReader doc);
+        doc.text = Add<TextMeshProUGUI>("Text", reader.transform);
+        doc.pageCounter = Add<TextMeshProUGUI>("Pages", reader.transform);
+        doc.leftButton = Add<Button>("Left", reader.transform);
+        doc.rightButton = Add<Button>("Right", reader.transform);
+        OS_Window viewer = Window("PictureViewer", out App_PictureViewer pic);
+        pic.image = Add<Image>("Image", viewer.transform);
+        fs.defaultFiletypes = new List<OS_Filesystem.FileInfoDefault>
+        {
+            new OS_Filesystem.FileInfoDefault { name = "text", info = new OS_Filesystem.FileInfo { name = "", type = OS_Filesystem.FileInfo.fileType.text, windowAsset = reader, data = "", location = "", children = new List<OS_Filesystem.FileInfo>() } },
+            new OS_Filesystem.FileInfoDefault { name = "image", info = new OS_Filesystem.FileInfo { name = "", type = OS_Filesystem.FileInfo.fileType.image, windowAsset = viewer, data = "", location = "", children = new List<OS_Filesystem.FileInfo>() } },
+            new OS_Filesystem.FileInfoDefault { name = "folder", info = new OS_Filesystem.FileInfo { name = "", type = OS_Filesystem.FileInfo.fileType.folder, windowAsset = fs.folderApp, data = "", location = "", children = new List<OS_Filesystem.FileInfo>() } },
+        };
+
+        OS_Window shop = Window("PerkShop", out App_PerkPage page);
+        page.cardAsset = CardPrefab();
+        page.cardParent = UI("Cards", shop.transform).transform;
+        GameObject iconGo = Prefab("PerkIcon");
+        iconGo.AddComponent<RectTransform>();
+        iconGo.AddComponent<Tooltip>();
+        Add<TextMeshProUGUI>("Stacks", iconGo.transform);
+        page.iconAsset = iconGo.AddComponent<Image>();
+        page.iconParent = UI("Icons", shop.transform).transform;
+        page.purchaseButton = Add<Button>("Purchase", shop.transform);
+        page.purchaseButton.onClick.AddListener(page.PurchaseSelected);
+        page.fulfillmentWindow = Window("Fulfillment", out RectTransform _);
+
+        OS_Filesystem.FileInfo Info(string name, OS_Filesystem.FileInfo.fileType type, string data, OS_Window window = null) =>
+            new OS_Filesystem.FileInfo { name = name, type = type, data = data, location = "Desktop/", useCustomFiletype = window != null, windowAsset = window, children = new List<OS_Filesystem.FileInfo>() };
+        OS_DiskData desktop = ScriptableObject.CreateInstance<OS_DiskData>();
+        desktop.diskName = "Desktop";
+        desktop.files = new List<OS_Filesystem.FileInfo>
+        {
+            Info("readme", OS_Filesystem.FileInfo.fileType.text, "one</page>\ntwo"),
+            Info("cat.png", OS_Filesystem.FileInfo.fileType.image, "cat"),
+            Info("stuff", OS_Filesystem.FileInfo.fileType.folder, ""),
+            Info("perks.exe", OS_Filesystem.FileInfo.fileType.program, "", shop),
+        };
+        desktop.files[2].children.Add(Info("inner", OS_Filesystem.FileInfo.fileType.text, "deep"));
+
+        GameObject pc = new GameObject("Computer");
+        pc.SetActive(false);
+        pc.transform.position = ENT_Player.playerObject.transform.position + Vector3.forward;
+        pc.AddComponent<AudioSource>();
+        pc.AddComponent<UT_EventController>();
+        OS_Computer_Interface ci = pc.AddComponent<OS_Computer_Interface>();
+        ci.computerID = id;
+        ci.managerPrefab = os;
+        ci.desktopData = desktop;
+        ci.screenTakeover = Child("Takeover", pc.transform).AddComponent<UT_CameraTakeover>();
+        ci.handPositions = new[] { Child("LeftHand", pc.transform).transform, Child("RightHand", pc.transform).transform };
+        ci.playerPosition = Child("Seat", pc.transform).transform;
+        ci.playerPosition.position = ENT_Player.playerObject.transform.position;
+        GameObject lever = Child("Injection-Lever", pc.transform);
+        Child("Grip", lever.transform);
+        lever.AddComponent<ObjectTagger>();
+        ci.lever = lever.AddComponent<CL_ToggleButton>();
+        ci.lever.activeEvent.AddListener(() => ci.SetLeverState(true));
+        pc.SetActive(true);
+        Game.Step(2);
+        return ci;
+    }
+
+    static OS_File Icon(OS_Manager os, string name) =>
+        os.GetFilesystem().desktop.subFiles.Find(f => f.name == name).fileObject;
+
+    [Fact]
+    public void Computer_ActivateBuildsTheDesktop_FilesOpenTheirApps_DeactivateLogsOff()
+    {
+        World.Start();
+        OS_Computer_Interface ci = Computer("pc1");
+        OS_Manager os = ci.GetComputer();
+        Assert.Equal("OSManager", os.name);
+
+        ci.ActivateComputer();
+        Game.Step(30);
+        Assert.True(OS_Manager.inUse);
+        Assert.Same(os, OS_Manager.activeComputer);
+        Assert.True(os.osRoot.activeSelf);
+        Assert.Equal(new[] { "readme", "cat.png", "stuff", "perks.exe" }, os.GetFilesystem().desktop.subFiles.ConvertAll(f => f.name));
+
+        // A document opens in the reader, split into pages.
+        Icon(os, "readme").OpenFile();
+        Game.Step(2);
+        App_DocumentReader doc = Object.FindObjectOfType<App_DocumentReader>();
+        Assert.Equal("one", doc.text.text);
+        Assert.Equal("Page 1/2", doc.pageCounter.text);
+        doc.ChangePage(1);
+        Assert.Equal("two", doc.text.text);
+        Assert.False(doc.rightButton.gameObject.activeSelf);
+
+        // A picture is looked up by name and shown at double size.
+        Icon(os, "cat.png").OpenFile();
+        Game.Step(2);
+        App_PictureViewer pic = Object.FindObjectOfType<App_PictureViewer>();
+        Assert.Equal("cat", pic.image.sprite.name);
+        Assert.Equal(new Vector2(128, 128), pic.GetComponent<RectTransform>().sizeDelta);
+
+        // A folder opens a window filled with its children.
+        Icon(os, "stuff").OpenFile();
+        Game.Step(2);
+        OS_Folder folder = Icon(os, "stuff").fileInfo.targetWindow.GetComponent<OS_Folder>();
+        Assert.Contains(folder.subFiles, f => f.name == "inner" && f.fileObject != null);
+
+        ci.DeactivateComputer();
+        Game.Step(2);
+        Assert.False(OS_Manager.inUse);
+        Assert.Null(OS_Manager.activeComputer);
+        Assert.False(os.osRoot.activeSelf);
+    }
+
+    #endregion
 }
