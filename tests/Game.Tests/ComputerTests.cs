@@ -322,9 +322,10 @@ public class ComputerTests
         go.AddComponent<RectTransform>();
         T m = go.AddComponent<T>();
         m.textObject = Add<Text>("Text", go.transform);
-        m.closeText = Add<Text>("Close", Add<Button>("CloseButton", go.transform).transform);
+        Button close = Add<Button>("CloseButton", go.transform);
+        m.closeText = Add<Text>("Close", close.transform);
         m.optionAText = Add<Text>("A", Add<Button>("AButton", go.transform).transform);
-        m.firstSelect = m.closeText.GetComponentInParent<Button>();
+        m.firstSelect = close;
         if (m is Message_Loading loading)
         {
             loading.loadingBar = Add<Image>("Bar", go.transform);
@@ -521,6 +522,57 @@ public class ComputerTests
         Assert.False(OS_Manager.inUse);
         Assert.Null(OS_Manager.activeComputer);
         Assert.False(os.osRoot.activeSelf);
+    }
+
+    [Fact]
+    public void Computer_FloppiesMountFoldersFromTheirData_AfterTheLoadingDialog()
+    {
+        World.Start();
+        OS_DiskData asset = ScriptableObject.CreateInstance<OS_DiskData>();
+        asset.id = "d7";
+        asset.diskName = "Archive";
+        asset.files = new List<OS_Filesystem.FileInfo> { new OS_Filesystem.FileInfo { name = "log", type = OS_Filesystem.FileInfo.fileType.text, data = "x", location = "", children = new List<OS_Filesystem.FileInfo>() } };
+        asset.diskDataSelectors = new List<OS_DiskData.DiskDataSelector> { new OS_DiskData.DiskDataSelector() };
+        Database.diskData.Add(asset);
+        OS_Computer_Interface ci = Computer("pc2");
+        OS_Manager os = ci.GetComputer();
+        OS_FloppyReader reader = new GameObject("FloppyReader").AddComponent<OS_FloppyReader>();
+        reader.computerInterface = ci;
+        ci.ActivateComputer();
+        Game.Step(30);
+
+        Item_Object Floppy(params string[] data)
+        {
+            Item_Object floppy = Object.Instantiate(ItemPrefab("Item_Floppy", Item.InteractType.usable, data));
+            Game.Step(1);
+            reader.InsertFloppy(ENT_Player.playerObject, floppy.itemData);
+            return floppy;
+        }
+        Item_Object named = Floppy("name:Backup", "capacity:2", "file:text:note:hello", "file:text:todo:climb");
+        Game.Step(100);
+        Assert.True(named == null);
+        Game.Step(25);
+        Assert.True(os.messageManager.IsShowingMessage());
+        Assert.NotNull(Object.FindObjectOfType<Message_Loading>());
+        Game.Step(70);
+
+        OS_Filesystem.FileInfo backup = os.GetFilesystem().desktop.subFiles.Find(f => f.name == "Backup");
+        Assert.Equal(new[] { "note", "todo" }, backup.children.ConvertAll(f => f.name));
+        Assert.Equal(new[] { "hello", "climb" }, backup.children.ConvertAll(f => f.data));
+        Assert.NotSame(os.GetFilesystem().GetDefaultFiletype("text"), backup.children[0]);
+        Assert.Single(os.GetDiskController().GetDisks());
+
+        Floppy("diskdat:d7");
+        Game.Step(200);
+        OS_Filesystem.FileInfo archive = os.GetFilesystem().desktop.subFiles.Find(f => f.name == "Archive");
+        Assert.Equal("log", archive.children[0].name);
+
+        // Opening the mounted folder lists its files; a file in it opens the reader.
+        backup.fileObject.OpenFile();
+        Game.Step(2);
+        backup.children[0].fileObject.OpenFile();
+        Game.Step(2);
+        Assert.Equal("hello", Object.FindObjectOfType<App_DocumentReader>().text.text);
     }
 
     #endregion
