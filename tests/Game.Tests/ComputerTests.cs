@@ -470,7 +470,7 @@ public class ComputerTests
         Child("Grip", lever.transform);
         lever.AddComponent<ObjectTagger>();
         ci.lever = lever.AddComponent<CL_ToggleButton>();
-        ci.lever.activeEvent.AddListener(() => ci.SetLeverState(true));
+        ci.lever.onEvent.AddListener(() => ci.SetLeverState(true));
         pc.SetActive(true);
         Game.Step(2);
         return ci;
@@ -573,6 +573,78 @@ public class ComputerTests
         backup.children[0].fileObject.OpenFile();
         Game.Step(2);
         Assert.Equal("hello", Object.FindObjectOfType<App_DocumentReader>().text.text);
+    }
+
+    static App_PerkPage OpenShop(OS_Computer_Interface ci, App_PerkPage.PerkPageType type)
+    {
+        OS_Window shop = ci.desktopData.files[3].windowAsset;
+        shop.GetComponent<App_PerkPage>().perkPageType = type;
+        ci.SetSeed(5);
+        ci.ActivateComputer();
+        Game.Step(30);
+        Icon(ci.GetComputer(), "perks.exe").OpenFile();
+        Game.Step(2);
+        return Object.FindObjectOfType<App_PerkPage>();
+    }
+
+    [Fact]
+    public void PerkShop_SellsTheChosenCard_ThroughTheLeverSequence()
+    {
+        World.Start();
+        Database.perkAssets.Add(NewPerk("Perk_Paid", 3));
+        OS_Computer_Interface ci = Computer("pc3");
+        SetRoaches(10);
+        App_PerkPage page = OpenShop(ci, App_PerkPage.PerkPageType.regular);
+
+        App_PerkPage_Card[] cards = Object.FindObjectsOfType<App_PerkPage_Card>();
+        // The last card of a regular page costs roaches; the others are free.
+        App_PerkPage_Card paid = System.Array.Find(cards, c => c.perk.id == "Perk_Paid");
+        Assert.Equal("3", paid.costText.text);
+        paid.Submit();
+        page.purchaseButton.onClick.Invoke();
+        Assert.Equal(7, CL_GameManager.roaches);
+        Assert.True(CL_GameManager.GetGameFlag("recieved-pc3-perk").state);
+
+        Game.Step(2);
+        System.Array.Find(Object.FindObjectsOfType<OS_Window>(), w => w.name.StartsWith("Fulfillment")).QuitApp();
+        Game.Step(10);
+        Assert.False(ENT_Player.playerObject.HasPerk("Perk_Paid"));
+        ci.lever.Interact();
+        Assert.True(ci.systemData.leverPulled);
+        Game.Step(180);
+        Assert.True(ENT_Player.playerObject.HasPerk("Perk_Paid"));
+        Assert.False(OS_Manager.inUse);
+    }
+
+    [Fact]
+    public void PerkShop_UnstablePerksComeAtOnce_AndCompetitiveModeRefuses()
+    {
+        World.Start();
+        Database.perkAssets.AddRange(new[] { NewPerk("Perk_Wild", 0, Perk.PerkPool.unstable), NewPerk("Perk_Wilder", 0, Perk.PerkPool.unstable), NewPerk("Perk_Wildest", 0, Perk.PerkPool.unstable) });
+        OS_Computer_Interface ci = Computer("pc4");
+        App_PerkPage page = OpenShop(ci, App_PerkPage.PerkPageType.unstable);
+        App_PerkPage_Card card = Object.FindObjectOfType<App_PerkPage_Card>();
+        Assert.All(Object.FindObjectsOfType<App_PerkPage_Card>(), c => Assert.Equal(Perk.PerkPool.unstable, c.perk.spawnPool));
+        card.Submit();
+        page.purchaseButton.onClick.Invoke();
+        Game.Step(60);
+        Assert.True(ENT_Player.playerObject.HasPerk(card.perk.id));
+        Assert.False(OS_Manager.inUse);
+
+        OS_Computer_Interface other = Computer("pc5");
+        SettingsManager.settings.g_competitive = true;
+        try
+        {
+            App_PerkPage refused = OpenShop(other, App_PerkPage.PerkPageType.unstable);
+            Assert.True(other.GetComputer().messageManager.IsShowingMessage());
+            refused.purchaseButton.onClick.Invoke();
+            Game.Step(60);
+            Assert.Null(CL_GameManager.GetGameFlag("recieved-pc5-perk"));
+        }
+        finally
+        {
+            SettingsManager.settings.g_competitive = false;
+        }
     }
 
     #endregion
