@@ -23,6 +23,7 @@ namespace Host
         static AudioMixer mixer;
         static M_Gamemode gamemode;
         static AchievementCollection achievements;
+        static WKAssetDatabase database;
         static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab;
         static int printed;
         static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
@@ -106,8 +107,9 @@ namespace Host
             gamemode.modeType = M_Gamemode.GameType.single;
             gamemode.playlistLevels = new List<M_Level> { level };
             gamemode.winScreen = gamemode.loseScreen = scoreScreen.GetComponent<UI_ScoreScreen>();
+            gamemode.gamemodePanel = ModePanel();
 
-            WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
+            WKAssetDatabase db = database = ScriptableObject.CreateInstance<WKAssetDatabase>();
             db.name = "WK_AssetDatabase";
             db.id = "base";
             db.levelPrefabs.Add(level.gameObject);
@@ -150,6 +152,33 @@ namespace Host
             return level;
         }
 
+        // The mode screen's panel: description, art, leaderboard, and the buttons shown with a saved run.
+        static UI_GamemodeScreen_Panel ModePanel()
+        {
+            GameObject root = Prefab("UI_GamemodeScreen_Panel");
+            UI_GamemodeScreen_Panel panel = root.AddComponent<UI_GamemodeScreen_Panel>();
+            panel.id = "standard";
+            panel.background = root.AddComponent<Image>();
+            panel.descriptionField = Text("Description", root.transform);
+            panel.firstSelect = Child("NewRun", root.transform, Vector3.zero).AddComponent<Button>();
+            GameObject cont = Child("Continue", root.transform, Vector3.zero);
+            cont.AddComponent<Button>();
+            panel.continueButtonText = Text("ContinueText", cont.transform);
+            panel.hasSaveObjects.Add(cont);
+            Child("Delete", root.transform, Vector3.zero).AddComponent<Button>();
+            panel.hasSaveObjects.Add(root.transform.Find("Delete").gameObject);
+            Leaderboard_Panel board = panel.leaderboard = Child("Leaderboard", root.transform, Vector3.zero).AddComponent<Leaderboard_Panel>();
+            board.scoreRoot = board.transform;
+            board.title = Text("Title", board.transform);
+            board.scoreTypeText = Text("ScoreType", board.transform);
+            board.scorePrefab = Prefab("Leaderboard_Score").AddComponent<Leaderboard_Score>();
+            board.scorePrefab.profile = board.scorePrefab.gameObject.AddComponent<RawImage>();
+            board.scorePrefab.nameText = Text("Name", board.scorePrefab.transform);
+            board.scorePrefab.positionText = Text("Position", board.scorePrefab.transform);
+            board.scorePrefab.scoreText = Text("Score", board.scorePrefab.transform);
+            return panel;
+        }
+
         #endregion
 
         #region Scenes
@@ -161,6 +190,37 @@ namespace Host
             menu.seedWindow = Child("SeedWindow", menu.transform, Vector3.zero);
             menu.seedWindow.SetActive(false);
             menu.backgroundScenes.Add(new MenuManager.BackgroundScene { name = "default", unlockFlagID = "", asset = backgroundPrefab });
+
+            // The menu: a Play button opens the mode selection, one capsule per mode of the asset
+            // database; a capsule opens the mode screen. The upgrade dialogue is a screen too.
+            GameObject canvas = New("Canvas");
+            GameObject root = Child("Menu", canvas.transform, Vector3.zero);
+            root.AddComponent<CanvasGroup>();
+            GameObject select = Child("GamemodeSelect", canvas.transform, Vector3.zero);
+            select.AddComponent<CanvasGroup>();
+            select.AddComponent<UI_CapsuleContainer>();
+            Child("Play", root.transform, Vector3.zero).AddComponent<Button>().gameObject.AddComponent<UI_MenuButton>().screen = select.AddComponent<UI_MenuScreen>();
+            menu.saveUpgradeMenu = Child("SaveUpgrade", canvas.transform, Vector3.zero).AddComponent<UI_MenuScreen>();
+            menu.saveUpgradeMenu.gameObject.AddComponent<CanvasGroup>();
+            menu.menu = root.AddComponent<UI_Menu>();
+            foreach (M_Gamemode mode in database.gamemodeAssets)
+            {
+                GameObject b = Child(mode.name, select.transform, Vector3.zero);
+                b.AddComponent<Image>();
+                b.AddComponent<Button>();
+                b.AddComponent<CanvasGroup>();
+                b.AddComponent<UI_CapsuleButton>();
+                UI_Gamemode_Button button = b.AddComponent<UI_Gamemode_Button>();
+                button.gamemode = mode;
+                button.title = Text("Title", b.transform);
+                button.unlockText = Text("UnlockText", b.transform);
+            }
+            GameObject screen = Child("GamemodeScreen", canvas.transform, Vector3.zero);
+            screen.AddComponent<CanvasGroup>();
+            UI_GamemodeScreen modeScreen = screen.AddComponent<UI_GamemodeScreen>();
+            modeScreen.gamemodeSelectorGroup = select.GetComponent<CanvasGroup>();
+            modeScreen.loadingText = Child("Loading", screen.transform, Vector3.zero);
+            modeScreen.loadingText.SetActive(false);
         }
 
         public static void BuildGameMain()
