@@ -54,9 +54,11 @@ namespace Host
             {
                 player.AddAction(a, InputActionType.Value).expectedControlType = "Vector2";
             }
-            foreach (string a in new[] { "Jump", "Sprint", "Crouch", "Inventory", "Hand-Swap", "Fire1", "Fire2", "q", "Rotate", "Pause", "Pocket1", "Pocket2" })
+            // Button actions with their default binding (what key rebinding overrides).
+            foreach (string a in new[] { "Jump space", "Sprint leftShift", "Crouch leftCtrl", "Inventory tab", "Hand-Swap x", "Fire1 <Mouse>/leftButton", "Fire2 <Mouse>/rightButton", "q q", "Rotate r", "Pause escape", "Pocket1 1", "Pocket2 2" })
             {
-                player.AddAction(a, InputActionType.Button);
+                string[] p = a.Split(' ');
+                player.AddAction(p[0], InputActionType.Button).AddBinding(p[1].StartsWith("<") ? p[1] : "<Keyboard>/" + p[1]);
             }
             InputActionMap ui = actions.AddActionMap("UI");
             ui.AddAction("Navigate", InputActionType.Value).expectedControlType = "Vector2";
@@ -292,6 +294,7 @@ namespace Host
             pi.actions = actions;
             pi.defaultControlScheme = "KeyboardMouse";
             input.AddComponent<InputManager>();
+            input.AddComponent<RebindSaveLoad>().actions = actions;
 
             New("SettingsManager").AddComponent<SettingsManager>().musicMixer = mixer;
             StatManager stats = New("StatManager").AddComponent<StatManager>();

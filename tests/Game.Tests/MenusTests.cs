@@ -3,6 +3,7 @@ using System.Linq;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -26,11 +27,6 @@ public class MenusTests
 
     [Fact]
     public void ModeSelection_StartsContinuesAndDeletesTheModesRun()
-    {
-        var err = new System.IO.StringWriter(); System.Console.SetError(err);
-        try { Inner(); } finally { File.WriteAllText("/tmp/menus-err.txt", err.ToString()); }
-    }
-    void Inner()
     {
         StartAt(Game.MainMenu);
         Assert.Equal("ASCEND", Find<UI_Gamemode_Button>().title.text);
@@ -66,5 +62,92 @@ public class MenusTests
         Assert.False(File.Exists(file));
         OpenMode();
         Assert.False(panel.hasSaveObjects[0].activeSelf);
+    }
+
+    static GameObject Widget(string name) => new GameObject(name);
+
+    [Fact]
+    public void SettingsWidgets_ChangeSettingsJson_AndApplyIt()
+    {
+        StartAt(Game.MainMenu);
+        GameObject go = Widget("MusicVolume");
+        DarkMachine.UI.SubmitSlider music = go.AddComponent<DarkMachine.UI.SubmitSlider>();
+        go.AddComponent<SliderSettingBinder>().settingName = "musicVolume";
+        go = Widget("UIScale");
+        Slider scale = go.AddComponent<Slider>();
+        go.AddComponent<SliderSettingBinder>().settingName = "UIScale";
+        Toggle vsync = Widget("VSync").AddComponent<Toggle>();
+        vsync.gameObject.AddComponent<ToggleSettingsBinder>().settingName = "vsync";
+        DropdownBinder crosshair = Widget("Crosshair").AddComponent<DropdownBinder>();
+        crosshair.settingName = "crosshair";
+        crosshair.dropdown = crosshair.gameObject.AddComponent<TMPro.TMP_Dropdown>();
+        crosshair.dropdown.options.AddRange(new[] { new TMPro.TMP_Dropdown.OptionData(), new TMPro.TMP_Dropdown.OptionData() });
+        TMPro.TMP_Text master = Widget("MasterText").AddComponent<TMPro.TextMeshProUGUI>();
+        master.gameObject.AddComponent<TextSettingsBinder>().settingName = "masterVolume";
+        VoiceSettingsBinder voice = Widget("Voice").AddComponent<VoiceSettingsBinder>();
+        voice.settingName = "voice";
+        voice.voiceToggle = voice.gameObject.AddComponent<Button>();
+        voice.text = voice.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        voice.voiceExamples = new[] { AudioClip.Create("v1", 100, 1, 100, false), AudioClip.Create("v2", 100, 1, 100, false) };
+        Settings_Resolution res = Widget("Resolution").AddComponent<Settings_Resolution>();
+        res.dropdown = res.gameObject.AddComponent<TMPro.TMP_Dropdown>();
+        int timerOff = 0;
+        UT_SettingEvent ev = Widget("TimerEvent").AddComponent<UT_SettingEvent>();
+        ev.settingName = "g_timer";
+        ev.inactiveEvent.AddListener(() => timerOff++);
+        Transform scaled = Widget("Scaled").AddComponent<UI_UIScaleToSettings>().transform;
+        go = Widget("Canvas");
+        CanvasScaler canvas = go.AddComponent<CanvasScaler>();
+        go.AddComponent<UI_CanvasScaler>().scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        Game.Step(2);
+        Assert.Equal(1, timerOff);
+        Assert.Equal("0.75", master.text);
+        Assert.Equal(0.75f, music.value);
+        Assert.Equal(2, res.dropdown.value);
+
+        music.value = 0;
+        scale.value = 0.5f;
+        vsync.isOn = false;
+        crosshair.dropdown.value = 1;
+        crosshair.OnUpdateDropDown();
+        voice.voiceToggle.onClick.Invoke();
+        res.dropdown.value = 0;
+        res.OnUpdateDropDown();
+        Game.Step(2);
+
+        Object.FindObjectOfType<SettingsManager>().musicMixer.GetFloat("MasterVolume", out float db);
+        Assert.Equal(-80f, db);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Equal("Voice 2", voice.text.text);
+        Assert.Equal(0.5f, scaled.localScale.x);
+        Assert.Equal(0.6f, canvas.scaleFactor, 3);
+        Game.Quit();
+        SettingsManager.GameSettings saved = JsonUtility.FromJson<SettingsManager.GameSettings>(File.ReadAllText(World.DataFile("settings.json")));
+        Assert.Equal(0f, saved.musicVolume);
+        Assert.Equal(0.5f, saved.UIScale);
+        Assert.False(saved.vsync);
+        Assert.Equal(1, saved.crosshair);
+        Assert.Equal(1, saved.voice);
+        Assert.Equal(1280, saved.screenResX);
+        Assert.Equal(720, saved.screenResY);
+    }
+
+    [Fact]
+    public void KeyBindings_AreSavedAndRestored()
+    {
+        StartAt(Game.MainMenu);
+        InputAction jump = Object.FindObjectOfType<UnityEngine.InputSystem.PlayerInput>().actions.FindAction("Jump");
+        jump.ApplyBindingOverride(0, "<Keyboard>/j");
+        Game.Quit();
+
+        Game.Setup();
+        Game.Load(Game.MainMenu);
+        jump = Object.FindObjectOfType<UnityEngine.InputSystem.PlayerInput>().actions.FindAction("Jump");
+        Assert.Equal("<Keyboard>/j", jump.bindings[0].effectivePath);
+        Object.FindObjectOfType<RebindSaveLoad>().ResetKeyBindings();
+        Game.Quit();
+        Game.Setup();
+        Game.Load(Game.MainMenu);
+        Assert.Null(Object.FindObjectOfType<UnityEngine.InputSystem.PlayerInput>().actions.FindAction("Jump").bindings[0].overridePath);
     }
 }
