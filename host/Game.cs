@@ -232,12 +232,16 @@ namespace Host
             ui.canvas = canvas.transform;
             foreach (string v in new[] { "fade", "hurt", "bloodied", "whiteout", "roids", "goop", "pills", "freezing", "warming" })
             {
-                ui.vignettes.Add(new CL_UIManager.Vignette { name = v, image = Child("Vignette-" + v, canvas.transform, Vector3.zero).AddComponent<Image>() });
+                ui.vignettes.Add(new CL_UIManager.Vignette { name = v, color = Color.white, image = Child("Vignette-" + v, canvas.transform, Vector3.zero).AddComponent<Image>() });
             }
             ui.subtitles = Text("Subtitles", canvas.transform);
             ui.subtitleBacking = Child("SubtitleBacking", canvas.transform, Vector3.zero).AddComponent<Image>();
             ui.timer = Text("Timer", canvas.transform);
-            ui.ascentTracker = Text("AscentTracker", Child("AscentPanel", canvas.transform, Vector3.zero).transform);
+            Transform ascentPanel = Child("AscentPanel", canvas.transform, Vector3.zero).transform;
+            ui.ascentTracker = Text("AscentTracker", ascentPanel);
+            ui.scoreTracker = Text("ScoreTracker", ascentPanel);
+            ui.ascentRateTracker = Text("AscentRateTracker", ascentPanel);
+            ui.highScoreTracker = Text("HighScoreTracker", ascentPanel);
             ui.header = Scrawl("Header", canvas.transform);
             ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
@@ -277,6 +281,11 @@ namespace Host
             world.AddComponent<WorldLoader>();
             New("NavigationManager").AddComponent<DarkMachine.AI.AI_NavigationManager>();
             New("DebugView").AddComponent<CL_DebugView>();
+            // The free camera (`freecam`): off until the command turns it on.
+            GameObject debugCam = New("DebugCamera");
+            debugCam.AddComponent<Camera>().enabled = false;
+            debugCam.AddComponent<AudioListener>().enabled = false;
+            debugCam.AddComponent<DebugCameraController>();
         }
 
         // The objects both scenes have; returns the scene's game manager.

@@ -150,4 +150,82 @@ public class MenusTests
         Game.Load(Game.MainMenu);
         Assert.Null(Object.FindObjectOfType<UnityEngine.InputSystem.PlayerInput>().actions.FindAction("Jump").bindings[0].overridePath);
     }
+
+    static void Press(KeyCode key)
+    {
+        Input.StubPressKey(key);
+        Game.Step();
+        Input.StubReleaseKey(key);
+        Game.Step();
+    }
+
+    [Fact]
+    public void Hud_TimerAscentVignettesAndDebugKeys()
+    {
+        StartAt(Game.GameMain);
+        CL_UIManager ui = CL_UIManager.instance;
+        UT_Framerate fps = new GameObject("Fps").AddComponent<TMPro.TextMeshProUGUI>().gameObject.AddComponent<UT_Framerate>();
+        Game.Step(60);
+        Assert.Matches(@"^00:0\d:\d\d$", ui.timer.text);
+        Assert.False(ui.timer.gameObject.activeSelf);
+        Assert.Contains("Ascent: ", ui.ascentTracker.text);
+
+        Press(KeyCode.F3);
+        Press(KeyCode.F4);
+        Press(KeyCode.F5);
+        Press(KeyCode.Tab);
+        Game.Step(20);
+        Assert.True(ui.timer.gameObject.activeSelf);
+        Assert.True(ui.ascentTracker.transform.parent.gameObject.activeSelf);
+        Assert.True(ui.debugMenu.gameObject.activeSelf);
+        Assert.Equal("60 FPS", fps.GetComponent<TMPro.TMP_Text>().text);
+        Press(KeyCode.F5);
+        Assert.True(CL_UIManager.debug);
+        Press(KeyCode.F5);
+        Assert.False(ui.debugMenu.gameObject.activeSelf);
+        CL_UIManager.ascentTrackerActive = false;
+
+        // A vignette eases toward its target over unscaled time.
+        ui.SetVignetteTarget("whiteout", 1);
+        Game.Step(60);
+        float a = ui.vignettes.Find(v => v.name == "whiteout").image.color.a;
+        Assert.InRange(a, 0.5f, 0.8f);
+    }
+
+    [Fact]
+    public void PauseTimescaleFramerateAndFreecam()
+    {
+        StartAt(Game.GameMain);
+        InputAction pause = Object.FindObjectOfType<PlayerInput>().actions.FindAction("Pause");
+        pause.StubSetPressed(true);
+        Game.Step();
+        pause.StubSetPressed(false);
+        Game.Step();
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(CL_GameManager.gMan.pauseMenu.activeSelf);
+        pause.StubSetPressed(true);
+        Game.Step();
+        pause.StubSetPressed(false);
+        Game.Step();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(CL_GameManager.gMan.pauseMenu.activeSelf);
+
+        World.Type("cheats true");
+        World.Type("timescale 0.5");
+        Assert.Equal(0.5f, Time.timeScale);
+        World.Type("timescale");
+        Assert.Equal(1f, Time.timeScale);
+        World.Type("targetframerate 30");
+        Assert.Contains("Current Framerate is 30", World.Type("targetframerate"));
+
+        Assert.Contains("Free Camera set to True", World.Type("freecam"));
+        Assert.True(CL_GameManager.gMan.freecam);
+        Transform cam = Object.FindObjectOfType<DebugCameraController>().transform;
+        Vector3 from = cam.position;
+        Object.FindObjectOfType<PlayerInput>().actions.FindAction("Fly").StubSetValue(new Vector2(0, 1));
+        Game.Step(30);
+        Assert.True(cam.position.y > from.y);
+        Object.FindObjectOfType<PlayerInput>().actions.FindAction("Fly").StubSetValue(Vector2.zero);
+        Assert.Contains("Free Camera set to False", World.Type("freecam false"));
+    }
 }
