@@ -192,6 +192,8 @@ namespace Host
             menu.seedWindow = Child("SeedWindow", menu.transform, Vector3.zero);
             menu.seedWindow.SetActive(false);
             menu.backgroundScenes.Add(new MenuManager.BackgroundScene { name = "default", unlockFlagID = "", asset = backgroundPrefab });
+            // Achievements are earned here too (medal checks on start), which updates the unlocks.
+            New("ProgressionManager").AddComponent<CL_ProgressionManager>();
 
             // The menu: a Play button opens the mode selection, one capsule per mode of the asset
             // database; a capsule opens the mode screen. The upgrade dialogue is a screen too.

@@ -228,4 +228,95 @@ public class MenusTests
         Object.FindObjectOfType<PlayerInput>().actions.FindAction("Fly").StubSetValue(Vector2.zero);
         Assert.Contains("Free Camera set to False", World.Type("freecam false"));
     }
+
+    static Toggle BoundToggle(string setting)
+    {
+        Toggle t = Widget(setting).AddComponent<Toggle>();
+        t.gameObject.AddComponent<ToggleSettingsBinder>().settingName = setting;
+        return t;
+    }
+
+    [Fact]
+    public void HardAndCompetitiveToggles_ShowTheirObjects_OnlyAfterTheAbyss()
+    {
+        StartAt(Game.MainMenu);
+        Toggle hard = BoundToggle("g_hard");
+        Toggle competitive = BoundToggle("g_competitive");
+        GameObject hardOnly = Widget("HardOnly");
+        hardOnly.AddComponent<UT_HardModeEnable>();
+        GameObject notHard = Widget("NotHard");
+        notHard.SetActive(false);
+        notHard.AddComponent<UT_HardModeEnable>().disable = true;
+        notHard.SetActive(true);
+        GameObject competitiveOnly = Widget("CompetitiveOnly");
+        competitiveOnly.AddComponent<UT_CompetitiveModeEnable>();
+        Game.Step(2);
+        Assert.False(hardOnly.activeSelf);
+        Assert.True(notHard.activeSelf);
+
+        // Locked until ACH_ABYSS: the refresh turns the setting back off.
+        hard.isOn = true;
+        Assert.False(SettingsManager.settings.g_hard);
+        Assert.False(hardOnly.activeSelf);
+
+        CL_AchievementManager.SetAchievementValue("ACH_ABYSS", true);
+        hard.isOn = false;
+        hard.isOn = true;
+        competitive.isOn = true;
+        Assert.True(hardOnly.activeSelf);
+        Assert.False(notHard.activeSelf);
+        Assert.True(competitiveOnly.activeSelf);
+        hard.isOn = false;
+        Assert.False(hardOnly.activeSelf);
+        Assert.True(notHard.activeSelf);
+    }
+
+    [Fact]
+    public void Menu_ScreensPagesLockedCapsulesAndVersion()
+    {
+        StartAt(Game.MainMenu);
+        UI_Menu menu = Find<UI_Menu>();
+        UI_MenuButton play = menu.GetComponentInChildren<UI_MenuButton>();
+        CanvasGroup select = play.screen.GetComponent<CanvasGroup>();
+        Assert.False(select.interactable);
+        play.GetComponent<Button>().onClick.Invoke();
+        Assert.True(select.interactable);
+        Assert.False(menu.GetComponent<CanvasGroup>().interactable);
+        play.screen.CloseScreen();
+        Assert.True(menu.GetComponent<CanvasGroup>().interactable);
+
+        GameObject locked = Widget("Locked");
+        locked.AddComponent<Button>();
+        locked.AddComponent<CanvasGroup>();
+        locked.AddComponent<UI_CapsuleButton>().unlockAchievement = "ACH_ABYSS";
+        UI_PageHolder pages = Widget("Pages").AddComponent<UI_PageHolder>();
+        pages.pageTitle = pages.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        for (int i = 0; i < 3; i++)
+        {
+            UI_Page page = Widget("Page" + i).AddComponent<UI_Page>();
+            page.title = "Tips";
+            pages.pages.Add(page);
+        }
+        TMPro.TMP_Text version = Widget("Version").AddComponent<TMPro.TextMeshProUGUI>();
+        version.gameObject.SetActive(false);
+        version.gameObject.AddComponent<UI_VersionText>().append = "beta";
+        version.gameObject.SetActive(true);
+        Game.Step(2);
+        Assert.False(locked.GetComponent<Button>().interactable);
+        Assert.Equal(0.5f, locked.GetComponent<CanvasGroup>().alpha);
+        CL_AchievementManager.SetAchievementValue("ACH_ABYSS", true);
+        Game.Step();
+        Assert.True(locked.GetComponent<Button>().interactable);
+
+        Assert.Equal("Tips (1/3)", pages.pageTitle.text);
+        pages.PreviousPage();
+        Assert.Equal("Tips (3/3)", pages.pageTitle.text);
+        Assert.True(pages.pages[2].gameObject.activeSelf);
+        Assert.False(pages.pages[0].gameObject.activeSelf);
+        Assert.EndsWith("] beta [steam]", version.text);
+
+        Find<MenuManager>().LoadScene(Game.GameMain);
+        Game.Step(2);
+        Assert.Equal(Game.GameMain, SceneManager.GetActiveScene().name);
+    }
 }
