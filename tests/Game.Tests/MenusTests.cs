@@ -14,6 +14,8 @@ public class MenusTests
     {
         SettingsManager.settings = null;
         SettingsManager.SettingsRefreshUpdate = null;
+        // Another test's computer may be left in use, which blocks pausing.
+        OS_Manager.inUse = false;
         World.Start(scene);
     }
 
