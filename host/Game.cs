@@ -260,6 +260,7 @@ namespace Host
             go.tag = "Player";
             go.AddComponent<ObjectTagger>().tags.Add("Player");
             CharacterController cc = go.AddComponent<CharacterController>();
+            cc.height = 1.5f;
             go.AddComponent<AudioSource>();
             Inventory inv = go.AddComponent<Inventory>();
             UT_AudioClipHandler clips = go.AddComponent<UT_AudioClipHandler>();
@@ -268,6 +269,9 @@ namespace Host
             p.clipHandler = clips;
             LayerMask world = ~(1 << playerLayer);
             p.interactMask = p.jumpMask = p.stepMask = p.inventoryItemMask = world;
+            // Inspector values: vel is in the controller's own scale (moved by vel * fixedDeltaTime * 175).
+            p.gravity = -0.15f;
+            p.jumpHeight = 0.3f;
 
             p.mainCamTarget = Child("CamTarget", go.transform, new Vector3(0, 0.45f, 0)).transform;
             p.camRoot = Child("CamRoot", go.transform, new Vector3(0, 0.45f, 0)).AddComponent<CL_CameraControl>();
