@@ -152,4 +152,130 @@ public class PlayerTests
         Type("hands-mobile");
         Assert.Equal(inv.x + 0.12f, Inventory.instance.itemHands[0].handInventoryRoot.localPosition.x, 3);
     }
+
+    // A handhold as a level places it: a collider tagged Handhold with the hold class.
+    static T Hold<T>(Vector3 pos) where T : CL_Handhold
+    {
+        GameObject go = Box(typeof(T).Name, pos, Vector3.one * 0.3f);
+        go.AddComponent<ObjectTagger>().tags.Add("Handhold");
+        return go.AddComponent<T>();
+    }
+
+    // Places a hold straight ahead of the camera, in reach.
+    static T HoldAhead<T>(ENT_Player p) where T : CL_Handhold
+    {
+        return Hold<T>(p.transform.position + new Vector3(0, 0.45f, 1.2f));
+    }
+
+    [Fact]
+    public void GrabsAHandhold_Hangs_GripDrains_AndLetsGo()
+    {
+        ENT_Player p = Start();
+        p.Teleport(new Vector3(5, 5, 0), Quaternion.identity);
+        CL_Handhold hold = HoldAhead<CL_Handhold>(p);
+        Hold("Fire1", true);
+        Game.Step(10);
+        Game.Step(10);
+        Assert.Equal(ENT_Player.InteractType.hanging, p.hands[0].interactState);
+        Assert.Same(hold, p.hands[0].currentInteract);
+        float grip = p.hands[0].gripStrength;
+        Game.Step(60);
+        Assert.True(p.hands[0].gripStrength < grip - 0.5f, "grip " + grip + " -> " + p.hands[0].gripStrength);
+        Assert.True(p.transform.position.y > 2f, "hangs at " + p.transform.position.y);
+
+        Hold("Fire1", false);
+        Game.Step(2);
+        Assert.Equal(ENT_Player.InteractType.none, p.hands[0].interactState);
+        Assert.False(hold.GetInUse());
+        Game.Step(60);
+        Assert.True(p.transform.position.y < 1f, "fell to " + p.transform.position.y);
+
+        // An inactive hold is not grabbed.
+        hold.active = false;
+        p.Teleport(new Vector3(5, 5, 0), Quaternion.identity);
+        Hold("Fire1", true);
+        Game.Step(5);
+        Hold("Fire1", false);
+        Assert.Equal(ENT_Player.InteractType.none, p.hands[0].interactState);
+    }
+
+    // Stands at x, holding Fire1 at a hold placed ahead, and returns it once grabbed.
+    static T GrabAhead<T>(ENT_Player p, float x, System.Action<T> setup = null) where T : CL_Handhold
+    {
+        Hold("Fire1", false);
+        Game.Step(30);
+        p.Teleport(new Vector3(x, 0.75f, 0), Quaternion.identity);
+        Game.Step(2);
+        T hold = HoldAhead<T>(p);
+        setup?.Invoke(hold);
+        Hold("Fire1", true);
+        Game.Step(3);
+        Assert.Same(hold, p.hands[0].currentInteract);
+        return hold;
+    }
+
+    [Fact]
+    public void SpecialHolds_Break_Slip_Hurt_AndARopeSwings()
+    {
+        ENT_Player p = Start();
+
+        int slips = 0;
+        CL_Handhold_Breakable breakable = GrabAhead<CL_Handhold_Breakable>(p, 10, h => h.slipEvent.AddListener(() => slips++));
+        Game.Step(120);
+        Assert.Equal(0, slips);
+        Game.Step(80);
+        Assert.Equal(1, slips);
+        Assert.False(breakable.gameObject.activeSelf);
+        Assert.NotEqual(ENT_Player.InteractType.hanging, p.hands[0].interactState);
+
+        slips = 0;
+        CL_Handhold_Icy icy = GrabAhead<CL_Handhold_Icy>(p, 20, h => h.slipEvent.AddListener(() => slips++));
+        Game.Step(200);
+        Assert.True(slips >= 1);
+        Assert.True(icy.gameObject.activeSelf);
+
+        float health = p.health;
+        CL_Handhold_Damage sharp = GrabAhead<CL_Handhold_Damage>(p, 30, h => h.damage = 2);
+        Game.Step(90);
+        Assert.True(p.health < health - 1.5f, "health " + health + " -> " + p.health);
+
+        // A rope: anchor, a swinging end and segments that are holds.
+        Hold("Fire1", false);
+        Game.Step(30);
+        p.Teleport(new Vector3(40, 0.75f, 0), Quaternion.identity);
+        Game.Step(2);
+        GameObject ropeGo = new GameObject("ENV_Rope");
+        ropeGo.SetActive(false);
+        ropeGo.transform.position = p.transform.position + new Vector3(0, 3, 1.2f);
+        ENV_Rope rope = ropeGo.AddComponent<ENV_Rope>();
+        rope.meshRoot = new GameObject("Segments");
+        rope.meshRoot.transform.SetParent(ropeGo.transform, false);
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject seg = Box("Segment" + i, ropeGo.transform.position, new Vector3(0.2f, 0.2f, 1f));
+            seg.transform.SetParent(rope.meshRoot.transform, true);
+            seg.AddComponent<ObjectTagger>().tags.Add("Handhold");
+            seg.AddComponent<CL_Handhold_Rope>();
+        }
+        rope.target = new GameObject("RopeEnd").transform;
+        rope.target.position = ropeGo.transform.position + Vector3.down * 2.5f;
+        rope.target.gameObject.AddComponent<Rigidbody>().useGravity = false;
+        ropeGo.SetActive(true);
+        Game.Step(120);
+        Assert.True(rope.nodes[2].position.y < ropeGo.transform.position.y - 1f, "the rope hangs");
+        Hold("Fire1", true);
+        Game.Step(10);
+        Assert.Equal(ENT_Player.InteractType.hanging, p.hands[0].interactState);
+        Assert.IsType<CL_Handhold_Rope>(p.hands[0].currentInteract);
+        Assert.Equal(LayerMask.NameToLayer("Interactable"), rope.meshRoot.transform.GetChild(0).gameObject.layer);
+        Vector3 end = rope.GetVelocity();
+        Hold("Sprint", true);
+        Action("Move").StubSetValue(new Vector2(1, 0));
+        Game.Step(10);
+        Action("Move").StubSetValue(Vector2.zero);
+        Hold("Sprint", false);
+        Assert.True((rope.GetVelocity() - end).magnitude > 0.5f, "swing " + rope.GetVelocity());
+        Hold("Fire1", false);
+        Game.Step(2);
+    }
 }
