@@ -332,6 +332,7 @@ namespace Host
             clips.groups[0].audioSets[0].aud = Child("FatigueAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
 
             inv.itemRoot = Child("ItemRoot", go.transform, Vector3.zero).transform;
+            inv.playerInventoryRoot = Child("PlayerInventoryRoot", camGo.transform, Vector3.zero).transform;
             inv.inventory = Child("Inventory", go.transform, Vector3.zero).transform;
             inv.inventoryCenterLocator = Child("InventoryCenter", inv.inventory, Vector3.zero).transform;
             MeshRenderer bag = Child("Bag", inv.inventory, Vector3.zero).AddComponent<MeshRenderer>();
@@ -340,6 +341,8 @@ namespace Host
             for (int i = 0; i < 2; i++)
             {
                 inv.itemHands[i].handInventoryRoot = Child("HandInventory" + i, camGo.transform, Vector3.zero).transform;
+                // The hand model sways down out of view while the hand holds an item.
+                inv.itemHands[i].handModel = p.hands[i].handModel.GetComponent<ViewSway>();
                 inv.pockets.Add(new Inventory.Pocket { key = "Pocket" + (i + 1), targetHandID = i, transform = Child("Pocket" + (i + 1), inv.inventory, new Vector3(i - 0.5f, -1, 0)).transform });
             }
             return p;

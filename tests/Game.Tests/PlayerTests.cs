@@ -278,4 +278,75 @@ public class PlayerTests
         Hold("Fire1", false);
         Game.Step(2);
     }
+
+    // An item as the built game has it: a prefab registered in an asset database, with its hand model.
+    static Item_Object ItemPrefab<THand>(string name) where THand : HandItem
+    {
+        GameObject root = new GameObject("TestPrefabs");
+        root.SetActive(false);
+        GameObject hand = new GameObject(name + "_Hand");
+        hand.transform.SetParent(root.transform);
+        hand.AddComponent<ViewSway>();
+        hand.AddComponent<THand>();
+        GameObject go = Box(name, Vector3.zero, Vector3.one * 0.3f);
+        go.transform.SetParent(root.transform);
+        go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Item", "Prop" });
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<CL_Prop>();
+        Item_Object obj = go.AddComponent<Item_Object>();
+        obj.itemData.itemName = obj.itemData.prefabName = name;
+        obj.itemData.handItemAsset = hand.GetComponent<THand>();
+        WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
+        db.id = "test-" + name;
+        db.itemPrefabs.Add(go);
+        CL_AssetManager.AddNewDatabase(db.id, db);
+        return obj;
+    }
+
+    // Places the item ahead of the player and picks it up with the hand's fire button.
+    static Item PickUp(ENT_Player p, Item_Object prefab, int hand = 0)
+    {
+        Item_Object obj = Object.Instantiate(prefab, p.transform.position + new Vector3(0, 0.45f, 1f), Quaternion.identity);
+        obj.GetComponent<Rigidbody>().useGravity = false;
+        Game.Step(2);
+        Press("Fire" + (hand + 1));
+        return Inventory.instance.itemHands[hand].currentItem;
+    }
+
+    [Fact]
+    public void Items_PickUp_Bag_Swap_Drop_Throw_AndEncumbrance()
+    {
+        ENT_Player p = Start();
+        Inventory inv = Inventory.instance;
+        Item_Object prefab = ItemPrefab<HandItem>("Item_Test");
+
+        Item item = PickUp(p, prefab);
+        Assert.NotNull(item);
+        Assert.Equal("Item_Test", item.itemName);
+        Assert.Equal(ENT_Player.InteractType.item, p.hands[0].interactState);
+        Assert.NotNull(item.GetHandItem());
+
+        Press("Hand-Swap");
+        Assert.Null(inv.itemHands[0].currentItem);
+        Assert.Same(item, inv.itemHands[1].currentItem);
+
+        // Into the bag: with the bag open, fire on the holding hand.
+        Hold("Inventory", true);
+        Game.Step(2);
+        Press("Fire2");
+        Hold("Inventory", false);
+        Game.Step(2);
+        Assert.Contains(item, inv.bagItems);
+        Assert.Null(inv.itemHands[1].currentItem);
+        Assert.Equal(ENT_Player.InteractType.none, p.hands[1].interactState);
+        Assert.Equal(1f, inv.GetEncumberance());
+
+        // Thrown with the throw key: back in the world, out of the hand.
+        Item second = PickUp(p, prefab);
+        Assert.NotNull(second);
+        Press("q");
+        Assert.Null(inv.itemHands[0].currentItem);
+        Assert.True(second.GetDropObject().gameObject.activeSelf);
+        Assert.Null(second.inventory);
+    }
 }
