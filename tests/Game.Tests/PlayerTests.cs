@@ -349,4 +349,27 @@ public class PlayerTests
         Assert.True(second.GetDropObject().gameObject.activeSelf);
         Assert.Null(second.inventory);
     }
+
+    static BuffContainer Buff(string id, string buff, float amount, float loseRate)
+    {
+        return new BuffContainer { id = id, loseRate = loseRate, buffs = new System.Collections.Generic.List<BuffContainer.Buff> { new BuffContainer.Buff { id = buff, maxAmount = amount } } };
+    }
+
+    [Fact]
+    public void Buffs_CountEveryContainer_AndAnExpiredOneLeavesTheRestCounting()
+    {
+        ENT_Player p = Start();
+        p.curBuffs.AddBuff(Buff("short", "addJump", 1, 100));
+        p.curBuffs.AddBuff(Buff("long", "addSpeed", 2, 0.01f));
+        Game.Step();
+        Assert.True(p.curBuffs.GetBuff("addSpeed") > 1.9f);
+
+        // The frame the short container runs out, the one after it still counts.
+        for (int i = 0; i < 10 && p.curBuffs.GetBuffContainer("short") != null; i++)
+        {
+            Game.Step();
+        }
+        Assert.Null(p.curBuffs.GetBuffContainer("short"));
+        Assert.True(p.curBuffs.GetBuff("addSpeed") > 1.9f, "addSpeed " + p.curBuffs.GetBuff("addSpeed"));
+    }
 }
