@@ -334,6 +334,7 @@ namespace Host
             go.tag = "Player";
             go.AddComponent<ObjectTagger>().tags.Add("Player");
             CharacterController cc = go.AddComponent<CharacterController>();
+            cc.height = 1.5f;
             go.AddComponent<AudioSource>();
             Inventory inv = go.AddComponent<Inventory>();
             UT_AudioClipHandler clips = go.AddComponent<UT_AudioClipHandler>();
@@ -342,6 +343,9 @@ namespace Host
             p.clipHandler = clips;
             LayerMask world = ~(1 << playerLayer);
             p.interactMask = p.jumpMask = p.stepMask = p.inventoryItemMask = world;
+            // Inspector values: vel is in the controller's own scale (moved by vel * fixedDeltaTime * 175).
+            p.gravity = -0.15f;
+            p.jumpHeight = 0.3f;
 
             p.mainCamTarget = Child("CamTarget", go.transform, new Vector3(0, 0.45f, 0)).transform;
             p.camRoot = Child("CamRoot", go.transform, new Vector3(0, 0.45f, 0)).AddComponent<CL_CameraControl>();
@@ -402,6 +406,7 @@ namespace Host
             clips.groups[0].audioSets[0].aud = Child("FatigueAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
 
             inv.itemRoot = Child("ItemRoot", go.transform, Vector3.zero).transform;
+            inv.playerInventoryRoot = Child("PlayerInventoryRoot", camGo.transform, Vector3.zero).transform;
             inv.inventory = Child("Inventory", go.transform, Vector3.zero).transform;
             inv.inventoryCenterLocator = Child("InventoryCenter", inv.inventory, Vector3.zero).transform;
             MeshRenderer bag = Child("Bag", inv.inventory, Vector3.zero).AddComponent<MeshRenderer>();
@@ -410,6 +415,8 @@ namespace Host
             for (int i = 0; i < 2; i++)
             {
                 inv.itemHands[i].handInventoryRoot = Child("HandInventory" + i, camGo.transform, Vector3.zero).transform;
+                // The hand model sways down out of view while the hand holds an item.
+                inv.itemHands[i].handModel = p.hands[i].handModel.GetComponent<ViewSway>();
                 inv.pockets.Add(new Inventory.Pocket { key = "Pocket" + (i + 1), targetHandID = i, transform = Child("Pocket" + (i + 1), inv.inventory, new Vector3(i - 0.5f, -1, 0)).transform });
             }
             return p;
