@@ -277,6 +277,9 @@ namespace Host
             progression.deathList.unlockPopupAsset = popupPrefab.GetComponent<UI_ProgressionPopup>();
             progression.deathList.unlockListRoot = progression.deathList.transform;
             New("EventManager").AddComponent<CL_EventManager>();
+            // The PA system and the language file its subtitles come from (a placeholder with no lines).
+            New("LocalizationManager").AddComponent<CL_LocalizationManager>().languageFile = new TextAsset("{\"announcements\":{}}");
+            New("AnnouncementController").AddComponent<AnnouncementController>();
             GameObject world = New("WorldLoader");
             HandholdManager holds = world.AddComponent<HandholdManager>();
             holds.handholdTypes.Add(new HandholdManager.HandholdType { name = "standard", prefab = handholdPrefab, spawnPrefab = true });

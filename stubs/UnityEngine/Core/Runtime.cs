@@ -66,7 +66,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> pendingWake = new List<MonoBehaviour>();
         static readonly Dictionary<Type, int> orderTable = new Dictionary<Type, int>();
         static readonly Dictionary<Type, int> orderCache = new Dictionary<Type, int>();
-        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+        static readonly Dictionary<(Type, string, int, bool), MethodInfo> methods = new Dictionary<(Type, string, int, bool), MethodInfo>();
         static int building, seqCounter;
         static bool dirty;
         internal static int activeScene;
@@ -424,10 +424,10 @@ namespace UnityEngine
             }
         }
 
-        // Messages
-        static MethodInfo FindMethod(Type type, string name, int args)
+        // Messages; calls by name (SendMessage, Invoke, StartCoroutine) also find static methods.
+        static MethodInfo FindMethod(Type type, string name, int args, bool statics = false)
         {
-            var key = (type, name, args);
+            var key = (type, name, args, statics);
             if (methods.TryGetValue(key, out MethodInfo found))
             {
                 return found;
@@ -435,7 +435,7 @@ namespace UnityEngine
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
             {
                 MethodInfo best = null;
-                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | (statics ? BindingFlags.Static : 0) | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (m.Name != name || m.IsGenericMethodDefinition)
                     {
@@ -497,7 +497,7 @@ namespace UnityEngine
 
         internal static object Call(Object target, string name, object arg, bool withArg, out bool found)
         {
-            MethodInfo m = FindMethod(target.GetType(), name, withArg ? 1 : 0);
+            MethodInfo m = FindMethod(target.GetType(), name, withArg ? 1 : 0, true);
             found = m != null;
             return m == null ? null : Invoke(target, m, arg);
         }
