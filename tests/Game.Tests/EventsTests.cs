@@ -97,5 +97,131 @@ public class EventsTests
         // The every-second roll now reads the new level's lists, which lack the tick event.
         Assert.Equal(ticks, Count("tick"));
     }
+
+    [Fact]
+    public void AnEventsModules_SpawnSequenceCheckTheCameraAndApplyWeather_UntilTheLevelIsLeft()
+    {
+        World.Start();
+        UT_Locator near = new GameObject("Spot-Near").AddComponent<UT_Locator>();
+        near.locatorID = "ev_spot";
+        near.transform.position = Player.position + Vector3.right * 2;
+        UT_Locator far = new GameObject("Spot-Far").AddComponent<UT_Locator>();
+        far.locatorID = "ev_spot";
+        far.transform.position = Player.position + Vector3.right * 20;
+        GameObject prefabs = new GameObject("TestPrefabs");
+        prefabs.SetActive(false);
+        GameObject crate = new GameObject("Crate");
+        crate.transform.SetParent(prefabs.transform);
+        Game.Step(1);
+
+        SessionEventModule_FXZone fx = new SessionEventModule_FXZone { name = "fx", fxData = new FXManager.FXData { worldBright = 7 } };
+        var seq = SessionEventModule_ModuleSequencer.SequenceEvent.SequenceEventType.addModule;
+        SessionEvent storm = Event("ev_storm", SessionEvent.EventStart.startOfLevel,
+            new SessionEventModule_Weather { name = "weather", cloudMaterials = new List<Material>(), fxZone = new FXManager.FXData(),
+                weatherEffects = new BuffContainer { id = "storm", buffs = new List<BuffContainer.Buff> { new BuffContainer.Buff { id = "stormcold", maxAmount = 1 } } } },
+            new SessionEventModule_LocatorSpawner { locatorID = "ev_spot", locatorAmount = 2, spawnList = new List<GameObject> { crate }, spawnMin = 2, spawnMax = 3 },
+            new SessionEventModule_CameraDirectionCheck { direction = Vector3.forward, maxAngle = 10, modulesOnCheck = new List<SessionEventModule> { Print("looked ahead") } },
+            new SessionEventModule_CameraDirectionCheck { direction = -Vector3.forward, maxAngle = 10, modulesOnCheck = new List<SessionEventModule> { Print("looked behind") } },
+            new SessionEventModule_ModuleSequencer { sequenceEvents = new List<SessionEventModule_ModuleSequencer.SequenceEvent>
+            {
+                new SessionEventModule_ModuleSequencer.SequenceEvent { name = "add", time = 0.1f, type = seq, modules = new List<SessionEventModule> { fx } },
+                new SessionEventModule_ModuleSequencer.SequenceEvent { name = "in", time = 0.2f, type = seq + 1, sequenceIDTarget = "add", message = "fadein", modules = new List<SessionEventModule>() },
+                new SessionEventModule_ModuleSequencer.SequenceEvent { name = "del", time = 2f, type = seq + 2, sequenceIDTarget = "add", modules = new List<SessionEventModule>() },
+            } },
+            new SessionEventModule_AddModuleAfterTrigger { triggerEvent = SessionEventModule_AddModuleAfterTrigger.TriggerEvent.afterLevel, modules = new List<SessionEventModule> { Print("left the level") } },
+            new SessionEventModule_StopEventAfterExit { exitEvent = SessionEventModule_StopEventAfterExit.ExitEvent.afterLevel });
+
+        EnterLevel("M_Level_Storm", storm);
+        Game.Step(60);
+
+        // Only the far locator is outside the 5 m ring: it gets Range(2, 3) = 2 crates.
+        Assert.Equal(2, far.transform.childCount);
+        Assert.Equal(0, near.transform.childCount);
+        Assert.Equal(1, Count("looked ahead"));
+        Assert.Equal(0, Count("looked behind"));
+        Assert.Contains(Zones(), z => z.data.worldBright == 7 && z.blend > 0);
+        Game.Step(120);
+        // The sequencer deleted the zone at 2 s; the weather buff has faded in.
+        Assert.DoesNotContain(Zones(), z => z.data.worldBright == 7);
+        ENT_Player.PlayerBuff buffs = ENT_Player.playerObject.curBuffs;
+        Assert.InRange(buffs.GetBuff("stormcold"), 0.3f, 0.9f);
+
+        EnterLevel("M_Level_Next");
+        Game.Step(2);
+        Assert.Equal(1, Count("left the level"));
+        Assert.False(buffs.HasBuffContainer("storm"));
+    }
+
+    // The FX zones queued for the camera in one frame (nothing renders here, so older ones are dropped).
+    static List<FXManager.FXZoneStore> Zones()
+    {
+        List<FXManager.FXZoneStore> zones = new List<FXManager.FXZoneStore>();
+        while (FXManager.fxZones.Count > 0)
+        {
+            FXManager.fxZones.Dequeue();
+        }
+        Game.Step(1);
+        while (FXManager.fxZones.Count > 0)
+        {
+            zones.Add(FXManager.fxZones.Dequeue());
+        }
+        return zones;
+    }
+
+    [Fact]
+    public void ConsoleStartsEventsByName_AndAnEventCanStopItself()
+    {
+        World.Start();
+        World.Type("cheats true");
+        SessionEvent once = Event("EV_Once", SessionEvent.EventStart.checkEverySecond, Print("once only"), new SessionEventModule_StopThisEvent());
+        Resources.Load<WKAssetDatabase>("WK_AssetDatabase").sessionEvents.Add(once);
+
+        Assert.Contains("EV_Once\n-- Spawn Type: checkEverySecond\n-- Spawn Chance: 1", World.Type("listevents"));
+        Assert.Contains("Starting Event: EV_Once", World.Type("startevent ev_on"));
+        // It stopped itself at once, so the same id starts again (a running id would throw).
+        World.Type("startevent once");
+        Assert.Equal(2, Count("once only"));
+        Assert.Contains("Event Not Found.", World.Type("startevent nothing"));
+        Assert.Contains("Missing Argument", World.Type("startevent"));
+    }
+
+    [Fact]
+    public void ColdEvent_FreezesThePlayer_AndItsControllerBringsTheBlizzard_HerDomainCountsDown()
+    {
+        World.Start();
+        GameObject go = new GameObject("Event_Cold");
+        go.SetActive(false);
+        Event_Cold cold = go.AddComponent<Event_Cold>();
+        cold.coldEffects = new List<BuffContainer.Buff> { new BuffContainer.Buff { id = "coldness", maxAmount = 1 } };
+        cold.blizzardDebuff = new BuffContainer { id = "blizzard", buffs = new List<BuffContainer.Buff> { new BuffContainer.Buff { id = "windchill", maxAmount = 1 } } };
+        cold.snowEffect = go.AddComponent<ParticleSystem>();
+        cold.blizzardSnow = new GameObject("BlizzardSnow").AddComponent<ParticleSystem>();
+        cold.blizzardMaterial = new Material(Shader.Find("Standard"));
+        cold.blizzardParticleWindZone = new GameObject("Wind").AddComponent<WindZone>();
+        cold.blizzardAudio = go.AddComponent<AudioSource>();
+        cold.blizzardObject = new GameObject("Blizzard");
+        cold.blizzardInbetweenTime = new Vector2(100, 100);
+        cold.blizzardLength = new Vector2(100, 100);
+        Event_Cold_Controller controller = go.AddComponent<Event_Cold_Controller>();
+        TMPro.TMP_Text clock = new GameObject("Clock").AddComponent<TMPro.TextMeshProUGUI>();
+        Event_HerDomain domain = clock.gameObject.AddComponent<Event_HerDomain>();
+        domain.timerText = clock;
+        go.SetActive(true);
+        Game.Step(60);
+
+        ENT_Player.PlayerBuff buffs = ENT_Player.playerObject.curBuffs;
+        Assert.True(buffs.GetBuff("coldness") > 0.9f);
+        Assert.Equal(0f, buffs.GetBuff("windchill"));
+        controller.StartBlizzard();
+        domain.RunTimer();
+        Game.Step(30);
+        Assert.True(buffs.GetBuff("windchill") > 0);
+        Assert.Equal("29:59", clock.text);
+
+        controller.SetColdEventState(false);
+        Game.Step(2);
+        Assert.False(cold.snowEffect.isPlaying);
+        controller.SetColdEventState(true);
+    }
     #endregion
 }
