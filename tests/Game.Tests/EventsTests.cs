@@ -224,4 +224,60 @@ public class EventsTests
         controller.SetColdEventState(true);
     }
     #endregion
+
+    #region Announcements and subtitles
+
+    static AnnouncementSource Speaker(string name, Vector3 position)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        go.AddComponent<AudioSource>();
+        return go.AddComponent<AnnouncementSource>();
+    }
+
+    [Fact]
+    public void TheTimerPlaysAnAnnouncementOnTheNearestSpeaker_WithItsSubtitleLineByLine()
+    {
+        World.Start();
+        SettingsManager.settings.showSubtitles = true;
+        GameObject language = new GameObject("Language");
+        language.SetActive(false);
+        language.AddComponent<CL_LocalizationManager>().languageFile = new TextAsset(
+            "{\"announcements\":{\"pa-drill\":\"Attention climbers.<br> This is a drill.\",\"pa-alarm\":\"Evacuate now. Proceed to the nearest exit calmly.\"}}");
+        language.SetActive(true);
+        AudioSource near = Speaker("PA-Near", Player.position + Vector3.up * 3).GetComponent<AudioSource>();
+        AudioSource far = Speaker("PA-Far", Player.position + Vector3.up * 60).GetComponent<AudioSource>();
+        AudioClip tone = Clip("pa-tone", 0.5f), drill = Clip("pa-drill", 3), alarm = Clip("pa-alarm", 3);
+        AnnouncementController pa = AnnouncementController.instance;
+        var drills = new AnnouncementController.AnnouncementCategory { name = "drills", tone = tone, clips = new List<AudioClip> { drill } };
+        drills.CreateAnnouncementListFromClips();
+        pa.announcementCategories.Add(drills);
+        pa.announcementTimeMin = pa.announcementTimeMax = 1;
+        pa.ResetAnnouncementTimer();
+        TMPro.TMP_Text subtitles = CL_UIManager.instance.subtitles;
+
+        Game.Step(50);
+        Assert.False(near.isPlaying);
+        Game.Step(20);
+        Assert.True(near.isPlaying && near.clip == tone);
+        Assert.False(far.isPlaying);
+        near.GetComponent<AnnouncementSource>().StopAnnouncementSystem();
+        Game.Step(60);
+        Assert.True(near.isPlaying && near.clip == drill);
+        Assert.Equal("Attention climbers.", subtitles.text);
+        Game.Step(170);
+        Assert.Equal("This is a drill.", subtitles.text);
+
+        // A forced line cuts in; its subtitle replaces the running one, whose end would blank it.
+        new GameObject("PA-Button").AddComponent<UT_AnnouncementPlayer>().ForceAnnouncement(alarm);
+        Assert.True(near.isPlaying && near.clip == alarm);
+        Assert.StartsWith("Evacuate now.", subtitles.text);
+        Game.Step(180);
+        Assert.StartsWith("Evacuate now.", subtitles.text);
+        Game.Step(240);
+        Assert.Equal("", subtitles.text);
+        SettingsManager.settings.showSubtitles = false;
+    }
+
+    #endregion
 }
