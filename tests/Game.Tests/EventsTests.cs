@@ -280,4 +280,123 @@ public class EventsTests
     }
 
     #endregion
+
+    #region Music and sound
+
+    [Fact]
+    public void SoundtrackAndPooledSounds_PlayTheirClips()
+    {
+        World.Start();
+        // The scene's soundtrack list, as the inspector would hold it.
+        AudioClip theme = Clip("theme", 60);
+        SceneManager.sceneLoaded += (s, m) => Object.FindObjectOfType<AudioManager>().music.Add(new AudioManager.Soundtrack { name = "theme", clip = theme, loop = true });
+        SceneManager.LoadScene(Game.GameMain);
+        Game.Step(120);
+
+        UT_SoundtrackController music = new GameObject("Music").AddComponent<UT_SoundtrackController>();
+        music.PlaySong("theme");
+        AudioSource channel = AudioManager.instance.GetComponents<AudioSource>()[0];
+        Assert.True(channel.isPlaying && channel.clip == theme && channel.loop);
+        music.FadeOut();
+        Game.Step(90);
+        Assert.True(channel.volume <= 0);
+        music.PlaySong("theme");
+        music.StopMusic();
+        Assert.False(channel.isPlaying);
+
+        // One-shot sounds borrow a pooled source and give it back when the clip ends.
+        AudioClip bang = Clip("bang", 0.5f);
+        GameObject speaker = new GameObject("Speaker");
+        speaker.SetActive(false);
+        speaker.AddComponent<UT_PlaySoundOnStart>().clip = bang;
+        speaker.SetActive(true);
+        Game.Step(1);
+        AudioSource pooled = Playing(bang);
+        Assert.NotNull(pooled);
+        Assert.Equal(AudioManager.instance.gameMixer, pooled.outputAudioMixerGroup);
+        Game.Step(45);
+        Assert.False(pooled.gameObject.activeSelf);
+
+        // A button's click plays on the UI mixer.
+        AudioClip click = Clip("click", 0.2f);
+        GameObject buttonGo = new GameObject("Button");
+        buttonGo.SetActive(false);
+        Button button = buttonGo.AddComponent<Button>();
+        UT_ButtonAudio buttonAudio = buttonGo.AddComponent<UT_ButtonAudio>();
+        buttonAudio.onSubmit = true;
+        buttonAudio.clickSound = click;
+        buttonGo.SetActive(true);
+        button.onClick.Invoke();
+        AudioSource ui = Playing(click);
+        Assert.NotNull(ui);
+        Assert.Equal(AudioManager.instance.UIMixer, ui.outputAudioMixerGroup);
+
+        // "group:set" keys: a set without a source goes through the pool, one with a source plays there.
+        UT_AudioClipHandler handler = ENT_Player.playerObject.clipHandler;
+        handler.PlaySound("movement:jump");
+        Assert.NotNull(Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.isPlaying && a.clip != null && a.clip.name == "movement-jump"));
+        handler.FadeSound("fatigue:level", 1, 0.5f);
+        AudioSource fatigue = handler.GetGroup("fatigue").GetSet("level").aud;
+        Assert.True(fatigue.isPlaying && fatigue.clip.name == "fatigue-level");
+        Assert.False(handler.HasSound("movement:nope"));
+        Assert.False(handler.HasSound("movement"));
+    }
+
+    [Fact]
+    public void MixerEffectsAndRadio_PlayAndFade()
+    {
+        World.Start();
+        AudioClip low = Clip("low", 10), high = Clip("high", 10);
+        GameObject mixGo = new GameObject("SoundtrackMixer");
+        UT_SoundtrackMixer mixer = mixGo.AddComponent<UT_SoundtrackMixer>();
+        mixer.clips.AddRange(new[] { low, high });
+        Game.Step(1);
+        mixer.Play();
+        AudioSource[] layers = mixGo.GetComponents<AudioSource>();
+        Assert.Equal(new[] { low, high }, layers.Select(a => a.clip));
+        Assert.All(layers, a => Assert.True(a.isPlaying && a.loop));
+        mixer.Pause();
+        Assert.All(layers, a => Assert.False(a.isPlaying));
+
+        GameObject hum = new GameObject("Hum");
+        hum.AddComponent<AudioSource>().clip = low;
+        UT_AudioEffects effects = hum.AddComponent<UT_AudioEffects>();
+        effects.lerpVolume = true;
+        effects.lerpSpeed = 2;
+        effects.FadeIn();
+        Assert.True(hum.GetComponent<AudioSource>().isPlaying);
+        effects.FadeOut();
+        Game.Step(120);
+        Assert.InRange(hum.GetComponent<AudioSource>().volume, 0f, 0.1f);
+
+        // The station picks by weight: a track of chance 0 never plays.
+        ENV_RadioStation station = ScriptableObject.CreateInstance<ENV_RadioStation>();
+        station.tracks = new List<ENV_RadioStation.RadioTrack>
+        {
+            new ENV_RadioStation.RadioTrack { trackName = "never", trackClip = low, spawnSettings = new SpawnTable.SpawnSettings { spawnChance = 0 } },
+            new ENV_RadioStation.RadioTrack { trackName = "hit", trackClip = high, spawnSettings = new SpawnTable.SpawnSettings { spawnChance = 2 } },
+        };
+        GameObject radioGo = new GameObject("Radio");
+        radioGo.SetActive(false);
+        ENV_Radio radio = radioGo.AddComponent<ENV_Radio>();
+        radio.aud = radioGo.AddComponent<AudioSource>();
+        radio.useRadioStation = radio.randomTrackEachPlay = true;
+        radio.radioStation = station;
+        int on = 0;
+        radio.toggleOnEvent.AddListener(() => on++);
+        radioGo.SetActive(true);
+        Game.Step(1);
+        Assert.True(radio.aud.isPlaying && radio.aud.clip == high);
+        for (int i = 0; i < 20; i++)
+        {
+            radio.Toggle();
+            radio.Toggle();
+            Assert.Equal(high, radio.aud.clip);
+        }
+        Assert.Equal(21, on);
+        radio.Toggle();
+        Assert.False(radio.aud.isPlaying);
+    }
+
+    #endregion
 }
