@@ -223,6 +223,46 @@ public class EventsTests
         Assert.False(cold.snowEffect.isPlaying);
         controller.SetColdEventState(true);
     }
+
+    [Fact]
+    public void JacksCheatRoom_EndsWithTheChaserAndTheJackkillFlag_WhichUnlocksPunishme()
+    {
+        World.Start();
+        AudioSource pa = Speaker("PA", Player.position + Vector3.up * 3).GetComponent<AudioSource>();
+        GameObject prefabs = new GameObject("TestPrefabs");
+        prefabs.SetActive(false);
+        GameObject chaser = new GameObject("DEN_Jack");
+        chaser.transform.SetParent(prefabs.transform);
+        AudioClip line = Clip("jack-end", 2);
+        var jack = new SessionEventModule_Cheatrooms_Jack { name = "jack", startTimer = 0.5f, chaserAsset = chaser, announcements = new List<SessionEventModule_Cheatrooms_Jack.Jack_AnnouncementPeriod>
+        {
+            new SessionEventModule_Cheatrooms_Jack.Jack_AnnouncementPeriod { announcements = new List<SessionEventModule_Cheatrooms_Jack.Jack_AnnouncerEvent>
+            {
+                new SessionEventModule_Cheatrooms_Jack.Jack_AnnouncerEvent { name = "end", eventCommand = "end", audioClips = new List<AudioClip> { line } },
+            } },
+        } };
+        SessionEvent room = Event("ev_jack", SessionEvent.EventStart.startOfLevel, jack);
+
+        CL_EventManager.StartEvent(room);
+        Game.Step(40);
+        Assert.True(pa.isPlaying && pa.clip == line);
+        Assert.False(CL_GameManager.HasActiveFlag("jackkill"));
+        Game.Step(900);
+        GameObject spawned = Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name.StartsWith("DEN_Jack") && g.activeInHierarchy);
+        Assert.NotNull(spawned);
+        Assert.Equal(Player.position.y - 40, spawned.transform.position.y, 0.5f);
+        Assert.True(CL_GameManager.HasActiveFlag("jackkill"));
+        // The event stopped, so it can start again.
+        CL_EventManager.StartEvent(room);
+
+        // The flag is the session's; a run that starts with it (here saved) offers punishme.
+        StatManager.saveData.SaveFlag("jackkill", true);
+        StatManager.instance.SaveStats();
+        SceneManager.LoadScene(Game.GameMain);
+        Game.Step(120);
+        World.Type("cheats true");
+        Assert.Contains("Example: punishme 3", World.Type("punishme"));
+    }
     #endregion
 
     #region Announcements and subtitles
@@ -279,6 +319,30 @@ public class EventsTests
         SettingsManager.settings.showSubtitles = false;
     }
 
+
+    [Fact]
+    public void AnnouncementAndAudioModules_PlayOnThePAAndThePool()
+    {
+        World.Start();
+        AudioSource pa = Speaker("PA", Player.position + Vector3.up * 3).GetComponent<AudioSource>();
+        AudioClip hello = Clip("pa-hello", 1), later = Clip("pa-later", 1), creak = Clip("creak", 1);
+        SessionEvent talk = Event("ev_talk", SessionEvent.EventStart.startOfLevel,
+            new SessionEventModule_AnnouncementPlayer { audioClips = new List<AudioClip> { hello } },
+            new SessionEventModule_AnnouncementSequence { announcements = new List<SessionEventModule_AnnouncementSequence.AnnouncerEvent>
+            {
+                new SessionEventModule_AnnouncementSequence.AnnouncerEvent { name = "later", time = 2, audioClips = new List<AudioClip> { later } },
+            } },
+            new SessionEventModule_AudioPlayer { clips = new List<AudioClip> { creak }, relativePositionToPlayerCamera = new Vector3(0, 0, 4) });
+
+        Game.Step(1);
+        CL_EventManager.StartEvent(talk);
+        Game.Step(2);
+        Assert.True(pa.isPlaying && pa.clip == hello);
+        AudioSource creaking = Playing(creak);
+        Assert.Equal(4f, Vector3.Distance(creaking.transform.position, ENT_Player.playerObject.cam.transform.position), 2);
+        Game.Step(130);
+        Assert.True(pa.isPlaying && pa.clip == later);
+    }
     #endregion
 
     #region Music and sound
