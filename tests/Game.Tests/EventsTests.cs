@@ -131,6 +131,7 @@ public class EventsTests
             new SessionEventModule_AddModuleAfterTrigger { triggerEvent = SessionEventModule_AddModuleAfterTrigger.TriggerEvent.afterLevel, modules = new List<SessionEventModule> { Print("left the level") } },
             new SessionEventModule_StopEventAfterExit { exitEvent = SessionEventModule_StopEventAfterExit.ExitEvent.afterLevel });
 
+        float bright = FXManager.fxData.worldBright;
         EnterLevel("M_Level_Storm", storm);
         Game.Step(60);
 
@@ -139,10 +140,11 @@ public class EventsTests
         Assert.Equal(0, near.transform.childCount);
         Assert.Equal(1, Count("looked ahead"));
         Assert.Equal(0, Count("looked behind"));
-        Assert.Contains(Zones(), z => z.data.worldBright == 7 && z.blend > 0);
+        // The camera's render blends the zone in.
+        Assert.True(FXManager.fxData.worldBright > bright);
         Game.Step(120);
         // The sequencer deleted the zone at 2 s; the weather buff has faded in.
-        Assert.DoesNotContain(Zones(), z => z.data.worldBright == 7);
+        Assert.Equal(bright, FXManager.fxData.worldBright, 3);
         ENT_Player.PlayerBuff buffs = ENT_Player.playerObject.curBuffs;
         Assert.InRange(buffs.GetBuff("stormcold"), 0.3f, 0.9f);
 
@@ -150,22 +152,6 @@ public class EventsTests
         Game.Step(2);
         Assert.Equal(1, Count("left the level"));
         Assert.False(buffs.HasBuffContainer("storm"));
-    }
-
-    // The FX zones queued for the camera in one frame (nothing renders here, so older ones are dropped).
-    static List<FXManager.FXZoneStore> Zones()
-    {
-        List<FXManager.FXZoneStore> zones = new List<FXManager.FXZoneStore>();
-        while (FXManager.fxZones.Count > 0)
-        {
-            FXManager.fxZones.Dequeue();
-        }
-        Game.Step(1);
-        while (FXManager.fxZones.Count > 0)
-        {
-            zones.Add(FXManager.fxZones.Dequeue());
-        }
-        return zones;
     }
 
     [Fact]
