@@ -139,7 +139,7 @@ namespace Host
         {
             GameObject root = Prefab("M_Level_Blank");
             M_Level level = root.AddComponent<M_Level>();
-            level.levelName = "Blank";
+            level.levelName = root.name;
             // Generation stops after this piece.
             level.lastLevel = true;
             level.levelEntrance = Child("Entrance", root.transform, Vector3.zero).transform;
