@@ -43,6 +43,93 @@ public class CreatureTests
         return goo;
     }
 
+
+    static string State(AIGameEntity e) =>
+        ((DarkMachine.AI.AIStateComponent)typeof(AIGameEntity).GetField("currentState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e)).name;
+
+    static Transform Child(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.transform;
+    }
+
+    // The teeth prefab: a root holding the entity, whose model, particles and eye are children.
+    static DEN_Teeth Teeth(Vector3 position)
+    {
+        GameObject root = new GameObject("Teeth");
+        root.SetActive(false);
+        Transform t = Child("DEN_Teeth", root.transform);
+        t.position = position;
+        t.gameObject.AddComponent<ObjectTagger>();
+        t.gameObject.AddComponent<Pathfinding.Seeker>();
+        DEN_Teeth teeth = t.gameObject.AddComponent<DEN_Teeth>();
+        teeth.clipHandler = t.gameObject.AddComponent<UT_AudioClipHandler>();
+        teeth.geoRoot = Child("Geo", root.transform);
+        teeth.geoRoot.position = position;
+        teeth.anim = teeth.geoRoot.gameObject.AddComponent<Animator>();
+        teeth.ik = teeth.geoRoot.gameObject.AddComponent<IK_Controller>();
+        teeth.meshRenderer = teeth.geoRoot.gameObject.AddComponent<SkinnedMeshRenderer>();
+        teeth.meshRenderer.material = new Material(Shader.Find("Standard"));
+        teeth.modelCenter = teeth.handParticleLocator = teeth.cameraTakeover = teeth.geoRoot;
+        teeth.handParticle = Child("HandParticle", root.transform).gameObject.AddComponent<ParticleSystem>();
+        teeth.screenHandEffect = Child("ScreenHands", Child("ScreenHandsRoot", root.transform)).gameObject.AddComponent<ParticleSystem>();
+        teeth.fxZone = Child("FX", root.transform).gameObject.AddComponent<FX_Zone>();
+        teeth.sight.eyeObject = teeth.geoRoot;
+        teeth.sight.sightMask = 1 << Player.gameObject.layer;
+        root.SetActive(true);
+        return teeth;
+    }
+
+    #region Creatures
+
+    [Fact]
+    public void Teeth_WanderChaseRetreatBurrowAndResurface_AndTheConsoleLocksIt()
+    {
+        World.Start();
+        DarkMachine.AI.AI_Burrow burrow = new GameObject("Burrow").AddComponent<DarkMachine.AI.AI_Burrow>();
+        burrow.transform.position = new Vector3(4, 0, 4);
+        DEN_Teeth teeth = Teeth(Player.transform.position + new Vector3(0, 0, 12));
+        Game.Step(90);
+        Assert.Same(teeth, DEN_Teeth.instance);
+        Assert.Equal("wander", State(teeth));
+
+        // Seen within sight distance: the chase closes in on the player.
+        teeth.transform.position = teeth.geoRoot.position = Player.transform.position + new Vector3(0, 0, 8);
+        Game.Step(2);
+        Assert.Equal("chase", State(teeth));
+        Game.Step(120);
+        Assert.True(Vector3.Distance(teeth.transform.position, Player.transform.position) < 7.5f);
+
+        World.Type("cheats true");
+        Assert.Contains("Teeth AI set to True", World.Type("teeth-toggleailock"));
+        Vector3 held = teeth.transform.position;
+        Game.Step(30);
+        Assert.Equal(held, teeth.transform.position);
+        World.Type("teeth-toggleailock false");
+
+        // A flare drives it off; after retreating it burrows and comes up at the burrow nearest the player.
+        teeth.Damage(1, "flare");
+        Assert.Equal("retreat", State(teeth));
+        Assert.False(teeth.Damage(100, "Hammer"));
+        Player.Teleport(new Vector3(0, 1, 0), Quaternion.identity);
+        Game.Step(60 * 10);
+        Assert.Equal("burrow", State(teeth));
+        Game.Step(60 * 10);
+        Assert.False(teeth.geoRoot.gameObject.activeSelf);
+        Assert.True(Vector3.Distance(new Vector3(4, 0, 3.5f), teeth.transform.position) < 0.01f, teeth.transform.position.ToString() + Player.transform.position);
+        Game.Step(60 * 10);
+        Assert.True(teeth.geoRoot.gameObject.activeSelf);
+        // Back to wander, which sees the player next to the burrow at once.
+        Assert.Equal("chase", State(teeth));
+
+        new GameObject("TeethController").AddComponent<UT_TeethController>().RemoveTeeth();
+        Game.Step(2);
+        Assert.True(DEN_Teeth.instance == null);
+    }
+
+    #endregion
+
     #region Hazards
 
     [Fact]
