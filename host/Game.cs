@@ -335,7 +335,7 @@ namespace Host
             int playerLayer = Mathf.Max(0, LayerMask.NameToLayer("Player"));
             go.layer = playerLayer;
             go.tag = "Player";
-            go.AddComponent<ObjectTagger>().tags.Add("Player");
+            go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Player", "Entity" });
             CharacterController cc = go.AddComponent<CharacterController>();
             cc.height = 1.5f;
             go.AddComponent<AudioSource>();

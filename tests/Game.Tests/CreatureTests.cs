@@ -83,6 +83,87 @@ public class CreatureTests
 
     #region Creatures
 
+    static int Kills(string objectType)
+    {
+        int n = 0;
+        foreach (var tick in CL_GameTracker.session.ticks)
+        {
+            n += tick.events.FindAll(e => e.type == CL_GameTracker.Session.Tick.Event.EventType.kill && e.objectType == objectType).Count;
+        }
+        return n;
+    }
+
+    // A flying hunter (drone or bloodbug) as its prefab sets it up: body, collider, sounds, eyes on the player.
+    static T Flyer<T>(string type, Vector3 position) where T : Denizen
+    {
+        GameObject go = new GameObject(type);
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<ObjectTagger>().tags.Add("Entity");
+        Rigidbody rigid = go.AddComponent<Rigidbody>();
+        rigid.mass = 0.1f;
+        rigid.drag = 2;
+        CapsuleCollider body = go.AddComponent<CapsuleCollider>();
+        body.radius = 0.25f;
+        body.height = 0.5f;
+        go.AddComponent<AudioSource>();
+        go.AddComponent<UT_AudioClipHandler>();
+        T bug = go.AddComponent<T>();
+        bug.objectType = type;
+        bug.GetType().GetField("flySpeed").SetValue(bug, 4f);
+        bug.GetType().GetField("flySpeedClamp").SetValue(bug, 3f);
+        bug.health = bug.maxHealth = 3;
+        bug.sight.sightMask = 1 << Player.gameObject.layer;
+        go.SetActive(true);
+        return bug;
+    }
+
+    static void HuntChargeHitAndDie(Denizen bug, System.Func<bool> wandering)
+    {
+        float health = Player.health;
+        UnityEngine.Random.InitState(5);
+        Game.Step(20);
+        Assert.False(wandering());
+        for (int i = 0; i < 600 && Player.health == health; i++)
+        {
+            Game.Step();
+        }
+        Assert.True(Player.health < health);
+
+        bug.Damage(1, "Hammer");
+        Assert.False(bug.IsDead());
+        Assert.Equal(0, Kills(bug.objectType));
+        bug.Damage(5, "Hammer");
+        Assert.True(bug.IsDead());
+        bug.Damage(5, "Hammer");
+        Assert.Equal(1, Kills(bug.objectType));
+    }
+
+    [Fact]
+    public void Drone_HuntsThePlayerOnSight_ChargesIntoThem_AndDiesCounted()
+    {
+        World.Start();
+        DEN_Drone drone = Flyer<DEN_Drone>("drone", Player.transform.position + new Vector3(0, 1, 4));
+        drone.flyAudio = drone.GetComponent<AudioSource>();
+        drone.targetTags = new[] { "Player" };
+        drone.chargeDistance = 6;
+        drone.chargeWindup = 0.1f;
+        HuntChargeHitAndDie(drone, () => drone.aiState == DEN_Drone.AIStates.wandering);
+    }
+
+    [Fact]
+    public void Bloodbug_HuntsThePlayerOnSight_ChargesIntoThem_AndDiesCounted()
+    {
+        World.Start();
+        DEN_Bloodbug bug = Flyer<DEN_Bloodbug>("bloodbug", Player.transform.position + new Vector3(0, 1, 4));
+        bug.animator = bug.gameObject.AddComponent<Animator>();
+        bug.targetTags = new[] { "Player" };
+        bug.sightDistance = 10;
+        bug.chargeDistance = 6;
+        bug.chargeWindup = 0.1f;
+        HuntChargeHitAndDie(bug, () => bug.aiState == DEN_Bloodbug.AIStates.wandering);
+    }
+
     [Fact]
     public void Teeth_WanderChaseRetreatBurrowAndResurface_AndTheConsoleLocksIt()
     {
