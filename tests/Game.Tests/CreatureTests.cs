@@ -209,6 +209,47 @@ public class CreatureTests
         Assert.True(DEN_Teeth.instance == null);
     }
 
+    // A roach on the floor by the player, afraid of it.
+    static DEN_Roach Roach(Vector3 position, float runSpeed)
+    {
+        GameObject go = new GameObject("DEN_Roach");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.transform.rotation = Quaternion.LookRotation(Vector3.up, Vector3.forward);
+        go.AddComponent<ObjectTagger>();
+        go.AddComponent<AudioSource>().clip = AudioClip.Create("roach-loop", 44100, 1, 44100, false);
+        go.AddComponent<UT_AudioClipHandler>();
+        DEN_Roach roach = go.AddComponent<DEN_Roach>();
+        roach.worldMask = ~(1 << Player.gameObject.layer);
+        roach.sight.sightMask = 1 << Player.gameObject.layer;
+        roach.fearTags = new[] { "Player" };
+        roach.runSpeed = runSpeed;
+        roach.deathEffect = new GameObject("RoachSplat");
+        roach.deathEffect.SetActive(false);
+        go.SetActive(true);
+        return roach;
+    }
+
+    [Fact]
+    public void Roach_FleesThePlayer_AndIsKilledUnderfootCounted()
+    {
+        World.Start();
+        Vector3 feet = new Vector3(Player.transform.position.x, 0.01f, Player.transform.position.z);
+        DEN_Roach runner = Roach(feet + new Vector3(0.9f, 0, 0), 2);
+        DEN_Roach stuck = Roach(feet + new Vector3(0, 0, -0.7f), 0);
+        Game.Step(60);
+        Assert.True(runner.transform.position.x > feet.x + 1.3f);
+        Assert.Equal(0, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+
+        Game.Step(90);
+        Assert.True(stuck == null);
+        Assert.True(runner != null);
+        Assert.Equal(1, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+        Assert.True(runner.Damage(1, "Hammer"));
+        Game.Step();
+        Assert.Equal(2, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+    }
+
     #endregion
 
     #region Hazards
