@@ -250,6 +250,32 @@ public class CreatureTests
         Assert.Equal(2, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
     }
 
+    [Fact]
+    public void Face_LoopsThroughItsNodes_AndResetfaceSendsItBack()
+    {
+        World.Start();
+        GameObject go = new GameObject("DEN_Face");
+        go.SetActive(false);
+        go.AddComponent<ObjectTagger>();
+        DEN_Face face = go.AddComponent<DEN_Face>();
+        face.speed = 6;
+        face.turnSpeed = 6;
+        foreach (Vector3 p in new[] { new Vector3(0, 20, 0), new Vector3(12, 20, 0), new Vector3(12, 20, 12) })
+        {
+            Transform node = new GameObject("Node").transform;
+            node.position = p;
+            face.nodes.Add(node);
+        }
+        go.transform.position = new Vector3(0, 20, -6);
+        go.SetActive(true);
+        Game.Step(240);
+        Assert.True(Vector3.Distance(face.transform.position, face.nodes[0].position) > 3);
+
+        World.Type("cheats true");
+        World.Type("resetface", 0);
+        Assert.Equal(face.nodes[0].position, face.transform.position);
+    }
+
     #endregion
 
     #region Hazards
