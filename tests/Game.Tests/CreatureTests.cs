@@ -1,0 +1,368 @@
+using System.Collections.Generic;
+using Host;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+/// <summary>
+/// Creatures and hazards (jobs 27-28): each placed in the level the way a level prefab holds it.
+/// </summary>
+public class CreatureTests
+{
+    static ENT_Player Player => ENT_Player.playerObject;
+
+    static T Place<T>(string name, Vector3 position) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        go.AddComponent<ObjectTagger>();
+        return go.AddComponent<T>();
+    }
+
+    static UT_AudioClipHandler.AudioGroup Sounds(string group, params string[] sets)
+    {
+        var g = new UT_AudioClipHandler.AudioGroup { name = group, audioSets = new List<UT_AudioClipHandler.AudioSet>() };
+        foreach (string s in sets)
+        {
+            g.audioSets.Add(new UT_AudioClipHandler.AudioSet { name = s, clips = new List<AudioClip> { AudioClip.Create(s, 4410, 1, 44100, false) } });
+        }
+        return g;
+    }
+
+    // The rising goo as the game's scene holds it: a renderer, the roar sound, already started.
+    static DEN_DeathFloor Goo(float below)
+    {
+        GameObject go = new GameObject("DEN_DeathFloor");
+        go.transform.position = Player.transform.position + Vector3.down * below;
+        go.AddComponent<ObjectTagger>();
+        go.AddComponent<UT_AudioClipHandler>().groups.Add(Sounds("goo", "roar"));
+        DEN_DeathFloor goo = go.AddComponent<DEN_DeathFloor>();
+        goo.usePlayerStartHeight = false;
+        goo.deathFloorRenderer = go.AddComponent<MeshRenderer>();
+        goo.deathFloorRenderer.material = new Material(Shader.Find("Standard"));
+        return goo;
+    }
+
+
+    static string State(AIGameEntity e) =>
+        ((DarkMachine.AI.AIStateComponent)typeof(AIGameEntity).GetField("currentState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(e)).name;
+
+    static Transform Child(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.transform;
+    }
+
+    // The teeth prefab: a root holding the entity, whose model, particles and eye are children.
+    static DEN_Teeth Teeth(Vector3 position)
+    {
+        GameObject root = new GameObject("Teeth");
+        root.SetActive(false);
+        Transform t = Child("DEN_Teeth", root.transform);
+        t.position = position;
+        t.gameObject.AddComponent<ObjectTagger>();
+        t.gameObject.AddComponent<Pathfinding.Seeker>();
+        DEN_Teeth teeth = t.gameObject.AddComponent<DEN_Teeth>();
+        teeth.clipHandler = t.gameObject.AddComponent<UT_AudioClipHandler>();
+        teeth.geoRoot = Child("Geo", root.transform);
+        teeth.geoRoot.position = position;
+        teeth.anim = teeth.geoRoot.gameObject.AddComponent<Animator>();
+        teeth.ik = teeth.geoRoot.gameObject.AddComponent<IK_Controller>();
+        teeth.meshRenderer = teeth.geoRoot.gameObject.AddComponent<SkinnedMeshRenderer>();
+        teeth.meshRenderer.material = new Material(Shader.Find("Standard"));
+        teeth.modelCenter = teeth.handParticleLocator = teeth.cameraTakeover = teeth.geoRoot;
+        teeth.handParticle = Child("HandParticle", root.transform).gameObject.AddComponent<ParticleSystem>();
+        teeth.screenHandEffect = Child("ScreenHands", Child("ScreenHandsRoot", root.transform)).gameObject.AddComponent<ParticleSystem>();
+        teeth.fxZone = Child("FX", root.transform).gameObject.AddComponent<FX_Zone>();
+        teeth.sight.eyeObject = teeth.geoRoot;
+        teeth.sight.sightMask = 1 << Player.gameObject.layer;
+        root.SetActive(true);
+        return teeth;
+    }
+
+    #region Creatures
+
+    static int Kills(string objectType)
+    {
+        int n = 0;
+        foreach (var tick in CL_GameTracker.session.ticks)
+        {
+            n += tick.events.FindAll(e => e.type == CL_GameTracker.Session.Tick.Event.EventType.kill && e.objectType == objectType).Count;
+        }
+        return n;
+    }
+
+    // A flying hunter (drone or bloodbug) as its prefab sets it up: body, collider, sounds, eyes on the player.
+    static T Flyer<T>(string type, Vector3 position) where T : Denizen
+    {
+        GameObject go = new GameObject(type);
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<ObjectTagger>().tags.Add("Entity");
+        Rigidbody rigid = go.AddComponent<Rigidbody>();
+        rigid.mass = 0.1f;
+        rigid.drag = 2;
+        CapsuleCollider body = go.AddComponent<CapsuleCollider>();
+        body.radius = 0.25f;
+        body.height = 0.5f;
+        go.AddComponent<AudioSource>();
+        go.AddComponent<UT_AudioClipHandler>();
+        T bug = go.AddComponent<T>();
+        bug.objectType = type;
+        bug.GetType().GetField("flySpeed").SetValue(bug, 4f);
+        bug.GetType().GetField("flySpeedClamp").SetValue(bug, 3f);
+        bug.health = bug.maxHealth = 3;
+        bug.sight.sightMask = 1 << Player.gameObject.layer;
+        go.SetActive(true);
+        return bug;
+    }
+
+    static void HuntChargeHitAndDie(Denizen bug, System.Func<bool> wandering)
+    {
+        float health = Player.health;
+        UnityEngine.Random.InitState(5);
+        Game.Step(20);
+        Assert.False(wandering());
+        for (int i = 0; i < 600 && Player.health == health; i++)
+        {
+            Game.Step();
+        }
+        Assert.True(Player.health < health);
+
+        bug.Damage(1, "Hammer");
+        Assert.False(bug.IsDead());
+        Assert.Equal(0, Kills(bug.objectType));
+        bug.Damage(5, "Hammer");
+        Assert.True(bug.IsDead());
+        bug.Damage(5, "Hammer");
+        Assert.Equal(1, Kills(bug.objectType));
+    }
+
+    [Fact]
+    public void Drone_HuntsThePlayerOnSight_ChargesIntoThem_AndDiesCounted()
+    {
+        World.Start();
+        DEN_Drone drone = Flyer<DEN_Drone>("drone", Player.transform.position + new Vector3(0, 1, 4));
+        drone.flyAudio = drone.GetComponent<AudioSource>();
+        drone.targetTags = new[] { "Player" };
+        drone.chargeDistance = 6;
+        drone.chargeWindup = 0.1f;
+        HuntChargeHitAndDie(drone, () => drone.aiState == DEN_Drone.AIStates.wandering);
+    }
+
+    [Fact]
+    public void Bloodbug_HuntsThePlayerOnSight_ChargesIntoThem_AndDiesCounted()
+    {
+        World.Start();
+        DEN_Bloodbug bug = Flyer<DEN_Bloodbug>("bloodbug", Player.transform.position + new Vector3(0, 1, 4));
+        bug.animator = bug.gameObject.AddComponent<Animator>();
+        bug.targetTags = new[] { "Player" };
+        bug.sightDistance = 10;
+        bug.chargeDistance = 6;
+        bug.chargeWindup = 0.1f;
+        HuntChargeHitAndDie(bug, () => bug.aiState == DEN_Bloodbug.AIStates.wandering);
+    }
+
+    [Fact]
+    public void Teeth_WanderChaseRetreatBurrowAndResurface_AndTheConsoleLocksIt()
+    {
+        World.Start();
+        DarkMachine.AI.AI_Burrow burrow = new GameObject("Burrow").AddComponent<DarkMachine.AI.AI_Burrow>();
+        burrow.transform.position = new Vector3(4, 0, 4);
+        DEN_Teeth teeth = Teeth(Player.transform.position + new Vector3(0, 0, 12));
+        Game.Step(90);
+        Assert.Same(teeth, DEN_Teeth.instance);
+        Assert.Equal("wander", State(teeth));
+
+        // Seen within sight distance: the chase closes in on the player.
+        teeth.transform.position = teeth.geoRoot.position = Player.transform.position + new Vector3(0, 0, 8);
+        Game.Step(2);
+        Assert.Equal("chase", State(teeth));
+        Game.Step(120);
+        Assert.True(Vector3.Distance(teeth.transform.position, Player.transform.position) < 7.5f);
+
+        World.Type("cheats true");
+        Assert.Contains("Teeth AI set to True", World.Type("teeth-toggleailock"));
+        Vector3 held = teeth.transform.position;
+        Game.Step(30);
+        Assert.Equal(held, teeth.transform.position);
+        World.Type("teeth-toggleailock false");
+
+        // A flare drives it off; after retreating it burrows and comes up at the burrow nearest the player.
+        teeth.Damage(1, "flare");
+        Assert.Equal("retreat", State(teeth));
+        Assert.False(teeth.Damage(100, "Hammer"));
+        Player.Teleport(new Vector3(0, 1, 0), Quaternion.identity);
+        Game.Step(60 * 10);
+        Assert.Equal("burrow", State(teeth));
+        Game.Step(60 * 10);
+        Assert.False(teeth.geoRoot.gameObject.activeSelf);
+        Assert.True(Vector3.Distance(new Vector3(4, 0, 3.5f), teeth.transform.position) < 0.01f, teeth.transform.position.ToString() + Player.transform.position);
+        Game.Step(60 * 10);
+        Assert.True(teeth.geoRoot.gameObject.activeSelf);
+        // Back to wander, which sees the player next to the burrow at once.
+        Assert.Equal("chase", State(teeth));
+
+        new GameObject("TeethController").AddComponent<UT_TeethController>().RemoveTeeth();
+        Game.Step(2);
+        Assert.True(DEN_Teeth.instance == null);
+    }
+
+    // A roach on the floor by the player, afraid of it.
+    static DEN_Roach Roach(Vector3 position, float runSpeed)
+    {
+        GameObject go = new GameObject("DEN_Roach");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.transform.rotation = Quaternion.LookRotation(Vector3.up, Vector3.forward);
+        go.AddComponent<ObjectTagger>();
+        go.AddComponent<AudioSource>().clip = AudioClip.Create("roach-loop", 44100, 1, 44100, false);
+        go.AddComponent<UT_AudioClipHandler>();
+        DEN_Roach roach = go.AddComponent<DEN_Roach>();
+        roach.worldMask = ~(1 << Player.gameObject.layer);
+        roach.sight.sightMask = 1 << Player.gameObject.layer;
+        roach.fearTags = new[] { "Player" };
+        roach.runSpeed = runSpeed;
+        roach.deathEffect = new GameObject("RoachSplat");
+        roach.deathEffect.SetActive(false);
+        go.SetActive(true);
+        return roach;
+    }
+
+    [Fact]
+    public void Roach_FleesThePlayer_AndIsKilledUnderfootCounted()
+    {
+        World.Start();
+        Vector3 feet = new Vector3(Player.transform.position.x, 0.01f, Player.transform.position.z);
+        DEN_Roach runner = Roach(feet + new Vector3(0.9f, 0, 0), 2);
+        DEN_Roach stuck = Roach(feet + new Vector3(0, 0, -0.7f), 0);
+        Game.Step(60);
+        Assert.True(runner.transform.position.x > feet.x + 1.3f);
+        Assert.Equal(0, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+
+        Game.Step(90);
+        Assert.True(stuck == null);
+        Assert.True(runner != null);
+        Assert.Equal(1, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+        Assert.True(runner.Damage(1, "Hammer"));
+        Game.Step();
+        Assert.Equal(2, StatManager.GetStatisticInt(StatManager.sessionStats, "roach-killed"));
+    }
+
+    [Fact]
+    public void Face_LoopsThroughItsNodes_AndResetfaceSendsItBack()
+    {
+        World.Start();
+        GameObject go = new GameObject("DEN_Face");
+        go.SetActive(false);
+        go.AddComponent<ObjectTagger>();
+        DEN_Face face = go.AddComponent<DEN_Face>();
+        face.speed = 6;
+        face.turnSpeed = 6;
+        foreach (Vector3 p in new[] { new Vector3(0, 20, 0), new Vector3(12, 20, 0), new Vector3(12, 20, 12) })
+        {
+            Transform node = new GameObject("Node").transform;
+            node.position = p;
+            face.nodes.Add(node);
+        }
+        go.transform.position = new Vector3(0, 20, -6);
+        go.SetActive(true);
+        Game.Step(240);
+        Assert.True(Vector3.Distance(face.transform.position, face.nodes[0].position) > 3);
+
+        World.Type("cheats true");
+        World.Type("resetface", 0);
+        Assert.Equal(face.nodes[0].position, face.transform.position);
+    }
+
+    #endregion
+
+    #region Hazards
+
+    [Fact]
+    public void Goo_Rises_AndTheConsoleCommandsStopMoveSpeedAndArmIt()
+    {
+        World.Start();
+        DEN_DeathFloor goo = Goo(30);
+        Game.Step(2);
+        float y = goo.transform.position.y;
+        Game.Step(60);
+        Assert.True(goo.transform.position.y > y + 0.5f);
+        Assert.Equal(Player.transform.position.x, goo.transform.position.x, 3);
+
+        World.Type("cheats true");
+        Assert.Contains("Death Goo Activity set to False", World.Type("deathgoo-stop"));
+        y = goo.transform.position.y;
+        Game.Step(30);
+        Assert.Equal(y, goo.transform.position.y);
+        Assert.Contains("Unable to parse", World.Type("deathgoo-stop maybe"));
+        Assert.False(goo.IsActive());
+
+        Assert.Contains("Goo Speed set to 3", World.Type("deathgoo-speed 3"));
+        Assert.Equal(3f, goo.GetCurrentSpeed());
+        Assert.Contains("Goo Kill set to False", World.Type("deathgoo-cankill"));
+        Assert.Contains("Relative Goo Height set to 5", World.Type("deathgoo-height 5"));
+        Assert.Equal(Player.transform.position.y + 5, goo.transform.position.y, 2);
+        Assert.False(Player.IsDead());
+
+        World.Type("deathgoo-cankill true");
+        Assert.False(Player.IsDead());
+        World.Type("deathgoo-stop");
+        Assert.True(Player.IsDead());
+    }
+
+    [Fact]
+    public void GooController_AndTrigger_DriveTheGooFromLevelEvents()
+    {
+        World.Start();
+        DEN_DeathFloor goo = Goo(30);
+        goo.SetActive(false);
+        UT_GooController controller = Place<UT_GooController>("GooController", new Vector3(0, 20, 0));
+        UT_GooTrigger trigger = Place<UT_GooTrigger>("GooTrigger", new Vector3(0, -5, 0));
+        int fired = 0;
+        trigger.outputEvent.AddListener(() => fired++);
+        Game.Step(5);
+        Assert.Equal(0, fired);
+
+        UnityEvent e = new UnityEvent();
+        e.AddListener(() => controller.SetHeightRelativeToController(-20));
+        e.Invoke();
+        Game.Step(3);
+        Assert.Equal(0f, goo.transform.position.y, 2);
+        Assert.Equal(1, fired);
+
+        controller.SetSpeed(4);
+        controller.AdjustSpeed(-10);
+        Assert.Equal(0f, goo.GetCurrentSpeed());
+        controller.DestroyMass();
+        Game.Step(2);
+        Assert.True(goo == null);
+        controller.SetHeight(3);
+    }
+
+    [Fact]
+    public void GooSaveData_IsRestoredRelativeToThePlayerWhenASaveLoads()
+    {
+        World.Start();
+        DEN_DeathFloor goo = Goo(12);
+        goo.SetSpeed(2.5f);
+        Game.Step(2);
+        goo.SetActive(false);
+        float gap = goo.transform.position.y - Player.transform.position.y;
+        CL_SaveManager.SaveState save = CL_SaveManager.CreateOrUpdateSaveState("test", "", CL_SaveManager.SaveState.SaveType.standard);
+        goo.SetSpeed(0.1f);
+        goo.SetActive(true);
+
+        Player.transform.position += Vector3.up * 4;
+
+        // What LoadSave applies once the player stands again (its LoadDelay), after a trip to disk.
+        DEN_DeathFloor.SaveData data = JsonUtility.FromJson<DEN_DeathFloor.SaveData>(JsonUtility.ToJson(save.gooData));
+        goo.LoadDataFromSave(data);
+        Assert.Equal(2.5f, goo.GetCurrentSpeed());
+        Assert.False(goo.IsActive());
+        Assert.Equal(gap, goo.transform.position.y - Player.transform.position.y, 2);
+    }
+
+    #endregion
+}
