@@ -254,6 +254,8 @@ namespace Host
             ui.standardInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
             ui.crosshair = Child("Crosshair", canvas.transform, Vector3.zero).AddComponent<Image>();
             ui.loadingPopup = Child("LoadingPopup", canvas.transform, Vector3.zero);
+            // The "safe area" notice a safe zone shows (CL_GameManager.SetSafe).
+            ui.safeAreaText = Child("SafeAreaText", canvas.transform, Vector3.zero).AddComponent<UI_LerpOpen>();
             ui.debugMenu = Child("DebugMenu", canvas.transform, Vector3.zero).AddComponent<DebugMenu>();
             Text("DebugText", ui.debugMenu.transform);
             GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);

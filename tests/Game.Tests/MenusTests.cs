@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Host;
@@ -320,5 +321,202 @@ public class MenusTests
         Find<MenuManager>().LoadScene(Game.GameMain);
         Game.Step(2);
         Assert.Equal(Game.GameMain, SceneManager.GetActiveScene().name);
+    }
+
+    static Sprite Art(string name)
+    {
+        Sprite s = Sprite.Create(null, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
+        s.name = name;
+        return s;
+    }
+
+    static Sprite[] Arts(string prefix, int n) => Enumerable.Range(0, n).Select(i => Art(prefix + i)).ToArray();
+
+    // A challenge mode (test content) with medals at scores 10/20/30, won once with best score 25.
+    static M_Gamemode ChallengeWithSave(string name, float score)
+    {
+        M_Gamemode mode = ScriptableObject.CreateInstance<M_Gamemode>();
+        mode.name = "GM_" + name;
+        mode.gamemodeName = name;
+        mode.unlockAchievement = mode.unlockHint = "";
+        GamemodeModule_Challenge challenge = new GamemodeModule_Challenge { useTime = true, startingScore = 600 };
+        challenge.medals = new[] { 10f, 20f, 30f }.Select(r => new GamemodeModule_Challenge.Medal { scoreRequirement = r }).ToList();
+        mode.gamemodeModule = challenge;
+        Resources.Load<WKAssetDatabase>("WK_AssetDatabase").gamemodeAssets.Add(mode);
+        StatManager.GameStats stats = new StatManager.GameStats();
+        stats.UpdateStatistic("score", score, StatManager.Statistic.DataType.Float);
+        stats.UpdateStatistic("wins", 1, StatManager.Statistic.DataType.Int);
+        StatManager.saveData.UpdateGamemodeStats(name, stats);
+        return mode;
+    }
+
+    static UI_MedalViewer Viewer(GameObject holder, TMPro.TMP_Text counter, int goal)
+    {
+        GameObject go = Widget("Medal");
+        go.SetActive(false);
+        UI_MedalViewer viewer = go.AddComponent<UI_MedalViewer>();
+        viewer.medalImage = go.AddComponent<Image>();
+        viewer.medalSprites.AddRange(Arts("viewer", 3));
+        viewer.gamemodeHolder = holder;
+        viewer.counterText = counter;
+        viewer.showMedalGoal = counter != null;
+        viewer.medalGoalLevel = goal;
+        go.SetActive(true);
+        return viewer;
+    }
+
+    [Fact]
+    public void Medals_OnTheModeButtonAndViewers_FollowTheSavedScore()
+    {
+        StartAt(Game.MainMenu);
+        M_Gamemode mode = ChallengeWithSave("CHALLENGE", 25);
+        GameObject b = Widget("ChallengeButton");
+        b.SetActive(false);
+        b.AddComponent<Image>();
+        b.AddComponent<Button>();
+        b.AddComponent<UI_CapsuleButton>();
+        UI_Gamemode_Button button = b.AddComponent<UI_Gamemode_Button>();
+        button.gamemode = mode;
+        button.title = Widget("Title").AddComponent<TMPro.TextMeshProUGUI>();
+        button.unlockText = Widget("Unlock").AddComponent<TMPro.TextMeshProUGUI>();
+        button.showMedals = true;
+        button.medals = Arts("button", 3).ToList();
+        button.medalImage = Widget("MedalImage").AddComponent<Image>();
+        button.medalImage.gameObject.SetActive(false);
+        b.SetActive(true);
+        // Rank 2 (score 25 passes 10 and 20): the button shows its second sprite.
+        Assert.True(button.medalImage.gameObject.activeSelf);
+        Assert.Equal("button1", button.medalImage.sprite.name);
+
+        UI_MedalViewer best = Viewer(b, null, 0);
+        TMPro.TMP_Text goalText = Widget("Goal").AddComponent<TMPro.TextMeshProUGUI>();
+        UI_MedalViewer goal = Viewer(b, goalText, 1);
+        Game.Step(2);
+        Assert.Equal("viewer2", best.medalImage.sprite.name);
+        Assert.Equal(Color.white, best.medalImage.color);
+        // The goal of medal 1: 600 / 20 seconds.
+        Assert.Equal("00:30", goalText.text);
+        Assert.Equal("viewer1", goal.medalImage.sprite.name);
+
+        // No save for the mode: rank 0, the first sprite.
+        StatManager.saveData.gameModes.Clear();
+        best.Refresh();
+        Game.Step(2);
+        Assert.Equal("viewer0", best.medalImage.sprite.name);
+
+        // Five gold modes earn the achievement when the menu starts.
+        for (int i = 0; i < 5; i++)
+        {
+            ChallengeWithSave("GOLD" + i, 30);
+        }
+        foreach (string id in new[] { "ACH_CHA_GOLD_5", "ACH_CHA_PLAT_5" })
+        {
+            Find<CL_AchievementManager>().achievementCollections[0].achievements.Add(new CL_AchievementManager.GameAchievement { id = id, name = id, announceText = "", steamAchievementID = "" });
+        }
+        SceneManager.LoadScene(Game.MainMenu);
+        Game.Step(2);
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_CHA_GOLD_5"));
+        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_CHA_PLAT_5"));
+    }
+
+    [Fact]
+    public void Slideshow_CrossFadesThroughTheUnlockedSlides()
+    {
+        StartAt(Game.MainMenu);
+        StatManager.saveData.SaveFlag("seen-two", true);
+        GameObject go = Widget("Slideshow");
+        go.SetActive(false);
+        UI_GamemodeSlideshowController show = go.AddComponent<UI_GamemodeSlideshowController>();
+        show.imageForeground = Widget("Front").AddComponent<Image>();
+        show.imageBackground = Widget("Back").AddComponent<Image>();
+        show.slides = new[] { "", "locked", "seen-two" }.Select((flag, i) => new UI_GamemodeSlideshowController.SlideHolder { unlockFlagID = flag, slideImages = new List<Sprite> { Art("slide" + i) } }).ToList();
+        go.SetActive(true);
+        Game.Step(2);
+        Assert.Equal("slide0", show.imageForeground.sprite.name);
+        Assert.Equal(1f, show.imageForeground.color.a);
+        Game.Step(120 + 30);
+        // The locked slide is skipped; the next shows under the fading foreground.
+        Assert.Equal("slide2", show.imageBackground.sprite.name);
+        Assert.InRange(show.imageForeground.color.a, 0.3f, 0.8f);
+        Game.Step(30 + 120 + 30);
+        // Then back to the first, fading in on the foreground.
+        Assert.Equal("slide0", show.imageForeground.sprite.name);
+        Assert.InRange(show.imageForeground.color.a, 0.2f, 0.8f);
+    }
+
+    [Fact]
+    public void MenuManager_UpgradeDialogueSeedWindowAndQuit()
+    {
+        StartAt(Game.MainMenu);
+        // A save of an older version, without the full game's flag: the menu shows the upgrade dialogue once.
+        Game.Quit();
+        File.WriteAllText(World.DataFile("save.json"), "{\"version\":2,\"gameModes\":[],\"flags\":[]}");
+        Game.Setup();
+        Game.Load(Game.MainMenu);
+        Game.Step(2);
+        MenuManager menu = Find<MenuManager>();
+        Assert.True(menu.saveUpgradeMenu.GetComponent<CanvasGroup>().interactable);
+        Assert.False(menu.menu.GetComponent<CanvasGroup>().interactable);
+        Assert.True(File.Exists(World.DataFile("save-demo.json")));
+        menu.saveUpgradeMenu.CloseScreen();
+        Assert.True(menu.menu.GetComponent<CanvasGroup>().interactable);
+        SceneManager.LoadScene(Game.MainMenu);
+        Game.Step(2);
+        menu = Find<MenuManager>();
+        Assert.True(menu.menu.GetComponent<CanvasGroup>().interactable);
+
+        Input.StubPressKey(KeyCode.LeftShift);
+        Input.StubPressKey(KeyCode.S);
+        Game.Step();
+        Assert.False(menu.seedWindow.activeSelf);
+        Input.StubPressKey(KeyCode.LeftControl);
+        Game.Step();
+        Assert.True(menu.seedWindow.activeSelf);
+        foreach (KeyCode k in new[] { KeyCode.LeftShift, KeyCode.S, KeyCode.LeftControl })
+        {
+            Input.StubReleaseKey(k);
+        }
+
+        menu.Quit();
+        Assert.True(StubHost.QuitRequested);
+        Assert.True(SteamManager.hasShutdown);
+        SteamManager.hasShutdown = false;
+    }
+
+    [Fact]
+    public void SafeToggle_FollowsTheSafeFlagAndTheSavedSession()
+    {
+        StartAt(Game.GameMain);
+        GameObject target = Widget("SaveAndQuit");
+        GameObject unsafeTarget = Widget("NotSafe");
+        GameObject sessionTarget = Widget("Continue");
+        UI_SafeToggle Toggle(GameObject t, UI_SafeToggle.SafeToggleType type, bool invert)
+        {
+            GameObject go = Widget("Toggle");
+            go.SetActive(false);
+            UI_SafeToggle toggle = go.AddComponent<UI_SafeToggle>();
+            toggle.toggleObject = t;
+            toggle.type = type;
+            toggle.invertCheck = invert;
+            go.SetActive(true);
+            return toggle;
+        }
+        UI_SafeToggle safe = Toggle(target, UI_SafeToggle.SafeToggleType.onSafe, false);
+        UI_SafeToggle notSafe = Toggle(unsafeTarget, UI_SafeToggle.SafeToggleType.onSafe, true);
+        UI_SafeToggle session = Toggle(sessionTarget, UI_SafeToggle.SafeToggleType.onHasSession, false);
+        Assert.False(target.activeSelf);
+        Assert.True(unsafeTarget.activeSelf);
+        Assert.False(sessionTarget.activeSelf);
+
+        CL_GameManager.SetSafe(true);
+        CL_SaveManager.instance.SaveSession(true);
+        foreach (UI_SafeToggle t in new[] { safe, notSafe, session })
+        {
+            t.gameObject.SetActive(false);
+            t.gameObject.SetActive(true);
+        }
+        Assert.True(target.activeSelf);
+        Assert.False(unsafeTarget.activeSelf);
+        Assert.True(sessionTarget.activeSelf);
     }
 }
