@@ -519,4 +519,129 @@ public class MenusTests
         Assert.False(unsafeTarget.activeSelf);
         Assert.True(sessionTarget.activeSelf);
     }
+
+    static void Tap(string action)
+    {
+        InputAction a = Object.FindObjectOfType<PlayerInput>().actions.FindAction(action);
+        a.StubSetPressed(true);
+        Game.Step();
+        a.StubSetPressed(false);
+        Game.Step();
+    }
+
+    [Fact]
+    public void GamepadWidgets_PressButtonsSelectFirstAndLockPointerUi()
+    {
+        StartAt(Game.GameMain);
+        int backs = 0;
+        Button back = Widget("Back").AddComponent<Button>();
+        back.onClick.AddListener(() => backs++);
+        UI_PressButtonOnInput press = back.gameObject.AddComponent<UI_PressButtonOnInput>();
+        press.input = "UIBackButton";
+        press.disableButtonIfGamepad = true;
+        CanvasGroup pointerOnly = Widget("PointerOnly").AddComponent<CanvasGroup>();
+        pointerOnly.gameObject.AddComponent<UI_DisableInteractionOnGamepad>();
+        Button first = Widget("First").AddComponent<Button>();
+        first.gameObject.AddComponent<UI_FirstSelect>().gamepadOnly = true;
+        Game.Step();
+        Tap("UIBackButton");
+        Assert.Equal(1, backs);
+        Assert.True(pointerOnly.interactable);
+        InputAction navigate = Object.FindObjectOfType<PlayerInput>().actions.FindAction("Navigate");
+        navigate.StubSetValue(new Vector2(0, -1));
+        Game.Step();
+        navigate.StubSetValue(Vector2.zero);
+        Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+
+        InputManager.GetPlayerInput().user.ActivateControlScheme("Gamepad");
+        Game.Step();
+        Assert.False(back.interactable);
+        Assert.False(pointerOnly.interactable);
+        Tap("UIBackButton");
+        Assert.Equal(1, backs);
+        navigate.StubSetValue(new Vector2(0, -1));
+        Game.Step();
+        navigate.StubSetValue(Vector2.zero);
+        Assert.Same(first.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void TabGroup_ShoulderButtonsStepAndWrap_SkippingDevTabs()
+    {
+        StartAt(Game.GameMain);
+        GameObject go = Widget("Tabs");
+        go.SetActive(false);
+        UI_TabGroup group = go.AddComponent<UI_TabGroup>();
+        go.AddComponent<CanvasGroup>();
+        // Any two button actions serve as the shoulder buttons.
+        group.tabLeftButton = "Pocket1";
+        group.tabRightButton = "Pocket2";
+        group.openColor = Color.white;
+        group.closeColor = Color.grey;
+        foreach (string name in new[] { "Play", "Dev", "Stats" })
+        {
+            Button b = Widget(name + "Button").AddComponent<Button>();
+            b.image = b.gameObject.AddComponent<Image>();
+            group.tabs.Add(new UI_TabGroup.Tab { name = name, button = b, tabObject = Widget(name), onlyDev = name == "Dev" });
+        }
+        go.SetActive(true);
+        Game.Step(10);
+        Assert.True(group.tabs[0].tabObject.activeSelf);
+        Assert.False(group.tabs[2].tabObject.activeSelf);
+        Tap("Pocket2");
+        Assert.True(group.tabs[2].tabObject.activeSelf);
+        Assert.False(group.tabs[0].tabObject.activeSelf);
+        Assert.Equal(Color.white, group.tabs[2].button.image.color);
+        Tap("Pocket2");
+        Assert.True(group.tabs[0].tabObject.activeSelf);
+        Tap("Pocket1");
+        Assert.True(group.tabs[2].tabObject.activeSelf);
+        group.tabs[0].button.onClick.Invoke();
+        Assert.True(group.tabs[0].tabObject.activeSelf);
+    }
+
+    [Fact]
+    public void DebugTools_ScrawlScalerAndBuildToggle()
+    {
+        StartAt(Game.GameMain);
+        UT_DebugController debug = Widget("Debug").AddComponent<UT_DebugController>();
+        debug.ToggleNoclip();
+        Assert.True(ENT_Player.playerObject.noclip);
+        debug.ToggleNoclip();
+        Assert.False(ENT_Player.playerObject.noclip);
+        debug.ToggleFullbright();
+        Assert.True(FXManager.fullBright);
+        debug.ToggleFullbright();
+
+        UT_ScrawlEffect scrawl = Widget("Scrawl").AddComponent<UT_ScrawlEffect>();
+        scrawl.gameObject.AddComponent<AudioSource>();
+        scrawl.playScrawl = "WELCOME";
+        scrawl.playEffect = AudioClip.Create("sting", 100, 1, 100, false);
+        Game.Step();
+        scrawl.Play();
+        Game.Step(30);
+        Assert.Contains(World.Screen, l => l == "[header] WELCOME");
+        Assert.True(scrawl.GetComponent<AudioSource>().isPlaying);
+
+        // The 1920-wide screen sits halfway between 1280 and 2560.
+        UI_ElementScaler scaler = Widget("Scaled").AddComponent<RectTransform>().gameObject.AddComponent<UI_ElementScaler>();
+        scaler.minResolution = 1280;
+        scaler.maxResolution = 2560;
+        GameObject otherBuild = Widget("DemoOnly");
+        otherBuild.SetActive(false);
+        otherBuild.AddComponent<UT_BuildTypeToggler>().enableType = SettingsManager.buildType == SettingsManager.BuildType.dev ? SettingsManager.BuildType.standard : SettingsManager.BuildType.dev;
+        otherBuild.SetActive(true);
+        GameObject thisBuild = Widget("ThisBuild");
+        thisBuild.SetActive(false);
+        thisBuild.AddComponent<UT_BuildTypeToggler>().enableType = SettingsManager.buildType;
+        thisBuild.SetActive(true);
+        Game.Step();
+        Assert.Equal(1f, scaler.transform.localScale.x, 3);
+        Assert.False(otherBuild.activeSelf);
+        Assert.True(thisBuild.activeSelf);
+
+        debug.KillPlayer();
+        Game.Step(2);
+        Assert.True(ENT_Player.playerObject.dead);
+    }
 }
