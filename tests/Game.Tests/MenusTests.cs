@@ -644,4 +644,49 @@ public class MenusTests
         Game.Step(2);
         Assert.True(ENT_Player.playerObject.dead);
     }
+
+    [Fact]
+    public void ScrollViews_PageByViewportAndFollowTheSelection()
+    {
+        StartAt(Game.GameMain);
+        GameObject view = Widget("Scroll");
+        RectTransform viewport = view.AddComponent<RectTransform>();
+        viewport.sizeDelta = new Vector2(100, 300);
+        ScrollRect scroll = view.AddComponent<ScrollRect>();
+        scroll.horizontal = false;
+        scroll.viewport = viewport;
+        scroll.content = Widget("Content").AddComponent<RectTransform>();
+        scroll.content.SetParent(view.transform, false);
+        scroll.content.sizeDelta = new Vector2(100, 1200);
+        UI_ScrollController pager = view.AddComponent<UI_ScrollController>();
+        // The inspector's reference (Unity fills it when the component is added in the editor).
+        typeof(UI_ScrollController).GetField("scrollRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pager, scroll);
+        view.AddComponent<UI_AutoScrollToSelected>().ignoreList = new List<Transform>();
+        scroll.verticalNormalizedPosition = 1;
+
+        // A page is the viewport over the content: 300 / 1200.
+        pager.ScrollToNextPage();
+        Assert.Equal(0.75f, scroll.verticalNormalizedPosition, 3);
+        pager.ScrollToPreviousPage();
+        pager.ScrollToPreviousPage();
+        Assert.Equal(1f, scroll.verticalNormalizedPosition, 3);
+        pager.useSmoothScrolling = true;
+        pager.ScrollToNextPage();
+        Game.Step(10);
+        Assert.InRange(scroll.verticalNormalizedPosition, 0.76f, 0.99f);
+        Game.Step(60);
+        Assert.Equal(0.75f, scroll.verticalNormalizedPosition, 3);
+
+        // Selecting an item below the viewport brings its bottom edge to the viewport's.
+        Button item = Widget("Item").AddComponent<RectTransform>().gameObject.AddComponent<Button>();
+        RectTransform itemRect = (RectTransform)item.transform;
+        itemRect.SetParent(scroll.content, false);
+        itemRect.sizeDelta = new Vector2(100, 50);
+        itemRect.localPosition = new Vector3(0, -500, 0);
+        item.Select();
+        Game.Step();
+        Vector3[] corners = new Vector3[4];
+        itemRect.GetWorldCorners(corners);
+        Assert.Equal(-150f, corners[0].y, 2);
+    }
 }
