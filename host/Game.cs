@@ -256,6 +256,11 @@ namespace Host
             ui.loadingPopup = Child("LoadingPopup", canvas.transform, Vector3.zero);
             // The "safe area" notice a safe zone shows (CL_GameManager.SetSafe).
             ui.safeAreaText = Child("SafeAreaText", canvas.transform, Vector3.zero).AddComponent<UI_LerpOpen>();
+            // The revive overlay (disk revive, mind scan): hidden and clear until faded in, with its sound.
+            ui.reviveGroup = Child("ReviveGroup", canvas.transform, Vector3.zero).AddComponent<CanvasGroup>();
+            ui.reviveGroup.alpha = 0;
+            ui.reviveGroup.gameObject.AddComponent<AudioSource>();
+            ui.reviveGroup.gameObject.SetActive(false);
             ui.debugMenu = Child("DebugMenu", canvas.transform, Vector3.zero).AddComponent<DebugMenu>();
             Text("DebugText", ui.debugMenu.transform);
             GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);

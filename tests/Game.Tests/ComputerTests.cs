@@ -440,8 +440,6 @@ public class ComputerTests
         page.purchaseButton.onClick.AddListener(page.PurchaseSelected);
         page.fulfillmentWindow = Window("Fulfillment", out RectTransform _);
 
-        OS_Filesystem.FileInfo Info(string name, OS_Filesystem.FileInfo.fileType type, string data, OS_Window window = null) =>
-            new OS_Filesystem.FileInfo { name = name, type = type, data = data, location = "Desktop/", useCustomFiletype = window != null, windowAsset = window, children = new List<OS_Filesystem.FileInfo>() };
         OS_DiskData desktop = ScriptableObject.CreateInstance<OS_DiskData>();
         desktop.diskName = "Desktop";
         desktop.files = new List<OS_Filesystem.FileInfo>
@@ -475,6 +473,9 @@ public class ComputerTests
         Game.Step(2);
         return ci;
     }
+
+    static OS_Filesystem.FileInfo Info(string name, OS_Filesystem.FileInfo.fileType type, string data, OS_Window window = null) =>
+        new OS_Filesystem.FileInfo { name = name, type = type, data = data, location = "Desktop/", useCustomFiletype = window != null, windowAsset = window, children = new List<OS_Filesystem.FileInfo>() };
 
     static OS_File Icon(OS_Manager os, string name) =>
         os.GetFilesystem().desktop.subFiles.Find(f => f.name == name).fileObject;
@@ -645,6 +646,99 @@ public class ComputerTests
         {
             SettingsManager.settings.g_competitive = false;
         }
+    }
+
+    static T Open<T>(OS_Computer_Interface ci, string file, OS_Window window) where T : Component
+    {
+        ci.desktopData.files.Add(Info(file, OS_Filesystem.FileInfo.fileType.program, "", window));
+        ci.ActivateComputer();
+        Game.Step(30);
+        Icon(ci.GetComputer(), file).OpenFile();
+        Game.Step(2);
+        return Object.FindObjectOfType<T>();
+    }
+
+    static void CloseMessage(string text)
+    {
+        Message m = System.Array.Find(Object.FindObjectsOfType<Message>(), x => x.textObject.text.Contains(text));
+        m.CloseMessage("");
+        Game.Step(2);
+    }
+
+    [Fact]
+    public void SavePage_ListsSaves_ReformatsDisksIntoASave_RunsTheScan_AndLoadsIt()
+    {
+        World.Start();
+        ItemPrefab("Item_Hammer");
+        OS_Window w = Window("SavePage", out App_SavePage page);
+        page.floppyText = Add<TextMeshProUGUI>("Saves", w.transform);
+        page.diskCardParent = UI("Cards", w.transform).transform;
+        GameObject cardGo = Prefab("DiskCard");
+        page.cardPrefab = cardGo.AddComponent<App_SavePage_DiskCard>();
+        page.cardPrefab.text = Add<TextMeshProUGUI>("Text", cardGo.transform);
+        page.menus = new List<App_SavePage.Menu>();
+        foreach (string m in new[] { "main", "reformat", "nodisks" })
+        {
+            page.menus.Add(new App_SavePage.Menu { name = m, windowObject = UI(m, w.transform) });
+        }
+        page.fulfillmentWindow = Window("SaveFulfillment", out RectTransform _);
+        page.scanWindow = Window("Scan", out App_SavePage_Scan scan);
+        scan.image = Add<Image>("Image", scan.transform);
+        scan.foreground = Add<Image>("Foreground", scan.transform);
+        scan.crosshair = UI("Crosshair", scan.transform).transform;
+        scan.sprites = new List<Sprite> { Picture("brain", 8), Picture("skull", 8) };
+        page.scanFinishWindow = Window("ScanFinish", out RectTransform _);
+        OS_Computer_Interface ci = Computer("pc6");
+        OS_Manager os = ci.GetComputer();
+
+        page = Open<App_SavePage>(ci, "backup.exe", w);
+        Assert.Equal("SAVES | <mspace=5>NO BACKUP DATA FOUND", page.floppyText.text);
+        Assert.True(page.menus[0].windowObject.activeSelf);
+        // Without disks the reformat menu gives way to "nodisks".
+        page.ChangeMenu("reformat");
+        Assert.True(page.menus[2].windowObject.activeSelf);
+
+        Item_Object floppy = Object.Instantiate(ItemPrefab("Item_Floppy", Item.InteractType.usable, "name:Backup", "capacity:2"));
+        os.LoadFloppy(floppy.itemData);
+        Game.Step(120);
+        CloseMessage("Disk mounted");
+        page.ChangeMenu("nodisks");
+        Assert.True(page.menus[1].windowObject.activeSelf);
+        Assert.Equal("Backup\nCapacity: 2x", Object.FindObjectOfType<App_SavePage_DiskCard>().text.text);
+
+        // Proceed, the reformat loads, the disk becomes a save of its capacity and is wiped.
+        page.StartReformat();
+        Game.Step(2);
+        CloseMessage("erase all data");
+        Game.Step(30);
+        Assert.Equal(2, CL_SaveManager.GetSaveStateByID("pc6", CL_SaveManager.SaveState.SaveType.disk).amount);
+        Assert.Equal("SAVES | <mspace=5>pc6:<color=red>2</color> ", page.floppyText.text);
+        Assert.Empty(os.GetDiskController().GetDisks());
+        Assert.DoesNotContain(os.GetFilesystem().desktop.subFiles, f => f.name == "Backup");
+
+        // The fulfillment window, then the scan under the revive overlay; it heals and buffs.
+        Game.Step(30);
+        OS_Window Find(string name) => System.Array.Find(Object.FindObjectsOfType<OS_Window>(), x => x.name.StartsWith(name));
+        Find("SaveFulfillment").QuitApp();
+        ENT_Player.playerObject.health = 0.3f;
+        Game.Step(60);
+        Assert.True(CL_UIManager.instance.reviveGroup.gameObject.activeSelf);
+        Assert.NotNull(Object.FindObjectOfType<App_SavePage_Scan>().image.sprite);
+        Game.Step(420);
+        Assert.True(ENT_Player.playerObject.health >= 1f);
+        Assert.True(ENT_Player.playerObject.curBuffs.GetBuff("roided") > 0);
+        Game.Step(90);
+        Assert.False(CL_UIManager.instance.reviveGroup.gameObject.activeSelf);
+        Find("ScanFinish").QuitApp();
+        Game.Step(60);
+        Assert.True(page.menus[0].windowObject.activeSelf);
+
+        // Loading the computer's disk save logs off and uses one of its lives.
+        page.LoadSave();
+        Game.Step(300);
+        Assert.False(OS_Manager.inUse);
+        Assert.Equal(1, CL_SaveManager.GetNumberOfDiskLives());
+        Assert.Contains(World.Screen, l => l.Contains("Life Lost. 1 Life Remaining."));
     }
 
     #endregion
