@@ -741,5 +741,61 @@ public class ComputerTests
         Assert.Contains(World.Screen, l => l.Contains("Life Lost. 1 Life Remaining."));
     }
 
+    [Fact]
+    public void TrainingControls_TogglesSetTheSectorAndItsFlags_RaceLocksHazards_AZoneStaysOn()
+    {
+        World.Start();
+        GamemodeModule_Training.sectorSettings = new GamemodeModule_Training.SectorSettings { floodSpeed = 0.4f };
+        OS_Window w = Window("TrainingControls", out App_TrainingSectorControls app);
+        app.floodSpeedSlider = Add<DarkMachine.UI.SubmitSlider>("FloodSpeed", w.transform);
+        foreach (string id in new[] { "modeStandard", "modeRace", "zoneClimbing", "zoneItems", "zoneMastery", "hazardBarnacles", "hazardFlood", "hazardDrones", "hazardTurrets" })
+        {
+            Toggle t = Add<Toggle>(id, w.transform);
+            Add<TextMeshProUGUI>("Label", t.transform);
+            App_TrainingSectorControls_Toggle toggle = t.gameObject.AddComponent<App_TrainingSectorControls_Toggle>();
+            toggle.id = id;
+            toggle.app = app;
+        }
+        try
+        {
+            app = Open<App_TrainingSectorControls>(Computer("pc7"), "training.exe", w);
+            Toggle T(string id) => app.toggleList[id].GetToggle();
+            void Click(string id) => T(id).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+            GamemodeModule_Training.SectorSettings settings = GamemodeModule_Training.GetSectorSettings();
+            Assert.Equal(0.4f, app.floodSpeedSlider.value);
+            Assert.True(T("modeStandard").isOn && T("zoneItems").isOn && !T("modeRace").isOn);
+
+            Click("hazardFlood");
+            Assert.True(settings.hazardFlood && app.floodSpeedSlider.interactable);
+            Assert.True(CL_GameManager.GetGameFlag("hazardFlood").state);
+            // Drones stay locked without their achievement.
+            Assert.False(T("hazardDrones").interactable);
+
+            // Race clears and locks every hazard, and the standard mode unchecks.
+            Click("modeRace");
+            Assert.True(settings.race && T("modeRace").isOn && !T("modeStandard").isOn);
+            Assert.False(settings.hazardFlood || T("hazardFlood").isOn || T("hazardFlood").interactable || app.floodSpeedSlider.interactable);
+            Assert.Equal(Color.grey, T("hazardFlood").GetComponentInChildren<TMP_Text>().color);
+            Click("hazardFlood");
+            Assert.False(settings.hazardFlood);
+            Assert.True(CL_GameManager.GetGameFlag("race").state);
+
+            // Turning every zone off leaves climbing on.
+            Click("zoneClimbing");
+            Click("zoneItems");
+            Click("zoneMastery");
+            Assert.True(settings.zoneClimbing && T("zoneClimbing").isOn);
+            Assert.False(settings.zoneItems || settings.zoneMastery);
+
+            Click("modeStandard");
+            Assert.False(settings.race);
+            Assert.True(T("hazardBarnacles").interactable);
+        }
+        finally
+        {
+            GamemodeModule_Training.sectorSettings = null;
+        }
+    }
+
     #endregion
 }
