@@ -797,5 +797,55 @@ public class ComputerTests
         }
     }
 
+    static void Press(string action)
+    {
+        UnityEngine.InputSystem.InputAction a = InputManager.GetPlayerInput().actions.FindAction(action);
+        a.StubSetPressed(true);
+        Game.Step(1);
+        a.StubSetPressed(false);
+        Game.Step(1);
+    }
+
+    [Fact]
+    public void Floppy_FirePressedHoldingItAtTheReader_InsertsIt_AndTheComputerMountsIt()
+    {
+        World.Start();
+        OS_Computer_Interface ci = Computer("pc8");
+        Item_Object prefab = ItemPrefab("Item_Floppy", Item.InteractType.usable, "name:Backup", "file:text:note:hello");
+        prefab.GetComponent<ObjectTagger>().tags.AddRange(new[] { "Item", "Prop" });
+        prefab.GetComponent<BoxCollider>().size = Vector3.one * 0.3f;
+        prefab.gameObject.AddComponent<CL_Prop>();
+        GameObject hand = Prefab("Item_Floppy_Hand");
+        hand.AddComponent<ViewSway>();
+        prefab.itemData.handItemAsset = hand.AddComponent<HandItem>();
+        prefab.itemData.interactor = ScriptableObject.CreateInstance<Item_Interactor_Floppy>();
+        prefab.itemData.interactor.interactionTag = "FloppyReader";
+        Vector3 ahead = ENT_Player.playerObject.transform.position + new Vector3(0, 0.45f, 1f);
+        Object.Instantiate(prefab, ahead, Quaternion.identity).GetComponent<Rigidbody>().useGravity = false;
+        Game.Step(2);
+        Press("Fire1");
+        Assert.Equal("Item_Floppy", Inventory.instance.itemHands[0].currentItem.itemName);
+
+        GameObject slot = new GameObject("FloppyReader");
+        slot.transform.position = ahead;
+        slot.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+        slot.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Button", "FloppyReader" });
+        OS_FloppyReader reader = slot.AddComponent<OS_FloppyReader>();
+        reader.computerInterface = ci;
+        Game.Step(2);
+        Assert.True(ENT_Player.playerObject.hands[0].uiInteract.gameObject.activeSelf);
+        Press("Fire1");
+        Assert.Null(Inventory.instance.itemHands[0].currentItem);
+        Assert.True(reader.hasBeenPressed);
+        Game.Step(100);
+        Assert.Single(ci.GetComputer().GetDiskController().disks);
+
+        // The queued disk mounts once the computer is in use.
+        ci.ActivateComputer();
+        Game.Step(200);
+        OS_Filesystem.FileInfo backup = ci.GetComputer().GetFilesystem().desktop.subFiles.Find(f => f.name == "Backup");
+        Assert.Equal("hello", backup.children[0].data);
+    }
+
     #endregion
 }
