@@ -370,7 +370,9 @@ public class ComputerTests
         os.computerGroup = osRoot.AddComponent<CanvasGroup>();
         os.renderTexture = new RenderTexture(320, 240, 0);
         os.cursor = UI("Cursor", osRoot.transform).AddComponent<OS_Pointer>();
-        os.cursor.gameObject.AddComponent<Image>();
+        os.cursor.gameObject.AddComponent<Image>().raycastTarget = false;
+        os.cursor.minPosition = new Vector2(-160, -120);
+        os.cursor.maxPosition = new Vector2(160, 120);
         os.customInputModule = Child("InputModule", root.transform);
         os.customInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
         os.customInputModule.SetActive(false);
@@ -845,6 +847,63 @@ public class ComputerTests
         Game.Step(200);
         OS_Filesystem.FileInfo backup = ci.GetComputer().GetFilesystem().desktop.subFiles.Find(f => f.name == "Backup");
         Assert.Equal("hello", backup.children[0].data);
+    }
+
+    /// <summary>Scene content answering the OS event system's clicks.</summary>
+    class ClickTarget : MonoBehaviour, OSPointerClickHandler
+    {
+        public List<UnityEngine.EventSystems.PointerEventData.InputButton> clicks = new List<UnityEngine.EventSystems.PointerEventData.InputButton>();
+        public void OSPointerClick(UnityEngine.EventSystems.PointerEventData e) => clicks.Add(e.button);
+    }
+
+    [Fact]
+    public void Clicks_OSEventSystemReachesTheFrontGraphicsHandler_AndADoubleClickOpensAFile()
+    {
+        World.Start();
+        OS_Computer_Interface ci = Computer("pc9");
+        OS_Manager os = ci.GetComputer();
+        ci.ActivateComputer();
+        Game.Step(30);
+        GameObject screen = os.transform.GetChild(0).gameObject;
+        screen.AddComponent<GraphicRaycaster>();
+        screen.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        OS_EventSystem events = screen.AddComponent<OS_EventSystem>();
+        events.pointer = os.cursor.transform;
+        GameObject targets = UI("Targets", os.osRoot.transform);
+        ClickTarget Target(string name, float x)
+        {
+            GameObject go = UI(name, targets.transform);
+            go.AddComponent<Image>();
+            go.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, 0);
+            return go.AddComponent<ClickTarget>();
+        }
+        ClickTarget back = Target("Back", 0), front = Target("Front", 40);
+        void Click(float x, KeyCode key)
+        {
+            os.cursor.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, 0);
+            Game.Step(1);
+            Input.StubPressKey(key);
+            Game.Step(1);
+            Input.StubReleaseKey(key);
+            Game.Step(1);
+        }
+        Click(30, KeyCode.Mouse0);
+        Click(30, KeyCode.Mouse1);
+        Click(-30, KeyCode.Mouse0);
+        Assert.Equal(new[] { UnityEngine.EventSystems.PointerEventData.InputButton.Left, UnityEngine.EventSystems.PointerEventData.InputButton.Right }, front.clicks);
+        Assert.Equal(new[] { UnityEngine.EventSystems.PointerEventData.InputButton.Left }, back.clicks);
+
+        // The computer's own input module: two left clicks within half a second open a file.
+        OS_File readme = Icon(os, "readme");
+        var left = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+        readme.OnPointerClick(left);
+        Game.Step(40);
+        readme.OnPointerClick(left);
+        Assert.False(readme.open);
+        Game.Step(10);
+        readme.OnPointerClick(left);
+        Assert.True(readme.open);
+        Assert.NotNull(Object.FindObjectOfType<App_DocumentReader>());
     }
 
     #endregion
