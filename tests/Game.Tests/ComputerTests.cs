@@ -906,5 +906,46 @@ public class ComputerTests
         Assert.NotNull(Object.FindObjectOfType<App_DocumentReader>());
     }
 
+    [Fact]
+    public void Files_RenamedThroughTheirNameField_AndDraggedIntoAFolderWindow()
+    {
+        World.Start();
+        OS_Computer_Interface ci = Computer("pc10");
+        OS_Manager os = ci.GetComputer();
+        ci.ActivateComputer();
+        Game.Step(30);
+        OS_File readme = Icon(os, "readme");
+        Changeable_Text rename = readme.nameText.gameObject.AddComponent<Changeable_Text>();
+        rename.updateEvent = new UnityEngine.Events.UnityEvent<string>();
+        rename.updateEvent.AddListener(readme.SetText);
+        Game.Step(1);
+        rename.SetEditable();
+        Assert.True(readme.nameText.interactable);
+        readme.nameText.text = "notes";
+        rename.UpdateText();
+        Assert.Equal("notes", readme.fileInfo.name);
+        Assert.Equal("notes_File", readme.name);
+        Assert.False(readme.nameText.interactable);
+
+        // A folder window (tagged Folder, on the OS layer) under the pointer takes the dragged file.
+        os.transform.GetChild(0).gameObject.AddComponent<GraphicRaycaster>();
+        Icon(os, "stuff").OpenFile();
+        Game.Step(2);
+        OS_Folder folder = Icon(os, "stuff").fileInfo.targetWindow.GetComponent<OS_Folder>();
+        folder.gameObject.AddComponent<Image>();
+        folder.tag = "Folder";
+        folder.gameObject.layer = LayerMask.NameToLayer("OS");
+        folder.transform.position = new Vector3(500, 500, 0);
+        var drag = new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(500, 500) };
+        readme.OnBeginDrag(drag);
+        readme.OnDrag(drag);
+        readme.OnEndDrag(drag);
+        Assert.Contains(readme.fileInfo, folder.subFiles);
+        Assert.DoesNotContain(readme.fileInfo, os.GetFilesystem().desktop.subFiles);
+        Assert.Equal("Desktop/stuff/", readme.fileInfo.location);
+        Assert.Same(folder.contents.transform, readme.transform.parent);
+        Assert.True(readme.fileInfo.position.y <= -20);
+    }
+
     #endregion
 }

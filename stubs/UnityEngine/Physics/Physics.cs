@@ -44,6 +44,7 @@ namespace UnityEngine
             string[] n = new string[32];
             n[0] = "Default"; n[1] = "TransparentFX"; n[2] = "Ignore Raycast"; n[4] = "Water"; n[5] = "UI";
             n[8] = "Player"; n[9] = "Interactable"; n[10] = "Interactable No Collide"; n[11] = "Inventory"; n[12] = "CreaturePassthrough";
+            n[13] = "OS";
             return n;
         }
 
