@@ -3,6 +3,7 @@ using System.IO;
 using Host;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -362,7 +363,14 @@ public class ComputerTests
         GameObject screen = UI("Screen", root.transform);
         screen.SetActive(false);
         GameObject osRoot = UI("OSRoot", screen.transform);
-        root.AddComponent<UT_AudioClipHandler>();
+        // The OS sounds, one speaker playing whichever key was asked for last.
+        AudioSource speaker = root.AddComponent<AudioSource>();
+        var sets = new List<UT_AudioClipHandler.AudioSet>();
+        foreach (string key in new[] { "click", "app-button", "startup" })
+        {
+            sets.Add(new UT_AudioClipHandler.AudioSet { name = key, aud = speaker, clips = new List<AudioClip> { AudioClip.Create(key, 1, 1, 1000, false) } });
+        }
+        root.AddComponent<UT_AudioClipHandler>().groups = new List<UT_AudioClipHandler.AudioGroup> { new UT_AudioClipHandler.AudioGroup { name = "os", audioSets = sets } };
         OS_Filesystem fs = root.AddComponent<OS_Filesystem>();
         OS_Manager os = root.AddComponent<OS_Manager>();
         os.osRoot = osRoot;
@@ -374,7 +382,7 @@ public class ComputerTests
         os.cursor.minPosition = new Vector2(-160, -120);
         os.cursor.maxPosition = new Vector2(160, 120);
         os.customInputModule = Child("InputModule", root.transform);
-        os.customInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        os.customInputModule.AddComponent<EventSystem>();
         os.customInputModule.SetActive(false);
         os.appParent = UI("Apps", osRoot.transform).transform;
         os.resources = Child("Resources", root.transform).AddComponent<OS_ResourceManager>();
@@ -762,7 +770,7 @@ public class ComputerTests
         {
             app = Open<App_TrainingSectorControls>(Computer("pc7"), "training.exe", w);
             Toggle T(string id) => app.toggleList[id].GetToggle();
-            void Click(string id) => T(id).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+            void Click(string id) => T(id).OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
             GamemodeModule_Training.SectorSettings settings = GamemodeModule_Training.GetSectorSettings();
             Assert.Equal(0.4f, app.floodSpeedSlider.value);
             Assert.True(T("modeStandard").isOn && T("zoneItems").isOn && !T("modeRace").isOn);
@@ -852,8 +860,8 @@ public class ComputerTests
     /// <summary>Scene content answering the OS event system's clicks.</summary>
     class ClickTarget : MonoBehaviour, OSPointerClickHandler
     {
-        public List<UnityEngine.EventSystems.PointerEventData.InputButton> clicks = new List<UnityEngine.EventSystems.PointerEventData.InputButton>();
-        public void OSPointerClick(UnityEngine.EventSystems.PointerEventData e) => clicks.Add(e.button);
+        public List<PointerEventData.InputButton> clicks = new List<PointerEventData.InputButton>();
+        public void OSPointerClick(PointerEventData e) => clicks.Add(e.button);
     }
 
     [Fact]
@@ -866,7 +874,7 @@ public class ComputerTests
         Game.Step(30);
         GameObject screen = os.transform.GetChild(0).gameObject;
         screen.AddComponent<GraphicRaycaster>();
-        screen.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        screen.AddComponent<EventSystem>();
         OS_EventSystem events = screen.AddComponent<OS_EventSystem>();
         events.pointer = os.cursor.transform;
         GameObject targets = UI("Targets", os.osRoot.transform);
@@ -890,12 +898,12 @@ public class ComputerTests
         Click(30, KeyCode.Mouse0);
         Click(30, KeyCode.Mouse1);
         Click(-30, KeyCode.Mouse0);
-        Assert.Equal(new[] { UnityEngine.EventSystems.PointerEventData.InputButton.Left, UnityEngine.EventSystems.PointerEventData.InputButton.Right }, front.clicks);
-        Assert.Equal(new[] { UnityEngine.EventSystems.PointerEventData.InputButton.Left }, back.clicks);
+        Assert.Equal(new[] { PointerEventData.InputButton.Left, PointerEventData.InputButton.Right }, front.clicks);
+        Assert.Equal(new[] { PointerEventData.InputButton.Left }, back.clicks);
 
         // The computer's own input module: two left clicks within half a second open a file.
         OS_File readme = Icon(os, "readme");
-        var left = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+        var left = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
         readme.OnPointerClick(left);
         Game.Step(40);
         readme.OnPointerClick(left);
@@ -936,7 +944,7 @@ public class ComputerTests
         folder.tag = "Folder";
         folder.gameObject.layer = LayerMask.NameToLayer("OS");
         folder.transform.position = new Vector3(500, 500, 0);
-        var drag = new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(500, 500) };
+        var drag = new PointerEventData(null) { position = new Vector2(500, 500) };
         readme.OnBeginDrag(drag);
         readme.OnDrag(drag);
         readme.OnEndDrag(drag);
@@ -945,6 +953,100 @@ public class ComputerTests
         Assert.Equal("Desktop/stuff/", readme.fileInfo.location);
         Assert.Same(folder.contents.transform, readme.transform.parent);
         Assert.True(readme.fileInfo.position.y <= -20);
+    }
+
+    [Fact]
+    public void Dialogs_Tooltips_ContextMenus_SoundKeys_Cursor_AndTheAsciiGrid()
+    {
+        World.Start();
+        OS_Computer_Interface ci = Computer("pc11");
+        OS_Manager os = ci.GetComputer();
+        ci.ActivateComputer();
+        Game.Step(30);
+        string Heard() => os.audioClipHandler.GetGroup("os").GetSet("click").aud.clip.name;
+        Transform root = os.osRoot.transform;
+
+        // A dialog blocks the desktop until its second option answers it.
+        int answered = 0;
+        os.messageManager.CreateMessage(new Message_Manager.Message_Packet { type = "none-such", message = "Delete?", closeText = "Yes", aText = "No", optionAFunction = () => answered++ });
+        Message m = Object.FindObjectOfType<Message>();
+        Assert.True(os.messageManager.blocker.gameObject.activeSelf && m.optionAText.transform.parent.gameObject.activeSelf);
+        m.OptionA("");
+        Game.Step(1);
+        Assert.Equal(1, answered);
+        Assert.False(os.messageManager.IsShowingMessage() || os.messageManager.blocker.gameObject.activeSelf);
+        Assert.Equal("app-button", Heard());
+
+        // A tooltip shows after resting half a second and hides on leaving.
+        Tooltip_Manager tips = UI("Tips", root).AddComponent<Tooltip_Manager>();
+        tips.tipText = Add<TextMeshProUGUI>("Text", tips.transform);
+        tips.tipWindow = UI("Window", tips.transform).GetComponent<RectTransform>();
+        Tooltip tip = Icon(os, "readme").gameObject.AddComponent<Tooltip>();
+        tip.tip = "A document";
+        Game.Step(1);
+        tip.OnPointerEnter(null);
+        Game.Step(20);
+        Assert.False(tips.tipWindow.gameObject.activeSelf);
+        Game.Step(20);
+        Assert.True(tips.tipWindow.gameObject.activeSelf);
+        Assert.Equal("A document", tips.tipText.text);
+        tip.OnPointerExit(null);
+        Assert.False(tips.tipWindow.gameObject.activeSelf);
+
+        // A right click opens the context menu; an option runs its event and closes the menu.
+        ContextMenu_Manager menus = UI("Menus", root).AddComponent<ContextMenu_Manager>();
+        menus.contextMenu = UI("Menu", menus.transform).GetComponent<RectTransform>();
+        menus.contextOptionPrefab = Prefab("Option").AddComponent<Button>();
+        Add<Text>("Label", menus.contextOptionPrefab.transform);
+        ContextMenu context = Icon(os, "stuff").gameObject.AddComponent<ContextMenu>();
+        var open = new UnityEngine.Events.UnityEvent();
+        open.AddListener(() => answered++);
+        context.options = new List<ContextMenu.ContextOption> { new ContextMenu.ContextOption { text = "Open", clickEvent = open } };
+        Game.Step(1);
+        var click = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+        context.OnPointerClick(click);
+        Assert.False(menus.contextMenu.gameObject.activeSelf);
+        click.button = PointerEventData.InputButton.Right;
+        context.OnPointerClick(click);
+        Button option = menus.contextMenu.GetComponentInChildren<Button>();
+        Assert.Equal("Open", option.GetComponentInChildren<Text>().text);
+        option.onClick.Invoke();
+        Assert.Equal(2, answered);
+        Assert.False(menus.contextMenu.gameObject.activeSelf);
+
+        // Sound keys: a sound player's name under "os:", a button's press.
+        OS_SoundPlayer player = UI("Startup", root).AddComponent<OS_SoundPlayer>();
+        player.soundName = "startup";
+        player.Play();
+        Assert.Equal("startup", Heard());
+        Button button = Add<Button>("Button", root);
+        button.gameObject.AddComponent<OS_ButtonAudio>();
+        button.onClick.Invoke();
+        Assert.Equal("app-button", Heard());
+
+        // The game view swaps the cursor for crosshairs while the pointer is over it.
+        os.crosshairTexture = Picture("crosshairs", 8);
+        UI_Camera view = Add<UI_Camera>("GameView", root);
+        Game.Step(1);
+        view.OnPointerEnter(null);
+        Assert.Same(os.crosshairTexture, os.cursor.GetImage().sprite);
+        view.OnPointerExit(null);
+        Assert.False(UI_Camera.mouseOver);
+        CloseOnMouseExit popup = Add<CloseOnMouseExit>("Popup", root);
+        popup.OnPointerExit(null);
+        Assert.False(popup.gameObject.activeSelf);
+
+        AsciiGrid grid = UI("Grid", root).AddComponent<AsciiGrid>();
+        grid.enabled = false;
+        grid.gameObject.SetActive(false);
+        grid.width = 4;
+        grid.height = 2;
+        grid.asciiText = Add<TextMeshProUGUI>("Text", grid.transform);
+        grid.gameObject.SetActive(true);
+        grid.AddString(1, 0, "abcdef");
+        grid.FillRect(3, 1, 2, 1, '#');
+        grid.SetChar(9, 0, '!');
+        Assert.Equal(" abc" + System.Environment.NewLine + "  ##", grid.asciiText.text);
     }
 
     #endregion
