@@ -280,21 +280,29 @@ public class PlayerTests
     }
 
     // An item as the built game has it: a prefab registered in an asset database, with its hand model.
-    static Item_Object ItemPrefab<THand>(string name) where THand : HandItem
+    static Item_Object ItemPrefab<THand>(string name, System.Action<THand> setup = null, params string[] data) where THand : HandItem
+    {
+        return ItemPrefab<THand, Item_Object>(name, setup, null, data);
+    }
+
+    static TObj ItemPrefab<THand, TObj>(string name, System.Action<THand> setup, System.Action<TObj> objSetup, params string[] data) where THand : HandItem where TObj : Item_Object
     {
         GameObject root = new GameObject("TestPrefabs");
         root.SetActive(false);
         GameObject hand = new GameObject(name + "_Hand");
         hand.transform.SetParent(root.transform);
         hand.AddComponent<ViewSway>();
-        hand.AddComponent<THand>();
+        hand.AddComponent<THand>().anim = hand.AddComponent<Animator>();
+        setup?.Invoke(hand.GetComponent<THand>());
         GameObject go = Box(name, Vector3.zero, Vector3.one * 0.3f);
         go.transform.SetParent(root.transform);
         go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Item", "Prop" });
         go.AddComponent<Rigidbody>();
         go.AddComponent<CL_Prop>();
-        Item_Object obj = go.AddComponent<Item_Object>();
+        TObj obj = go.AddComponent<TObj>();
         obj.itemData.itemName = obj.itemData.prefabName = name;
+        obj.itemData.data.AddRange(data);
+        objSetup?.Invoke(obj);
         obj.itemData.handItemAsset = hand.GetComponent<THand>();
         WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
         db.id = "test-" + name;
@@ -371,5 +379,229 @@ public class PlayerTests
         }
         Assert.Null(p.curBuffs.GetBuffContainer("short"));
         Assert.True(p.curBuffs.GetBuff("addSpeed") > 1.9f, "addSpeed " + p.curBuffs.GetBuff("addSpeed"));
+    }
+
+    // A prefab: an object under an inactive root, as assets are.
+    static GameObject Prefab(GameObject go)
+    {
+        GameObject root = new GameObject("TestPrefabs");
+        root.SetActive(false);
+        go.transform.SetParent(root.transform);
+        return go;
+    }
+
+    static T Held<T>(Item item) where T : HandItem
+    {
+        Game.Step(30);
+        return Assert.IsType<T>(item.GetHandItem());
+    }
+
+    [Fact]
+    public void Piton_IsPlacedOnTheWallAhead_AndTheHammerSecuresIt()
+    {
+        ENT_Player p = Start();
+        LayerMask world = p.interactMask;
+        Box("Wall", p.transform.position + new Vector3(0, 0, 2.2f), new Vector3(4, 4, 0.2f));
+        GameObject pitonObject = Prefab(Box("Piton", Vector3.zero, Vector3.one * 0.2f));
+        pitonObject.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Handhold", "Hammerable" });
+        CL_Handhold pitonHold = pitonObject.AddComponent<CL_Handhold>();
+        pitonHold.secure = false;
+        pitonHold.secureAmount = 0;
+        pitonHold.canHammer = true;
+
+        HandItem_Piton placer = Held<HandItem_Piton>(PickUp(p, ItemPrefab<HandItem_Piton>("Item_Piton", h => { h.pitonWorldObject = pitonObject; h.hitMask = world; })));
+        Press("Fire1");
+        placer.PitonHit();
+        Game.Step(2);
+        Assert.True(placer.used);
+        Assert.False(placer.CanDrop());
+        CL_Handhold placed = System.Array.Find(Object.FindObjectsOfType<CL_Handhold>(), h => h.name.StartsWith("Piton"));
+        Assert.NotNull(placed);
+        Assert.Equal(p.transform.position.z + 1.8f, placed.transform.position.z, 1);
+        Assert.False(placed.secure);
+
+        GameObject spark = Prefab(new GameObject("HitEffect"));
+        HandItem_Hammer hammer = Held<HandItem_Hammer>(PickUp(p, ItemPrefab<HandItem_Hammer>("Item_Hammer", h =>
+        {
+            h.hitMask = world;
+            h.hitEffect = spark;
+            h.aud = h.gameObject.AddComponent<UT_AudioClipHandler>();
+            h.aud.groups.Add(new UT_AudioClipHandler.AudioGroup { name = "hammer", audioSets = new System.Collections.Generic.List<UT_AudioClipHandler.AudioSet>() });
+        }), 1));
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.False(placed.secure, "secure after " + i + " strikes");
+            Press("Fire2");
+            Assert.True(hammer.used);
+            hammer.Hit();
+            hammer.Ready();
+            Game.Step(2);
+        }
+        Assert.True(placed.secure);
+        Assert.True(placed.transform.position.z > p.transform.position.z + 1.8f, "hammered in to " + placed.transform.position.z);
+    }
+
+    [Fact]
+    public void Food_AddsGrip_AndBuffsOnlyWhenSet_ABuffItemApplies_OnActivate()
+    {
+        ENT_Player p = Start();
+        Item_Object wrapper = ItemPrefab<HandItem>("Item_Wrapper");
+        Item food = PickUp(p, ItemPrefab<HandItem_Food>("Item_Food", h => { h.usedObject = wrapper; h.gripAmountAdded = 3; h.buff = Buff("snack", "addSpeed", 1, 0.01f); }));
+        HandItem_Food eater = Held<HandItem_Food>(food);
+        Press("Fire1");
+        Assert.False(eater.CanDrop());
+        p.hands[0].SetGripStrength(1);
+        eater.Eat();
+        eater.FinishEating();
+        Assert.Equal(4f, p.hands[0].gripStrength, 2);
+        Assert.True(food.used);
+        Assert.Equal("Item_Wrapper", food.prefabName);
+        Assert.Null(p.curBuffs.GetBuffContainer("snack"));
+        Assert.True(eater.CanDrop());
+        eater.useBuff = true;
+        eater.Eat();
+        Assert.NotNull(p.curBuffs.GetBuffContainer("snack"));
+
+        HandItem_Buff tonic = Held<HandItem_Buff>(PickUp(p, ItemPrefab<HandItem_Buff>("Item_Tonic", h => h.buff = Buff("tonic", "addJump", 1, 0.01f)), 1));
+        Press("Fire2");
+        Assert.True(tonic.used);
+        Assert.False(tonic.CanDrop());
+        Assert.Null(p.curBuffs.GetBuffContainer("tonic"));
+        tonic.Activate();
+        Game.Step();
+        Assert.True(p.curBuffs.GetBuff("addJump") > 0.9f, "addJump " + p.curBuffs.GetBuff("addJump"));
+    }
+
+    static float Charge(Item item) => float.Parse(item.data[0].Split(':')[1], System.Globalization.CultureInfo.InvariantCulture);
+
+    [Fact]
+    public void Flashlight_DrainsWhileCarried_APumpRecharges_AndTheLampFollowsTheHand()
+    {
+        ENT_Player p = Start();
+        Item_Object_Flashlight prefab = ItemPrefab<HandItem_Flashlight, Item_Object_Flashlight>("Item_Flashlight",
+            h => h.lightPosition = h.transform,
+            o =>
+            {
+                new GameObject("Model").transform.SetParent(o.transform, false);
+                GameObject lamp = new GameObject("Lamp");
+                lamp.transform.SetParent(o.transform, false);
+                o.lamp = lamp.AddComponent<CL_Lamp>();
+            }, "charge:5", "maxcharge:20", "chargerate:5");
+        Item item = PickUp(p, prefab);
+        HandItem_Flashlight light = Held<HandItem_Flashlight>(item);
+        Game.Step(60);
+        Assert.InRange(Charge(item), 3.2f, 4.6f);
+        Item_Object_Flashlight world = (Item_Object_Flashlight)item.GetDropObject();
+        Assert.True(Vector3.Distance(light.lightPosition.position, world.lamp.transform.position) < 0.01f);
+
+        Press("Fire1");
+        light.Finish();
+        Assert.Equal(10f, Charge(item), 1);
+        Game.Step(60);
+        Assert.InRange(Charge(item), 8.5f, 9.5f);
+    }
+
+    [Fact]
+    public void Note_ShowsItsText_AndIsHeldUpWhileTheButtonIsDown()
+    {
+        ENT_Player p = Start();
+        HandItem_Note note = Held<HandItem_Note>(PickUp(p, ItemPrefab<HandItem_Note>("Item_Note", h =>
+        {
+            h.handRoot = new GameObject("NoteRoot").transform;
+            h.handRoot.SetParent(h.transform, false);
+            h.noteObject = new GameObject("Paper").AddComponent<SpriteRenderer>();
+            h.noteObject.transform.SetParent(h.handRoot, false);
+            h.text = h.noteObject.gameObject.AddComponent<TMPro.TextMeshPro>();
+        }, "text: Keep climbing")));
+        Assert.Equal("Keep climbing", note.text.text);
+        Vector3 rest = note.handRoot.localPosition;
+
+        Hold("Fire1", true);
+        Game.Step(90);
+        Assert.Same(note, HandItem_Note.currentActiveNote);
+        Transform cam = p.cam.transform;
+        Assert.True(Vector3.Distance(note.handRoot.position, cam.position + cam.forward * 0.95f) < 0.1f, "held at " + note.handRoot.position);
+        Hold("Fire1", false);
+        Game.Step(120);
+        Assert.Null(HandItem_Note.currentActiveNote);
+        Assert.True(Vector3.Distance(note.handRoot.localPosition, rest) < 0.05f);
+    }
+
+    [Fact]
+    public void BlinkEye_SqueezedAndReleased_TeleportsAhead_AndSpendsAUse()
+    {
+        ENT_Player p = Start();
+        HandItem_BlinkEye eye = Held<HandItem_BlinkEye>(PickUp(p, ItemPrefab<HandItem_BlinkEye>("Item_Eye", h =>
+        {
+            h.gameObject.AddComponent<UT_AudioClipHandler>();
+            h.blinkMask = LayerMask.GetMask("Default");
+            h.blinkTargetEffect = new GameObject("Target").AddComponent<ParticleSystem>();
+            h.blinkHoldEffect = h.crushEffect = h.gameObject.AddComponent<ParticleSystem>();
+            h.blinkTargetLamp = h.gameObject.AddComponent<CL_Lamp>();
+            h.eyeSprite = h.gameObject.AddComponent<SpriteRenderer>();
+            h.eyeSprite.material = new Material(Shader.Find("Standard"));
+            h.squeezeAudioSource = h.gameObject.AddComponent<AudioSource>();
+        }, "uses:2")));
+        Vector3 from = p.transform.position;
+
+        Hold("Fire1", true);
+        Game.Step(30);
+        Hold("Fire1", false);
+        Game.Step(2);
+        Assert.True(p.transform.position.z > from.z + 8f, "blinked to " + p.transform.position);
+        Assert.Equal("1", eye.item.GetFirstDataStringByType("uses"));
+        eye.Crush();
+        Assert.True(eye.crushEffect.isPlaying);
+
+        // A tap shorter than 0.2 s (after the quick window) does not blink.
+        Game.Step(60);
+        from = p.transform.position;
+        Press("Fire1");
+        Assert.Equal(from.z, p.transform.position.z, 1);
+        Assert.Equal("1", eye.item.GetFirstDataStringByType("uses"));
+    }
+
+    [Fact]
+    public void Launcher_ShootsAProjectileThatHitsAButton_SpendsAmmo_AndReloadsFromAnAmmoItem()
+    {
+        ENT_Player p = Start();
+        LayerMask world = p.interactMask;
+        GameObject button = Box("Button", p.transform.position + new Vector3(0, 0.45f, 12f), new Vector3(2, 2, 0.2f));
+        button.AddComponent<ObjectTagger>().tags.Add("Button");
+        int pressed = 0;
+        button.AddComponent<CL_Button>().activeEvent.AddListener(() => pressed++);
+        GameObject bolt = Prefab(new GameObject("Bolt"));
+        Projectile proj = bolt.AddComponent<Projectile>();
+        proj.hitMask = world;
+        proj.airResistance = 0;
+        proj.hitEffect = Prefab(new GameObject("BoltHit"));
+
+        Item launcher = PickUp(p, ItemPrefab<HandItem_Shoot>("Item_Launcher", h => { h.projectile = bolt; h.aimMask = world; h.useAmmo = true; h.ammoTag = "bolt"; }, "ammo:1"));
+        HandItem_Shoot gun = Held<HandItem_Shoot>(launcher);
+        Press("Fire1");
+        Assert.Equal("0", launcher.GetFirstDataStringByType("ammo"));
+        Assert.False(gun.CanDrop());
+        gun.Shoot();
+        Game.Step(3);
+        Projectile flying = Object.FindObjectOfType<Projectile>();
+        Assert.NotNull(flying);
+        Assert.True(flying.transform.position.z > p.transform.position.z + 1f, "flies at " + flying.transform.position);
+        Game.Step(30);
+        Assert.Equal(1, pressed);
+        Assert.Null(Object.FindObjectOfType<Projectile>());
+        Assert.NotNull(GameObject.Find("BoltHit(Clone)"));
+        gun.ResetUsedState();
+
+        // Empty: a press uses up the ammo item in the other hand to reload.
+        Item_Object ammo = ItemPrefab<HandItem>("Item_Bolt", null);
+        ammo.itemData.itemTag = "bolt";
+        PickUp(p, ammo, 1);
+        Game.Step(30);
+        Press("Fire1");
+        Assert.Null(Inventory.instance.itemHands[1].currentItem);
+        Assert.True(gun.used);
+        gun.FinishReload();
+        Assert.Equal("1", launcher.GetFirstDataStringByType("ammo"));
+        Assert.False(gun.used);
     }
 }
