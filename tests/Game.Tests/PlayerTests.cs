@@ -604,4 +604,48 @@ public class PlayerTests
         Assert.Equal("1", launcher.GetFirstDataStringByType("ammo"));
         Assert.False(gun.used);
     }
+
+    [Fact]
+    public void DraggedProp_FollowsTheHoldPoint_AndIsThrown_AShatteredPropFlies_Shrinks_AndGoes()
+    {
+        ENT_Player p = Start();
+        GameObject crate = Box("Crate", p.transform.position + new Vector3(0, 0.45f, 1.2f), Vector3.one * 0.4f);
+        crate.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Pickupable", "Prop" });
+        crate.AddComponent<Rigidbody>().useGravity = false;
+        CL_Prop prop = crate.AddComponent<CL_Prop>();
+        Game.Step(2);
+
+        // Grabbed 1.2 ahead, it is drawn out to the hold distance in front of the camera.
+        Hold("Fire1", true);
+        Game.Step(3);
+        Assert.Equal(ENT_Player.InteractType.grab, p.hands[0].interactState);
+        Assert.Same(prop, p.hands[0].grabTarget);
+        Game.Step(30);
+        Transform cam = p.cam.transform;
+        Vector3 holdPoint = cam.position + cam.forward * prop.holdDistance;
+        Assert.True(Vector3.Distance(prop.transform.TransformPoint(prop.anchorPoint), holdPoint) < 0.2f, "prop at " + prop.transform.position + " hold point " + holdPoint);
+
+        Press("q");
+        Assert.Equal(ENT_Player.InteractType.none, p.hands[0].interactState);
+        Assert.Null(p.hands[0].grabTarget);
+        Assert.True(prop.GetRigidbody().velocity.z > 1f, "thrown at " + prop.GetRigidbody().velocity);
+        Hold("Fire1", false);
+
+        // Shattered pieces: pushed away from the pivot, shrinking, gone after their lifetime.
+        GameObject shards = new GameObject("Shards");
+        shards.SetActive(false);
+        shards.transform.position = new Vector3(0, 5, 0);
+        Rigidbody piece = Box("Piece", new Vector3(1, 5, 0), Vector3.one * 0.1f).AddComponent<Rigidbody>();
+        piece.useGravity = false;
+        piece.transform.SetParent(shards.transform, true);
+        UT_ShatterProp shatter = shards.AddComponent<UT_ShatterProp>();
+        shatter.shatterStrength = 50;
+        shatter.lifeTime = 1;
+        shards.SetActive(true);
+        Game.Step(30);
+        Assert.True(piece.velocity.x > 0, "piece moves " + piece.velocity);
+        Assert.InRange(piece.transform.localScale.x, 0.3f, 0.8f);
+        Game.Step(40);
+        Assert.True(shards == null);
+    }
 }
