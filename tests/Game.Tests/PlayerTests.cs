@@ -648,4 +648,101 @@ public class PlayerTests
         Game.Step(40);
         Assert.True(shards == null);
     }
+
+    // Stands the player at x on the floor and gives the frame loop time to settle.
+    static void StandAt(ENT_Player p, float x)
+    {
+        p.Teleport(new Vector3(x, 0.75f, 0), Quaternion.identity);
+        Game.Step(30);
+    }
+
+    [Fact]
+    public void Zones_Damage_Push_Gravity_Heat_AndAnAddedForce()
+    {
+        ENT_Player p = Start();
+
+        // A damage trigger that hurts over time while the player stands in it, and stops once out.
+        StandAt(p, 20);
+        UT_DamageTrigger spikes = Box("Spikes", new Vector3(30, 1, 0), new Vector3(2, 3, 2), true).AddComponent<UT_DamageTrigger>();
+        spikes.damageOverTime = true;
+        spikes.damage = 1;
+        float health = p.health;
+        StandAt(p, 30);
+        Game.Step(60);
+        Assert.True(p.health <= health - 2, "health in the spikes " + health + " -> " + p.health);
+        StandAt(p, 40);
+        health = p.health;
+        Game.Step(60);
+        Assert.True(p.health >= health, "health out of the spikes " + health + " -> " + p.health);
+
+        // A force zone pushes the player along its force while inside.
+        UT_ForceZone wind = Box("Wind", new Vector3(50, 1, 0), new Vector3(4, 3, 60), true).AddComponent<UT_ForceZone>();
+        wind.force = new Vector3(0, 0, 20);
+        StandAt(p, 50);
+        Assert.Contains(p, wind.gameEntities);
+        Assert.True(p.transform.position.z > 0.5f, "pushed to " + p.transform.position);
+
+        // Inside a zero-gravity zone the player floats; away from it, gravity is back.
+        GameObject zero = new GameObject("GravityZone");
+        zero.transform.position = new Vector3(60, 5, 0);
+        zero.AddComponent<UT_GravityZone>().gravity = 0;
+        Game.Step(2);
+        p.Teleport(new Vector3(60, 5, 0), Quaternion.identity);
+        Game.Step(60);
+        Assert.True(p.transform.position.y > 4f, "floats at " + p.transform.position.y);
+        zero.transform.position = new Vector3(200, 5, 0);
+        Game.Step(90);
+        Assert.True(p.transform.position.y < 1f, "fell to " + p.transform.position.y);
+
+        // A heater near the player thaws the freezing buff.
+        BuffContainer freezing = Buff("freezing", "addGravity", 1, 0);
+        p.curBuffs.AddBuff(freezing);
+        UT_Heater heater = new GameObject("Heater").AddComponent<UT_Heater>();
+        heater.transform.position = p.transform.position;
+        heater.heatRate = 1;
+        Game.Step(30);
+        Assert.InRange(p.curBuffs.GetBuffContainer("freezing").GetMultiplier(), 0.3f, 0.7f);
+
+        // A level event pushes the player through UT_AddForceToPlayer.
+        StandAt(p, 70);
+        UT_AddForceToPlayer pusher = new GameObject("Pusher").AddComponent<UT_AddForceToPlayer>();
+        pusher.force = new Vector3(5, 0, 0);
+        UnityEngine.Events.UnityEvent levelEvent = new UnityEngine.Events.UnityEvent();
+        levelEvent.AddListener(pusher.AddForce);
+        levelEvent.Invoke();
+        Game.Step(10);
+        Assert.True(p.transform.position.x > 70.5f, "pushed to " + p.transform.position);
+    }
+
+    [Fact]
+    public void InstantDeath_KillsThePlayerWhoEntersIt()
+    {
+        ENT_Player p = Start();
+        UT_InstantDeath pit = Box("Pit", new Vector3(10, 1, 0), new Vector3(2, 3, 2), true).AddComponent<UT_InstantDeath>();
+        pit.type = "deathfloor";
+        Game.Step(10);
+        Assert.False(p.dead);
+        StandAt(p, 10);
+        Assert.True(p.dead);
+    }
+
+    [Fact]
+    public void KillBubble_GrowsOverThePlayer_AndKills()
+    {
+        ENT_Player p = Start();
+        GameObject go = new GameObject("KillBubble");
+        go.SetActive(false);
+        go.transform.position = p.transform.position + new Vector3(0, 0, 5);
+        ENV_KillBubble bubble = go.AddComponent<ENV_KillBubble>();
+        bubble.bubbleTransform = new GameObject("Bubble").transform;
+        bubble.growSpeed = 4;
+        go.SetActive(true);
+        Game.Step(30);
+        Assert.False(p.dead);
+        bubble.GrowTo(6);
+        Game.Step(30);
+        Assert.InRange(bubble.bubbleTransform.localScale.x, 2.5f, 3.5f);
+        Game.Step(60);
+        Assert.True(p.dead);
+    }
 }
