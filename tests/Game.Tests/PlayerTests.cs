@@ -745,4 +745,90 @@ public class PlayerTests
         Game.Step(60);
         Assert.True(p.dead);
     }
+
+    [Fact]
+    public void PocketKeys_PutInAndTakeOut_AndABagOverCapacityWeighsThePlayerDown()
+    {
+        ENT_Player p = Start();
+        Inventory inv = Inventory.instance;
+        Item_Object prefab = ItemPrefab<HandItem>("Item_Rock");
+
+        Item first = PickUp(p, prefab);
+        Press("Pocket1");
+        Assert.Null(inv.itemHands[0].currentItem);
+        Assert.Contains(first, inv.bagItems);
+        Game.Step(30);
+        Assert.Same(first, inv.pockets[0].item?.itemData);
+        Press("Pocket1");
+        Assert.Same(first, inv.itemHands[0].currentItem);
+        Assert.DoesNotContain(first, inv.bagItems);
+        Press("Pocket1");
+
+        // The pocket holds one item; the rest go into the opened bag.
+        for (int n = 2; n <= 7; n++)
+        {
+            PickUp(p, prefab);
+            Press("Pocket1");
+            Assert.NotNull(inv.itemHands[0].currentItem);
+            Hold("Inventory", true);
+            Game.Step(2);
+            Press("Fire1");
+            Hold("Inventory", false);
+            Game.Step(2);
+            Assert.Equal(n, inv.bagItems.Count);
+        }
+        Assert.Equal(0.8f, inv.GetEncumberance(), 3);
+        p.curBuffs.AddBuff(Buff("pack", "addCapacity", 2, 0));
+        Game.Step();
+        Assert.Equal(7f, inv.GetUnencumberanceAmount(), 1);
+    }
+
+    [Fact]
+    public void AHeldKeyIsInserted_AndInventoryChecksSeeTaggedItems()
+    {
+        ENT_Player p = Start();
+        int hasItem = 0, noItem = 0, found = 0, fails = 0;
+        UT_InventoryChecker checker = new GameObject("Checker").AddComponent<UT_InventoryChecker>();
+        checker.inventoryCheckTags.Add("key");
+        checker.hasItemEvent.AddListener(() => hasItem++);
+        checker.noItemEvent.AddListener(() => noItem++);
+        UT_ItemDetector detector = new GameObject("Detector").AddComponent<UT_ItemDetector>();
+        detector.searchTag = "key";
+        detector.checkInHand = true;
+        detector.runContinuouslyUntilFound = true;
+        detector.searchSuccess.AddListener(() => found++);
+        detector.searchFail.AddListener(() => fails++);
+        Game.Step(70);
+        checker.Check();
+        Assert.Equal((0, 1), (hasItem, noItem));
+        Assert.Equal(0, found);
+        Assert.InRange(fails, 2, 3);
+
+        Item_Interactor_Insertable insert = ScriptableObject.CreateInstance<Item_Interactor_Insertable>();
+        insert.interactionTag = "Keyhole";
+        insert.interactionType = Item_Interactor.InteractionType.destroyItem;
+        Item_Object keyPrefab = ItemPrefab<HandItem>("Item_Key", null, null, "door:7");
+        keyPrefab.itemData.itemTag = "key";
+        keyPrefab.itemData.interactor = insert;
+        keyPrefab.itemData.interactType = Item.InteractType.usable;
+        Item key = PickUp(p, keyPrefab);
+        Assert.NotNull(key);
+        checker.Check();
+        Assert.Equal((1, 1), (hasItem, noItem));
+        Game.Step(60);
+        Assert.True(found == 1, "found " + found + " fails " + fails);
+
+        GameObject hole = Box("Keyhole", p.transform.position + new Vector3(0, 0.45f, 1.2f), Vector3.one * 0.3f);
+        hole.AddComponent<ObjectTagger>().tags.Add("Keyhole");
+        UT_InsertableItem lockSlot = hole.AddComponent<UT_InsertableItem>();
+        int opened = 0;
+        lockSlot.activeEvent.AddListener(() => opened++);
+        Game.Step(30);
+        Press("Fire1");
+        Assert.Equal(1, opened);
+        Assert.True(lockSlot.hasBeenPressed);
+        Assert.Null(Inventory.instance.itemHands[0].currentItem);
+        checker.Check();
+        Assert.Equal((1, 2), (hasItem, noItem));
+    }
 }
