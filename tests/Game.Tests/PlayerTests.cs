@@ -831,4 +831,59 @@ public class PlayerTests
         checker.Check();
         Assert.Equal((1, 2), (hasItem, noItem));
     }
+
+    [Fact]
+    public void Hud_CrosshairFollowsTheSettings_AndAHeldItemTrailsTheCursor()
+    {
+        Start();
+        GameObject hud = new GameObject("Crosshair");
+        hud.SetActive(false);
+        UI_CrosshairController cross = hud.AddComponent<UI_CrosshairController>();
+        cross.crosshair = new GameObject("Cross").transform;
+        cross.handsRoot = new GameObject("Hands").transform;
+        cross.crosshairRenderer = hud.AddComponent<UnityEngine.UI.Image>();
+        foreach (string n in new[] { "dot", "cross" })
+        {
+            Sprite sprite = Sprite.Create(null, new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f));
+            sprite.name = n;
+            cross.crosshairSprites.Add(sprite);
+        }
+        var settings = SettingsManager.settings;
+        int crosshair = settings.crosshair;
+        float scale = settings.crosshairScale;
+        try
+        {
+            settings.crosshair = 0;
+            hud.SetActive(true);
+            Assert.Equal("dot", cross.crosshairRenderer.sprite.name);
+            Assert.Equal(settings.handIconScale, cross.handsRoot.localScale.x, 3);
+            settings.crosshair = 1;
+            settings.crosshairScale = 2;
+            SettingsManager.RefreshSettings();
+            Assert.Equal("cross", cross.crosshairRenderer.sprite.name);
+            Assert.Equal(2f, cross.crosshair.localScale.x, 3);
+        }
+        finally
+        {
+            settings.crosshair = crosshair;
+            settings.crosshairScale = scale;
+            Object.Destroy(hud);
+        }
+
+        Vector2 mouse = OS_Manager.mousePosition;
+        try
+        {
+            OS_Manager.mousePosition = new Vector2(13.4f, 7.2f);
+            GameObject held = new GameObject("HeldItem");
+            held.AddComponent<UI_HeldItem>();
+            Assert.Equal(new Vector3(14, 8, 0), held.transform.position);
+            OS_Manager.mousePosition = new Vector2(100, 50);
+            Game.Step(60);
+            Assert.True(Vector3.Distance(held.transform.position, new Vector3(100, 50, 0)) < 1f, "trails at " + held.transform.position);
+        }
+        finally
+        {
+            OS_Manager.mousePosition = mouse;
+        }
+    }
 }
