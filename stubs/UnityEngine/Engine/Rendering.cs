@@ -148,6 +148,15 @@ namespace UnityEngine
 
     public partial class SpriteRenderer : Renderer
     {
+        static Material defaultMaterial;
+
+        // Like Unity, a new sprite renderer starts with the default sprite material.
+        public SpriteRenderer()
+        {
+            if (defaultMaterial == null) defaultMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+            sharedMaterial = defaultMaterial;
+        }
+
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
