@@ -280,6 +280,63 @@ public class CreatureTests
 
     #region Hazards
 
+    // A barnacle on the ceiling above the player with one tongue hanging down, as its prefab holds it.
+    static DEN_Barnacle Barnacle(Vector3 position)
+    {
+        GameObject go = new GameObject("DEN_Barnacle");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<ObjectTagger>();
+        UT_AudioClipHandler.AudioGroup loops = Sounds("barnacle", "loop-idle", "bite", "pull-target");
+        loops.audioSets.ForEach(a => a.aud = go.AddComponent<AudioSource>());
+        go.AddComponent<UT_AudioClipHandler>().groups.Add(loops);
+        DEN_Barnacle barnacle = go.AddComponent<DEN_Barnacle>();
+        barnacle.geo = Child("Geo", go.transform);
+        barnacle.spawnPolyps = false;
+        barnacle.hitMask = 1;
+        barnacle.playerMask = 1 << Player.gameObject.layer;
+        barnacle.tongueSpeed = 4;
+        barnacle.pullStrength = 2;
+        Transform tongue = Child("Tongue", go.transform);
+        tongue.rotation = Quaternion.LookRotation(Vector3.down);
+        Transform visual = Child("TongueVisual", tongue);
+        visual.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+        visual.gameObject.AddComponent<UT_Damage>();
+        Child("TongueHold", tongue).gameObject.AddComponent<CL_Handhold>();
+        barnacle.tongues = new List<DEN_Barnacle.Tongue>
+        {
+            new DEN_Barnacle.Tongue { tongue = tongue, goopParticle = Child("Goop", tongue).gameObject.AddComponent<ParticleSystem>() }
+        };
+        go.SetActive(true);
+        return barnacle;
+    }
+
+    [Fact]
+    public void Barnacle_TongueGrabsThePlayerBelow_PullsThemUp_AndBites()
+    {
+        World.Start();
+        DEN_Barnacle barnacle = Barnacle(new Vector3(2, 4, 0));
+        float y = Player.transform.position.y, health = Player.health;
+        UnityEngine.Random.InitState(3);
+        Game.Step(120);
+        Assert.Equal(DEN_Barnacle.Tongue.TongueState.reaching, barnacle.tongues[0].GetState());
+        Assert.Null(barnacle.tongues[0].GetGrabbed());
+
+        // The player walks into the hanging tongue.
+        Player.Teleport(new Vector3(2, y, 0));
+        Game.Step(2);
+        Assert.Same(Player, barnacle.tongues[0].GetGrabbed());
+        for (int i = 0; i < 1200 && Player.health == health; i++)
+        {
+            Game.Step();
+        }
+        Assert.True(Player.transform.position.y > y + 1, Player.transform.position.ToString());
+        Assert.True(Player.health < health);
+
+        barnacle.Kill();
+        Assert.Null(barnacle.tongues[0].GetGrabbed());
+    }
+
     [Fact]
     public void Goo_Rises_AndTheConsoleCommandsStopMoveSpeedAndArmIt()
     {
