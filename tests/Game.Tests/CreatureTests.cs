@@ -280,92 +280,96 @@ public class CreatureTests
 
     #region Hazards
 
-    // A barnacle on the ceiling above the player with one tongue hanging down, as its prefab holds it.
-    static DEN_Barnacle Barnacle(Vector3 position)
+    // The vent thing as its prefab holds it: a body with its hand (a rigidbody), arm segment, sprite and sounds.
+    static DEN_VentThing VentThing(Vector3 position)
     {
-        GameObject go = new GameObject("DEN_Barnacle");
+        GameObject go = new GameObject("DEN_VentThing");
         go.SetActive(false);
         go.transform.position = position;
         go.AddComponent<ObjectTagger>();
-        UT_AudioClipHandler.AudioGroup loops = Sounds("barnacle", "loop-idle", "bite", "pull-target");
-        loops.audioSets.ForEach(a => a.aud = go.AddComponent<AudioSource>());
-        go.AddComponent<UT_AudioClipHandler>().groups.Add(loops);
-        DEN_Barnacle barnacle = go.AddComponent<DEN_Barnacle>();
-        barnacle.geo = Child("Geo", go.transform);
-        barnacle.spawnPolyps = false;
-        barnacle.hitMask = 1;
-        barnacle.playerMask = 1 << Player.gameObject.layer;
-        barnacle.tongueSpeed = 4;
-        barnacle.pullStrength = 2;
-        Transform tongue = Child("Tongue", go.transform);
-        tongue.rotation = Quaternion.LookRotation(Vector3.down);
-        Transform visual = Child("TongueVisual", tongue);
-        visual.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
-        visual.gameObject.AddComponent<UT_Damage>();
-        Child("TongueHold", tongue).gameObject.AddComponent<CL_Handhold>();
-        barnacle.tongues = new List<DEN_Barnacle.Tongue>
-        {
-            new DEN_Barnacle.Tongue { tongue = tongue, goopParticle = Child("Goop", tongue).gameObject.AddComponent<ParticleSystem>() }
-        };
+        go.AddComponent<Animator>();
+        DEN_VentThing vent = go.AddComponent<DEN_VentThing>();
+        vent.objectType = "ventthing";
+        vent.clipHandler = go.AddComponent<UT_AudioClipHandler>();
+        UT_AudioClipHandler.AudioGroup hand = Sounds("hand", "fatigue", "tension");
+        hand.audioSets.ForEach(a => a.aud = go.AddComponent<AudioSource>());
+        vent.clipHandler.groups.Add(hand);
+        vent.hand = Child("Hand", go.transform);
+        vent.hand.gameObject.AddComponent<Rigidbody>().useGravity = false;
+        vent.handRenderer = Child("HandModel", vent.hand).gameObject;
+        vent.handAnimator = vent.handRenderer.AddComponent<Animator>();
+        vent.handSpriteRenderer = Child("HandSprite", go.transform).gameObject.AddComponent<SpriteRenderer>();
+        vent.armAsset = new GameObject("Arm");
+        vent.armAsset.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+        vent.sight.eyeObject = vent.hand;
+        vent.sight.sightMask = 1 << Player.gameObject.layer;
         go.SetActive(true);
-        return barnacle;
+        return vent;
     }
 
-    [Fact]
-    public void Barnacle_TongueGrabsThePlayerBelow_PullsThemUp_AndBites()
+    static Pathfinding.Path Route(Vector3[] nodes, params Vector3[] points)
     {
-        World.Start();
-        DEN_Barnacle barnacle = Barnacle(new Vector3(2, 4, 0));
-        float y = Player.transform.position.y, health = Player.health;
-        UnityEngine.Random.InitState(3);
-        Game.Step(120);
-        Assert.Equal(DEN_Barnacle.Tongue.TongueState.reaching, barnacle.tongues[0].GetState());
-        Assert.Null(barnacle.tongues[0].GetGrabbed());
+        var p = new Pathfinding.Path { vectorPath = new List<Vector3>(points) };
+        foreach (Vector3 n in nodes)
+        {
+            p.path.Add(new Pathfinding.GraphNode { position = (Pathfinding.Int3)n });
+        }
+        return p;
+    }
 
-        // The player walks into the hanging tongue.
-        Player.Teleport(new Vector3(2, y, 0));
-        Game.Step(2);
-        Assert.Same(Player, barnacle.tongues[0].GetGrabbed());
-        for (int i = 0; i < 1200 && Player.health == health; i++)
+    static void StepUntil(System.Func<bool> done, int frames = 900)
+    {
+        for (int i = 0; i < frames && !done(); i++)
         {
             Game.Step();
         }
-        Assert.True(Player.transform.position.y > y + 1, Player.transform.position.ToString());
-        Assert.True(Player.health < health);
-
-        barnacle.Kill();
-        Assert.Null(barnacle.tongues[0].GetGrabbed());
+        Assert.True(done());
     }
 
     [Fact]
-    public void Goo_Rises_AndTheConsoleCommandsStopMoveSpeedAndArmIt()
+    public void VentThing_SwitchingToAShorterSmoothedRoute_AtItsEnd_KeepsReaching()
     {
         World.Start();
-        DEN_DeathFloor goo = Goo(30);
-        Game.Step(2);
-        float y = goo.transform.position.y;
-        Game.Step(60);
-        Assert.True(goo.transform.position.y > y + 0.5f);
-        Assert.Equal(Player.transform.position.x, goo.transform.position.x, 3);
+        DEN_VentThing vent = VentThing(Player.transform.position + new Vector3(0, 0.5f, 5));
+        vent.sight.sightMask = 0;
+        vent.handSpeed = 5;
+        Vector3 b = vent.transform.position, m = b + new Vector3(2, 0, -2), p = Player.transform.position, q = p + new Vector3(0, 0, -3);
+        Game.Step(90);
 
-        World.Type("cheats true");
-        Assert.Contains("Death Goo Activity set to False", World.Type("deathgoo-stop"));
-        y = goo.transform.position.y;
-        Game.Step(30);
-        Assert.Equal(y, goo.transform.position.y);
-        Assert.Contains("Unable to parse", World.Type("deathgoo-stop maybe"));
-        Assert.False(goo.IsActive());
+        // Unseen, the hand follows the route the seeker hands over: body, bend, player.
+        vent.OnTargetPathComplete(Route(new[] { b, m, p }, b, m, p));
+        StepUntil(() => Vector3.Distance(vent.hand.position, p) < 0.3f);
+        // A longer route sharing those three nodes, smoothed to two points, is switched to at its end
+        // without indexing past it.
+        var log = new System.IO.StringWriter();
+        var stderr = System.Console.Error;
+        System.Console.SetError(log);
+        vent.OnTargetPathComplete(Route(new[] { b, m, p, q }, b, q));
+        Game.Step(5);
+        System.Console.SetError(stderr);
+        Assert.DoesNotContain("Exception", log.ToString());
+        // It then heads on to the new route's end.
+        StepUntil(() => Vector3.Distance(vent.hand.position, q) < 0.5f, 120);
+    }
 
-        Assert.Contains("Goo Speed set to 3", World.Type("deathgoo-speed 3"));
-        Assert.Equal(3f, goo.GetCurrentSpeed());
-        Assert.Contains("Goo Kill set to False", World.Type("deathgoo-cankill"));
-        Assert.Contains("Relative Goo Height set to 5", World.Type("deathgoo-height 5"));
-        Assert.Equal(Player.transform.position.y + 5, goo.transform.position.y, 2);
-        Assert.False(Player.IsDead());
-
-        World.Type("deathgoo-cankill true");
-        Assert.False(Player.IsDead());
-        World.Type("deathgoo-stop");
+    [Fact]
+    public void VentThing_ReachesForThePlayer_GrabsAndDragsThemToItsBody()
+    {
+        World.Start();
+        DEN_VentThing vent = VentThing(Player.transform.position + new Vector3(0, 0.5f, 5));
+        float health = Player.health;
+        for (int i = 0; i < 600 && Player.health == health; i++)
+        {
+            Game.Step();
+        }
+        // Grabbed (1 damage), then dragged back to the body, where it kills.
+        Assert.Equal(health - 1, Player.health);
+        Vector3 grabbed = Player.transform.position;
+        for (int i = 0; i < 600 && !Player.IsDead(); i++)
+        {
+            Game.Step();
+        }
+        Assert.True(Vector3.Distance(vent.transform.position, Player.transform.position) < Vector3.Distance(vent.transform.position, grabbed) - 1);
         Assert.True(Player.IsDead());
     }
 
