@@ -342,7 +342,7 @@ namespace Host
             int playerLayer = Mathf.Max(0, LayerMask.NameToLayer("Player"));
             go.layer = playerLayer;
             go.tag = "Player";
-            go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Player", "Entity" });
+            go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Player", "Entity", "Damageable" });
             CharacterController cc = go.AddComponent<CharacterController>();
             cc.height = 1.5f;
             go.AddComponent<AudioSource>();

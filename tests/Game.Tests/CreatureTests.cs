@@ -280,6 +280,49 @@ public class CreatureTests
 
     #region Hazards
 
+    // A turret on the floor facing the player: base, gun and barrel, its sight, effects and sounds; a lamp
+    // head on it follows the player (UT_LookatPlayer).
+    [Fact]
+    public void Turret_TurnsOnThePlayer_AndShootsThem_UntilKnockedOver()
+    {
+        World.Start();
+        GameObject go = new GameObject("DEN_Turret");
+        go.SetActive(false);
+        go.transform.position = Player.transform.position + new Vector3(3, 0, 6);
+        go.transform.rotation = Quaternion.LookRotation(-Vector3.forward);
+        go.AddComponent<ObjectTagger>();
+        go.AddComponent<Rigidbody>().isKinematic = true;
+        DEN_Turret turret = go.AddComponent<DEN_Turret>();
+        turret.clipHandler = go.AddComponent<UT_AudioClipHandler>();
+        turret.turretGun = Child("Gun", go.transform);
+        turret.turretGun.localPosition = Vector3.up;
+        turret.turretBarrel = Child("Barrel", turret.turretGun);
+        turret.turretBarrel.localPosition = Vector3.forward * 0.5f;
+        turret.shootParticles = turret.turretBarrel.gameObject.AddComponent<ParticleSystem>();
+        turret.hitParticles = Child("Hit", go.transform).gameObject.AddComponent<ParticleSystem>();
+        turret.flashParticles = Child("Flash", go.transform).gameObject.AddComponent<ParticleSystem>();
+        turret.vision = new DarkMachine.AI.AISightComponent { eyeObject = turret.turretGun, sightDistance = 15, sightMask = 1 << Player.gameObject.layer };
+        turret.shootMask = 1 << Player.gameObject.layer;
+        turret.bulletSpread = 0;
+        turret.lookSpeed = 5;
+        turret.maxTurnAngle = 60;
+        UT_LookatPlayer head = Child("Lamp", turret.turretGun).gameObject.AddComponent<UT_LookatPlayer>();
+        go.SetActive(true);
+
+        float health = Player.health;
+        Game.Step(120);
+        Assert.True(Player.health < health);
+        Assert.True(Vector3.Angle(head.transform.forward, Player.transform.position - head.transform.position) < 5);
+
+        int deaths = 0;
+        turret.deathEvent.AddListener(() => deaths++);
+        Assert.False(turret.Damage(4, "Hammer"));
+        Assert.True(turret.Damage(5, "Hammer"));
+        Game.Step(90);
+        Assert.Equal(1, deaths);
+        Assert.False(turret.active);
+    }
+
     // The vent thing as its prefab holds it: a body with its hand (a rigidbody), arm segment, sprite and sounds.
     static DEN_VentThing VentThing(Vector3 position)
     {
