@@ -280,6 +280,41 @@ public class CreatureTests
 
     #region Hazards
 
+    // A lightning discharge running down through the player: its bolt, lamp and sounds as the prefab holds them.
+    [Fact]
+    public void LightningDischarge_StrikesOnItsTimer_AndHurtsWhatItRunsThrough()
+    {
+        World.Start();
+        GameObject go = new GameObject("ENV_LightningDischarge");
+        go.SetActive(false);
+        go.transform.position = Player.transform.position + Vector3.up * 5;
+        go.AddComponent<UT_AudioClipHandler>();
+        ENV_LightningDischarge bolt = go.AddComponent<ENV_LightningDischarge>();
+        bolt.dischargeRoot = Child("Discharge", go.transform).gameObject;
+        bolt.endTransform = Child("End", bolt.dischargeRoot.transform);
+        bolt.endTransform.localPosition = Vector3.down * 6;
+        MeshRenderer flash = Child("Bolt", bolt.dischargeRoot.transform).gameObject.AddComponent<MeshRenderer>();
+        flash.material = new Material(Shader.Find("Standard"));
+        bolt.lightningRenderers = new List<Renderer> { flash };
+        bolt.lamps = new List<CL_Lamp>();
+        bolt.lightningParticle = go.AddComponent<ParticleSystem>();
+        bolt.loopAudio = go.AddComponent<AudioSource>();
+        bolt.strikeCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        bolt.strikeWaitMin = bolt.strikeWaitMax = 1;
+        bolt.strikeBuildupLength = 0.5f;
+        bolt.damageMask = 1 << Player.gameObject.layer;
+        bolt.damageRadius = 0.5f;
+        go.SetActive(true);
+
+        float health = Player.health;
+        Game.Step(90);
+        Assert.False(flash.gameObject.activeSelf);
+        Assert.Equal(health, Player.health);
+        Game.Step(30);
+        Assert.True(flash.gameObject.activeSelf);
+        Assert.True(Player.health < health);
+    }
+
     // A turret on the floor facing the player: base, gun and barrel, its sight, effects and sounds; a lamp
     // head on it follows the player (UT_LookatPlayer).
     [Fact]
