@@ -247,6 +247,7 @@ namespace Host
             ui.header = Scrawl("Header", canvas.transform);
             ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
+            ui.tipHeader = Scrawl("TipHeader", canvas.transform);
             ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
             ui.cheatTracker.SetActive(false);
             // The game's UI input module, which an in-world computer swaps for its own.
@@ -506,6 +507,7 @@ namespace Host
                 Show("header", ui.header);
                 Show("ascent", ui.ascentHeader);
                 Show("highscore", ui.highscoreHeader);
+                Show("tip", ui.tipHeader);
             }
             if (StatManager.instance != null && StatManager.instance.GetScoreScreen() != null)
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Host;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>
@@ -279,6 +280,74 @@ public class CreatureTests
     #endregion
 
     #region Hazards
+
+    // A warp fissure on a wall ahead of the player, and a blink eye in the player's hand, as their prefabs hold them.
+    [Fact]
+    public void WarpFissure_OpenedThenBlinkedInto_PeelsAndFiresItsTeleport()
+    {
+        World.Start();
+        GameObject wall = new GameObject("ENV_WarpFissure");
+        wall.SetActive(false);
+        wall.transform.position = Player.cam.transform.position + Player.transform.forward * 4;
+        wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 0.2f);
+        wall.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+        ENV_WarpFissure fissure = wall.AddComponent<ENV_WarpFissure>();
+        fissure.clipHandler = wall.AddComponent<UT_AudioClipHandler>();
+        fissure.loopEffects = wall.AddComponent<UT_AudioEffects>();
+        int teleports = 0;
+        fissure.onBlinkTeleport.AddListener(() => teleports++);
+        wall.SetActive(true);
+
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        GameObject model = Child("Item_BlinkEye_Hand", prefabs.transform).gameObject;
+        model.AddComponent<ViewSway>();
+        model.AddComponent<UT_AudioClipHandler>();
+        HandItem_BlinkEye eye = model.AddComponent<HandItem_BlinkEye>();
+        eye.anim = model.AddComponent<Animator>();
+        eye.blinkTargetEffect = Child("Target", model.transform).gameObject.AddComponent<ParticleSystem>();
+        eye.blinkHoldEffect = Child("Hold", model.transform).gameObject.AddComponent<ParticleSystem>();
+        eye.blinkTargetLamp = Child("Lamp", model.transform).gameObject.AddComponent<CL_Lamp>();
+        eye.eyeSprite = model.AddComponent<SpriteRenderer>();
+        eye.eyeSprite.material = new Material(Shader.Find("Standard"));
+        eye.squeezeAudioSource = model.AddComponent<AudioSource>();
+        eye.blinkMask = 1;
+        GameObject world = Child("Item_BlinkEye", prefabs.transform).gameObject;
+        world.AddComponent<BoxCollider>();
+        world.AddComponent<Rigidbody>();
+        world.AddComponent<CL_Prop>();
+        world.AddComponent<Item_Object>().itemData.prefabName = "Item_BlinkEye";
+        WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
+        db.id = "test-blinkeye";
+        db.itemPrefabs.Add(world);
+        CL_AssetManager.AddNewDatabase(db.id, db);
+        Item item = new Item { itemName = "Blink Eye", prefabName = "Item_BlinkEye", handItemAsset = eye, data = new List<string> { "uses:2" }, pickupSounds = new List<AudioClip>() };
+        Inventory.instance.AddItemToHand(item, Player.hands[0]);
+        Game.Step(2);
+
+        // Opening is refused to a player who has cheated.
+        fissure.PeekFissure();
+        CommandConsole.hasCheated = true;
+        fissure.OpenFissure();
+        Game.Step(120);
+        Assert.Equal(0.06f, fissure.fissureOpen);
+        Assert.Contains("[tip] Huh? looks like you cheated or something?", string.Join("|", World.Screen));
+        CommandConsole.hasCheated = false;
+        fissure.OpenFissure();
+        Assert.Equal(1f, fissure.fissureOpen);
+
+        // Squeezing the eye at the open fissure peels it; letting go blinks through it.
+        InputAction fire = InputManager.GetPlayerInput().actions.FindAction("Fire1");
+        fire.StubSetPressed(true);
+        Game.Step(30);
+        Assert.Equal(3f, fissure.fissureOpen);
+        Vector3 from = Player.transform.position;
+        fire.StubSetPressed(false);
+        Game.Step(2);
+        Assert.Equal(1, teleports);
+        Assert.True(Vector3.Distance(from, Player.transform.position) > 1);
+        Assert.Equal("1", item.GetFirstDataStringByType("uses"));
+    }
 
     // A lightning discharge running down through the player: its bolt, lamp and sounds as the prefab holds them.
     [Fact]
