@@ -98,7 +98,7 @@ namespace Host
 
             // The achievement the start reads (settings check it before allowing hard mode).
             achievements = ScriptableObject.CreateInstance<AchievementCollection>();
-            achievements.achievements = new List<CL_AchievementManager.GameAchievement> { new CL_AchievementManager.GameAchievement { id = "ACH_ABYSS", name = "Abyss", announceText = "", steamAchievementID = "" } };
+            achievements.achievements = new List<CL_AchievementManager.GameAchievement> { new CL_AchievementManager.GameAchievement { id = "ACH_ABYSS", name = "Abyss", announceText = "", steamAchievementID = "" }, new CL_AchievementManager.GameAchievement { id = "ACH_GASBAGJUMP", name = "Gasbag Jump", announceText = "", steamAchievementID = "" } };
 
             M_Level level = BlankLevel();
             gamemode = ScriptableObject.CreateInstance<M_Gamemode>();

@@ -277,6 +277,34 @@ public class CreatureTests
         Assert.Equal(face.nodes[0].position, face.transform.position);
     }
 
+    // A gasbag drifting just under the player, as its prefab holds it: body, mesh, sounds, tagged to blow on the player.
+    [Fact]
+    public void Gasbag_BelowThePlayer_ExplodesAndLaunchesThemUp_ForTheGasbagJump()
+    {
+        World.Start();
+        GameObject go = new GameObject("DEN_Gasbag");
+        go.SetActive(false);
+        go.transform.position = Player.transform.position + new Vector3(0, -1, 0.5f);
+        go.AddComponent<ObjectTagger>().tags.Add("Entity");
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().radius = 0.3f;
+        go.AddComponent<MeshFilter>();
+        go.AddComponent<UT_AudioClipHandler>();
+        DEN_Gasbag bag = go.AddComponent<DEN_Gasbag>();
+        bag.objectType = "gasbag";
+        bag.meshOptions = new List<Mesh> { new Mesh() };
+        bag.explodeTags = new[] { "Player" };
+        go.SetActive(true);
+
+        float health = Player.health;
+        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_GASBAGJUMP"));
+        Game.Step(20);
+        Assert.True(bag.IsDead());
+        Assert.True(Player.health < health);
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_GASBAGJUMP"));
+        CL_AchievementManager.SetAchievementValue("ACH_GASBAGJUMP", false);
+    }
+
     #endregion
 
     #region Hazards
