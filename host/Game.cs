@@ -24,7 +24,7 @@ namespace Host
         static M_Gamemode gamemode;
         static AchievementCollection achievements;
         static WKAssetDatabase database;
-        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab;
+        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab, objectivePrefab;
         static int printed;
         static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
 
@@ -91,7 +91,11 @@ namespace Host
             handholdPrefab.AddComponent<CL_Handhold>();
             popupPrefab = Prefab("UI_ProgressionPopup");
             popupPrefab.AddComponent<RectTransform>();
-            popupPrefab.AddComponent<UI_ProgressionPopup>();
+            UI_ProgressionPopup popup = popupPrefab.AddComponent<UI_ProgressionPopup>();
+            popup.icon = Child("Icon", popupPrefab.transform, Vector3.zero).AddComponent<Image>();
+            popup.text = Text("Text", popupPrefab.transform);
+            objectivePrefab = Prefab("Objective");
+            objectivePrefab.AddComponent<TextMeshProUGUI>();
             perkIconPrefab = Prefab("UI_Perk_Icon");
             perkIconPrefab.AddComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
             perkIconPrefab.AddComponent<UI_Perk_Icon>().text = Text("Stacks", perkIconPrefab.transform);
@@ -247,6 +251,7 @@ namespace Host
             ui.header = Scrawl("Header", canvas.transform);
             ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
+            ui.tipHeader = Scrawl("TipHeader", canvas.transform);
             ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
             ui.cheatTracker.SetActive(false);
             // The game's UI input module, which an in-world computer swaps for its own.
@@ -265,7 +270,12 @@ namespace Host
             Text("DebugText", ui.debugMenu.transform);
             GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);
             pause.SetActive(false);
-            Child("ObjectiveViewer", canvas.transform, Vector3.zero).AddComponent<UI_ObjectiveViewer>();
+            GameObject objectives = Child("ObjectiveViewer", canvas.transform, Vector3.zero);
+            objectives.AddComponent<RectTransform>();
+            UI_ObjectiveViewer viewer = objectives.AddComponent<UI_ObjectiveViewer>();
+            viewer.objectiveParent = Child("Objectives", objectives.transform, Vector3.zero).AddComponent<RectTransform>();
+            viewer.objectiveAsset = objectivePrefab;
+            viewer.objectiveViewerTitle = Text("Title", objectives.transform);
 
             ENT_Player player = BuildPlayer();
             CL_GameManager gm = BuildCommon(true);
@@ -280,7 +290,9 @@ namespace Host
             New("GameTracker").AddComponent<CL_GameTracker>();
             New("SaveManager").AddComponent<CL_SaveManager>();
             CL_ProgressionManager progression = New("ProgressionManager").AddComponent<CL_ProgressionManager>();
+            progression.popupAsset = Obj.Instantiate(popupPrefab, canvas.transform).GetComponent<UI_ProgressionPopup>();
             progression.deathList = Child("DeathList", canvas.transform, Vector3.zero).AddComponent<UI_ProgressionUnlockList>();
+            progression.deathList.gameObject.AddComponent<UI_LerpOpen>();
             progression.deathList.unlockPopupAsset = popupPrefab.GetComponent<UI_ProgressionPopup>();
             progression.deathList.unlockListRoot = progression.deathList.transform;
             New("EventManager").AddComponent<CL_EventManager>();

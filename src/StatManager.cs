@@ -154,7 +154,8 @@ public class StatManager : MonoBehaviour
                     File.Delete(filePath);
 
                     //If we fail to load the save, attempt to load the backup save instead.
-                    AttemptLoadBackup();
+                    // With no usable backup, the file is gone, so loading again starts a fresh save.
+                    if (!AttemptLoadBackup()) LoadStats();
                     return;
                 }
 

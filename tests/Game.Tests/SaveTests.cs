@@ -1,0 +1,251 @@
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// Saving and resuming runs, stats, achievements, unlocks, scoring, leaderboards, flags and records.
+/// </summary>
+public class SaveTests
+{
+    static T Place<T>(string name) where T : Component
+    {
+        return new GameObject(name).AddComponent<T>();
+    }
+
+    // Quits (every object is destroyed, so the save is written) and starts again in the same data folder.
+    static void Restart(string scene = Game.GameMain)
+    {
+        Game.Quit();
+        Game.Setup();
+        Game.Load(scene);
+        Game.Step(180);
+    }
+
+    static void NewScene()
+    {
+        SceneManager.LoadScene(Game.GameMain);
+        Game.Step(240);
+    }
+
+    [Fact]
+    public void SaveRun_WritesTheSessionFile_AndContinueRestoresAndDeletesIt()
+    {
+        World.Start();
+        UT_GameStateController state = Place<UT_GameStateController>("State");
+        state.SetRoaches(7);
+        Game.Step(600);
+        float time = CL_GameManager.gMan.GetGameTime();
+
+        state.SaveRun(false);
+        string file = World.DataFile("Sessions/ascend-save.session");
+        Assert.True(File.Exists(file));
+
+        state.SetRoaches(0);
+        CL_SaveManager.loadSessionSaveOnLoad = true;
+        NewScene();
+
+        Assert.Equal(7, CL_GameManager.roaches);
+        Assert.True(CL_GameManager.gMan.GetGameTime() >= time);
+        Assert.False(File.Exists(file));
+        Assert.False(CL_SaveManager.loadSessionSaveOnLoad);
+    }
+
+    [Fact]
+    public void Runs_GrowTheSavedTotalsAndModeStats_WhichTheStatPartsRead()
+    {
+        World.Start();
+        World.Type("kill", 300);
+        Restart();
+        World.Type("kill", 300);
+        Restart();
+
+        Assert.Equal(2, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "runs"));
+        Assert.Equal(2, StatManager.GetStatisticInt(CL_GameManager.gamemode.GetGamemodeSaveData().stats, "runs"));
+        Assert.True(File.Exists(World.DataFile("save-backup.json")));
+
+        TMP_Text text = Place<TextMeshProUGUI>("StatText");
+        text.gameObject.SetActive(false);
+        UT_StatText stat = text.gameObject.AddComponent<UT_StatText>();
+        stat.source = UT_StatText.StatSource.baseGamemode;
+        stat.statistic = "runs";
+        stat.textPrefix = "Runs: ";
+        text.gameObject.SetActive(true);
+        Assert.Equal("Runs: 2", text.text);
+
+        UT_StatChecker checker = Place<UT_StatChecker>("StatChecker");
+        checker.session = false;
+        checker.statName = "runs";
+        checker.evaluation = UT_StatChecker.Evaluation.greaterThan;
+        checker.evaluationInteger = 1;
+        bool passed = false;
+        checker.trueEvent.AddListener(() => passed = true);
+        checker.Check();
+        Assert.True(passed);
+
+        UT_SaveDataCounter counter = Place<UT_SaveDataCounter>("Counter");
+        counter.saveFlagName = "door";
+        counter.unityEventOnReachAmount = true;
+        counter.targetCounterAmount = 2;
+        int reached = 0;
+        counter.succeedCounterEvent.AddListener(() => reached++);
+        counter.LogData();
+        Restart();
+        counter = Place<UT_SaveDataCounter>("Counter");
+        counter.saveFlagName = "door";
+        counter.unityEventOnReachAmount = true;
+        counter.targetCounterAmount = 2;
+        counter.succeedCounterEvent.AddListener(() => reached++);
+        counter.LogData();
+        Assert.Equal(1, reached);
+    }
+
+    [Fact]
+    public void CorruptSaveFile_IsKeptAside_AndTheBackupLoads()
+    {
+        World.Start();
+        World.Type("kill", 300);
+        Restart();
+        File.WriteAllText(World.DataFile("save-backup.json"), File.ReadAllText(World.DataFile("save.json")));
+        Game.Quit();
+        File.WriteAllText(World.DataFile("save.json"), "{ this is not a save file at all");
+        Game.Setup();
+        Game.Load(Game.GameMain);
+        Game.Step(60);
+
+        Assert.True(File.Exists(World.DataFile("save-error-backup.json")));
+        Assert.Equal(1, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "runs"));
+    }
+
+    [Fact]
+    public void CorruptSaveFile_WithNoBackup_StartsAFreshSave()
+    {
+        World.Start();
+        Game.Quit();
+        File.WriteAllText(World.DataFile("save.json"), "{ this is not a save file at all");
+        Game.Setup();
+        Game.Load(Game.GameMain);
+        Game.Step(60);
+
+        Assert.True(StatManager.initialized);
+        Assert.Equal(3, StatManager.saveData.version);
+    }
+
+    [Fact]
+    public void OldVersionSave_IsBackedUpAndUpgraded_WithRoachesMovedToTheBank()
+    {
+        World.Start();
+        Game.Quit();
+        File.WriteAllText(World.DataFile("save.json"), "{\"gameStats\":{\"statistics\":[]},\"gameModes\":[{\"name\":\"ASCEND\",\"stats\":{\"statistics\":[{\"id\":\"bank-roaches\",\"type\":0,\"value\":\"5\"}]}}],\"version\":2}");
+        Game.Setup();
+        Game.Load(Game.GameMain);
+        Game.Step(60);
+
+        Assert.True(File.Exists(World.DataFile("Backups/save-backup-v2.json")));
+        Assert.Equal(3, StatManager.saveData.version);
+        Assert.Equal(5, StatManager.saveData.GetRoachBankByID("standard-bank").value);
+    }
+
+    [Fact]
+    public void EraseSaveData_DeletesTheSavedTotals()
+    {
+        World.Start();
+        World.Type("kill", 300);
+        Restart();
+        World.Type("cheats true");
+        World.Type("erasesavedata", 240);
+
+        Assert.Equal(0, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "runs"));
+        Assert.False(File.Exists(World.DataFile("save.json")));
+    }
+
+    [Fact]
+    public void SavedFlags_AreListed_SurviveANewSceneAndARestart_AndDriveFlagParts()
+    {
+        World.Start();
+        UT_CheckFlag check = Place<UT_CheckFlag>("CheckFlag");
+        check.flagName = "door";
+        check.SetSaveFlag("door:true");
+        check.SetSaveFlag("door:false");
+        check.SetFlag("bell:true");
+        Assert.False(CL_GameManager.GetGameFlag("door").state);
+        Assert.True(CL_GameManager.HasActiveFlag("bell"));
+
+        NewScene();
+        Assert.False(CL_GameManager.GetGameFlag("door").state);
+        Assert.Null(CL_GameManager.GetGameFlag("bell"));
+        CL_GameManager.SetGameFlag("door", true, "", true);
+        Restart();
+        Assert.True(CL_GameManager.HasActiveFlag("door"));
+
+        check = Place<UT_CheckFlag>("CheckFlag");
+        check.flagName = "door";
+        int trues = 0;
+        check.flagTrueEvent.AddListener(() => trues++);
+        check.CheckFlag();
+        Assert.Equal(1, trues);
+
+        GameObject shown = new GameObject("Shown");
+        shown.SetActive(false);
+        shown.AddComponent<UT_FlagToggle>().flag = "door";
+        shown.SetActive(true);
+        Assert.True(shown.activeSelf);
+        shown.GetComponent<UT_FlagToggle>().hideIfTrue = true;
+        shown.SetActive(false);
+        shown.SetActive(true);
+        Assert.False(shown.activeSelf);
+
+        World.Type("cheats true");
+        Assert.Contains("Flag: door -- True", World.Type("listflags"));
+    }
+
+    static CL_AchievementManager Achievements(params string[] ids)
+    {
+        AchievementCollection collection = ScriptableObject.CreateInstance<AchievementCollection>();
+        collection.achievements = new List<CL_AchievementManager.GameAchievement>();
+        foreach (string id in ids)
+        {
+            collection.achievements.Add(new CL_AchievementManager.GameAchievement { id = id, name = id, announceText = "", steamAchievementID = id, xp = 10 });
+        }
+        GameObject go = new GameObject("Achievements");
+        go.SetActive(false);
+        CL_AchievementManager m = go.AddComponent<CL_AchievementManager>();
+        m.achievementCollections.Add(collection);
+        go.SetActive(true);
+        return m;
+    }
+
+    [Fact]
+    public void Achievements_FromThresholdsAndSetters_AreSavedAsFlags_AndReachSteam_AndGiveExperience()
+    {
+        World.Start();
+        Achievements("ACH_50ROACHES", "ACH_VISIT", "ACH_SET");
+        int xp = CL_ProgressionManager.playerExperience;
+
+        CL_GameManager.roaches = 50;
+        Game.Step(90);
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_50ROACHES"));
+        Assert.True(new Steamworks.Data.Achievement("ACH_50ROACHES").State);
+        Assert.Equal(xp + 10, CL_ProgressionManager.playerExperience);
+
+        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_SET");
+        UT_LocationDataCollector visit = Place<UT_LocationDataCollector>("Visit");
+        visit.locationName = "top";
+        visit.unlockAchievement = true;
+        visit.unlockName = "ACH_VISIT";
+        visit.unlockVisitAmount = 2;
+        visit.LogData();
+        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_VISIT"));
+        visit.LogData();
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_VISIT"));
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_SET"));
+
+        Restart();
+        Assert.True(StatManager.saveData.GetFlagState("ACH_50ROACHES"));
+        Assert.True(StatManager.saveData.GetFlagState("ACH_VISIT"));
+        Assert.Equal(xp + 30, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "progression-experience"));
+    }
+}
