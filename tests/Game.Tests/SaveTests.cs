@@ -35,23 +35,57 @@ public class SaveTests
     public void SaveRun_WritesTheSessionFile_AndContinueRestoresAndDeletesIt()
     {
         World.Start();
-        UT_GameStateController state = Place<UT_GameStateController>("State");
-        state.SetRoaches(7);
-        Game.Step(600);
-        float time = CL_GameManager.gMan.GetGameTime();
+        // Hard mode opens with ACH_ABYSS.
+        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_ABYSS");
+        SettingsManager.settings.g_hard = true;
+        try
+        {
+            GameObject prefabs = new GameObject("TestPrefabs");
+            prefabs.SetActive(false);
+            Object.DontDestroyOnLoad(prefabs);
+            GameObject rope = new GameObject("Item_Rope");
+            rope.transform.SetParent(prefabs.transform);
+            Item_Object ropeItem = rope.AddComponent<Item_Object>();
+            ropeItem.itemData.itemName = "Rope";
+            ropeItem.itemData.prefabName = "Item_Rope";
+            CL_AssetManager.GetDatabase("base").itemPrefabs.Add(rope);
+            CL_AssetManager.RefreshDatabaseList();
+            CL_GameManager.gamemode.startItems.Add(new M_Gamemode.SpawnItem { itemid = "Item_Rope" });
+            NewScene();
+            CL_GameManager.gamemode.startItems.Clear();
 
-        state.SaveRun(false);
-        string file = World.DataFile("Sessions/ascend-save.session");
-        Assert.True(File.Exists(file));
+            UT_GameStateController state = Place<UT_GameStateController>("State");
+            state.SetRoaches(7);
+            UT_SaveDataCounter counter = Place<UT_SaveDataCounter>("Counter");
+            counter.saveFlagName = "door";
+            counter.LogData();
+            Game.Step(600);
+            float time = CL_GameManager.gMan.GetGameTime();
 
-        state.SetRoaches(0);
-        CL_SaveManager.loadSessionSaveOnLoad = true;
-        NewScene();
+            state.SaveRun(false);
+            string file = World.DataFile("Sessions/ascend-hardmode-save.session");
+            Assert.True(File.Exists(file));
 
-        Assert.Equal(7, CL_GameManager.roaches);
-        Assert.True(CL_GameManager.gMan.GetGameTime() >= time);
-        Assert.False(File.Exists(file));
-        Assert.False(CL_SaveManager.loadSessionSaveOnLoad);
+            state.SetRoaches(0);
+            CL_SaveManager.loadSessionSaveOnLoad = true;
+            NewScene();
+
+            Assert.Equal(7, CL_GameManager.roaches);
+            Assert.True(CL_GameManager.gMan.GetGameTime() >= time);
+            Assert.Contains(ENT_Player.GetInventory().bagItems, i => i.itemName == "Rope");
+            Assert.False(File.Exists(file));
+            Assert.False(CL_SaveManager.loadSessionSaveOnLoad);
+            // The resumed session stats count on from the saved ones, in one entry.
+            Place<UT_SaveDataCounter>("Counter").saveFlagName = "door";
+            Object.FindObjectOfType<UT_SaveDataCounter>().LogData();
+            Assert.Equal(2, StatManager.GetStatisticInt(StatManager.sessionStats, "counter-door-amount"));
+            Assert.Single(StatManager.sessionStats.statistics, s => s.id == "counter-door-amount");
+        }
+        finally
+        {
+            CL_GameManager.gamemode.startItems.Clear();
+            SettingsManager.settings.g_hard = false;
+        }
     }
 
     [Fact]
