@@ -143,6 +143,7 @@ namespace Host
         {
             GameObject root = Prefab("M_Level_Blank");
             M_Level level = root.AddComponent<M_Level>();
+            // Saves find the level asset again by this name.
             level.levelName = root.name;
             // Generation stops after this piece.
             level.lastLevel = true;

@@ -88,6 +88,77 @@ public class SaveTests
         }
     }
 
+    static Item_Object ItemPrefab(string name)
+    {
+        GameObject prefabs = new GameObject("TestPrefabs");
+        prefabs.SetActive(false);
+        Object.DontDestroyOnLoad(prefabs);
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(prefabs.transform);
+        Item_Object item = go.AddComponent<Item_Object>();
+        item.itemData.itemName = name;
+        item.itemData.prefabName = name;
+        CL_AssetManager.GetDatabase("base").itemPrefabs.Add(go);
+        CL_AssetManager.RefreshDatabaseList();
+        return item;
+    }
+
+    [Fact]
+    public void DiskCheckpoints_CountLives_AndLoadingOneUsesALifeAndMovesThePlayerBack()
+    {
+        World.Start();
+        ItemPrefab("Item_Hammer");
+        UT_SaveChecker checker = Place<UT_SaveChecker>("SaveChecker");
+        checker.saveId = "disk-1";
+        checker.saveType = CL_SaveManager.SaveState.SaveType.disk;
+        int found = 0, missing = 0;
+        checker.trueEvent.AddListener(() => found++);
+        checker.falseEvent.AddListener(() => missing++);
+        Game.Step(2);
+        Assert.Equal(1, missing);
+
+        Transform player = ENT_Player.playerObject.transform;
+        Vector3 saved = player.position;
+        CL_SaveManager.SaveState disk = CL_SaveManager.CreateOrUpdateSaveState("disk-1", "disk", CL_SaveManager.SaveState.SaveType.disk, 2);
+        CL_SaveManager.CreateOrUpdateSaveState("disk-1", "disk", CL_SaveManager.SaveState.SaveType.disk, -1);
+        Assert.Equal(1, CL_SaveManager.GetNumberOfDiskLives());
+        CL_SaveManager.CreateOrUpdateSaveState("disk-1", "disk", CL_SaveManager.SaveState.SaveType.disk, 1);
+        Assert.Equal(2, CL_SaveManager.GetNumberOfDiskLives());
+        checker.Check();
+        Assert.Equal(1, found);
+
+        player.position = saved + new Vector3(3, 0, 0);
+        Game.Step(2);
+        CL_SaveManager.LoadSave(disk);
+        Game.Step(300);
+
+        Assert.Equal(1, CL_SaveManager.GetNumberOfDiskLives());
+        Assert.True((player.position - saved).magnitude < 1f);
+        Assert.Contains(World.Screen, l => l.Contains("Life Lost. 1 Life Remaining."));
+        Assert.Contains(ENT_Player.GetInventory().bagItems, i => i.itemName == "Item_Hammer");
+    }
+
+    [Fact]
+    public void ResetWorld_RefreshesTheResetStateHere_AndReloadsTheRoomWithJustAHammer()
+    {
+        World.Start();
+        ItemPrefab("Item_Hammer");
+        Transform player = ENT_Player.playerObject.transform;
+        CL_SaveManager.CreateOrUpdateSaveState("reset", "reset", CL_SaveManager.SaveState.SaveType.reset, 1, true);
+        Vector3 here = player.position + new Vector3(3, 0, 0);
+        player.position = here;
+        Game.Step(2);
+
+        Place<UT_GameStateController>("State").ResetWorld();
+        Game.Step(120);
+
+        CL_SaveManager.SaveState reset = CL_SaveManager.GetSaveStateByID("reset", CL_SaveManager.SaveState.SaveType.reset);
+        Assert.Equal(2, reset.amount);
+        Assert.True(reset.forceRoomReset);
+        Assert.True((player.position - here).magnitude < 1f);
+        Assert.Single(ENT_Player.GetInventory().bagItems, i => i.itemName == "Item_Hammer");
+    }
+
     [Fact]
     public void Runs_GrowTheSavedTotalsAndModeStats_WhichTheStatPartsRead()
     {
