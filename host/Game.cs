@@ -82,6 +82,9 @@ namespace Host
             UI_ScoreScreen screen = scoreScreen.AddComponent<UI_ScoreScreen>();
             screen.deathText = Text("DeathText", scoreScreen.transform);
             screen.tipText = Text("TipText", scoreScreen.transform);
+            screen.scoreRankText = Text("ScoreRankText", scoreScreen.transform);
+            screen.scoreRankImage = Child("ScoreRankImage", scoreScreen.transform, Vector3.zero).AddComponent<Image>();
+            screen.timeDifferenceText = Text("TimeDifferenceText", scoreScreen.transform);
             backgroundPrefab = Prefab("MenuBackground");
             audioSourcePrefab = Prefab("PooledAudioSource");
             audioSourcePrefab.AddComponent<AudioSource>();
@@ -277,6 +280,7 @@ namespace Host
             viewer.objectiveParent = Child("Objectives", objectives.transform, Vector3.zero).AddComponent<RectTransform>();
             viewer.objectiveAsset = objectivePrefab;
             viewer.objectiveViewerTitle = Text("Title", objectives.transform);
+            viewer.objectiveEarnSound = Clip("objective-earn");
 
             ENT_Player player = BuildPlayer();
             CL_GameManager gm = BuildCommon(true);

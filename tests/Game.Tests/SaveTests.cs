@@ -353,4 +353,83 @@ public class SaveTests
         Assert.True(StatManager.saveData.GetFlagState("ACH_VISIT"));
         Assert.Equal(xp + 30, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "progression-experience"));
     }
+
+    static T UI<T>(string name, Transform parent) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void ChallengeWin_GivesAMedal_CountsObjectives_SavesBestMedal_AndPostsToTheLeaderboardPanel()
+    {
+        World.Start();
+        M_Gamemode mode = CL_GameManager.gamemode;
+        GamemodeModule_Challenge challenge = new GamemodeModule_Challenge();
+        challenge.medals = new List<GamemodeModule_Challenge.Medal>
+        {
+            new GamemodeModule_Challenge.Medal { medalTitle = "Bronze", scoreRequirement = 0 },
+            new GamemodeModule_Challenge.Medal { medalTitle = "Silver", scoreRequirement = 1 },
+            new GamemodeModule_Challenge.Medal { medalTitle = "Gold", scoreRequirement = 100000 },
+        };
+        mode.gamemodeModule = challenge;
+        mode.steamLeaderboardName = "ascend";
+        try
+        {
+            NewScene();
+            CH_ChallengeCounter counter = Place<CH_ChallengeCounter>("Counter");
+            counter.objectives = new List<CH_ChallengeCounter.ObjectiveCounter>
+            {
+                new CH_ChallengeCounter.ObjectiveCounter { objectiveTitle = "Bells", objectiveDesc = "{count}/{goal}", progressHeaderDesc = "", finishedHeaderDesc = "All bells", targetAmount = 2, counterSuccessEvent = new UnityEngine.Events.UnityEvent(), counterProgressEvent = new UnityEngine.Events.UnityEvent() },
+            };
+            int rung = 0;
+            counter.objectives[0].counterSuccessEvent.AddListener(() => rung++);
+            Game.Step(2);
+            counter.AddToCounter(1);
+            counter.AddToCounter(1);
+            Assert.Equal(1, rung);
+            Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "Bells\n<color=green>2/2</color>");
+
+            GamemodeModule_Challenge.AddScore(900);
+            Place<UT_GameStateController>("State").state = "win";
+            Object.FindObjectOfType<UT_GameStateController>().Send();
+            Game.Step(180);
+
+            Assert.Equal("Silver", StatManager.instance.GetScoreScreen(true).scoreRankText.text);
+            Assert.Equal(2, StatManager.GetStatisticInt(mode.GetGamemodeSaveData().stats, "best-medal"));
+            Assert.True(mode.HasWonGamemode());
+            Assert.Equal(2, ChallengeMode.GetMedalRankFromGamemode(mode));
+
+            GameObject panelGo = new GameObject("Leaderboard");
+            panelGo.SetActive(false);
+            Leaderboard_Panel panel = panelGo.AddComponent<Leaderboard_Panel>();
+            panel.scoresToPull = 3;
+            panel.scoreRoot = panelGo.transform;
+            panel.title = UI<TextMeshProUGUI>("Title", panelGo.transform);
+            panel.scoreTypeText = UI<TextMeshProUGUI>("Type", panelGo.transform);
+            Leaderboard_Score row = UI<Leaderboard_Score>("Row", panelGo.transform);
+            row.nameText = UI<TextMeshProUGUI>("Name", row.transform);
+            row.positionText = UI<TextMeshProUGUI>("Position", row.transform);
+            row.scoreText = UI<TextMeshProUGUI>("Score", row.transform);
+            row.profile = UI<UnityEngine.UI.RawImage>("Avatar", row.transform);
+            panel.scorePrefab = row;
+            panelGo.SetActive(true);
+            Game.Step(2);
+
+            int score = (int)mode.GetPlayerScore(true);
+            Leaderboard_Score first = panel.GetComponentsInChildren<Leaderboard_Score>()[1];
+            Assert.Equal("Score", panel.scoreTypeText.text);
+            Assert.Equal(score.ToString(), first.scoreText.text);
+            panel.SwitchScore();
+            Game.Step(2);
+            Assert.Equal("Time", panel.scoreTypeText.text);
+            Assert.Equal(System.TimeSpan.FromSeconds((int)CL_GameManager.gMan.GetGameTime()).ToString(@"hh\:mm\:ss"), first.scoreText.text);
+        }
+        finally
+        {
+            mode.gamemodeModule = null;
+            mode.steamLeaderboardName = "";
+        }
+    }
 }
