@@ -432,4 +432,68 @@ public class SaveTests
             mode.steamLeaderboardName = "";
         }
     }
+
+    static UI_ProgressionPopup Popup(string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.AddComponent<RectTransform>();
+        UI_ProgressionPopup popup = go.AddComponent<UI_ProgressionPopup>();
+        popup.icon = UI<UnityEngine.UI.Image>("Icon", go.transform);
+        popup.text = UI<TextMeshProUGUI>("Text", go.transform);
+        return popup;
+    }
+
+    static ProgressionUnlock Unlock(string name, int experience)
+    {
+        ProgressionUnlock unlock = ScriptableObject.CreateInstance<ProgressionUnlock>();
+        unlock.name = name;
+        unlock.unlockTitle = name;
+        unlock.unlockLogDescription = name + " log";
+        unlock.unlockHint = "Climb more";
+        unlock.unlockExperience = experience;
+        return unlock;
+    }
+
+    [Fact]
+    public void Experience_FromAnAchievement_UnlocksWithAPopup_ListedAtTheEnd_AndInTheLog()
+    {
+        World.Start();
+        CL_ProgressionManager host = CL_ProgressionManager.instance;
+        Object.DestroyImmediate(host.gameObject);
+        ProgressionUnlock rope = Unlock("rope", 10), drill = Unlock("drill", 9999);
+        GameObject go = new GameObject("Progression");
+        go.SetActive(false);
+        CL_ProgressionManager progression = go.AddComponent<CL_ProgressionManager>();
+        progression.unlockList = new List<ProgressionUnlock> { rope, drill };
+        progression.popupAsset = host.popupAsset;
+        progression.deathList = host.deathList;
+        go.SetActive(true);
+        Achievements("ACH_X");
+        Assert.False(CL_ProgressionManager.HasProgressionUnlock("rope"));
+
+        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_X");
+        Game.Step(30);
+        Assert.Equal(10, CL_ProgressionManager.playerExperience);
+        Assert.True(CL_ProgressionManager.HasProgressionUnlock("rope"));
+        Assert.True(CL_GameManager.HasActiveFlag("unlock_rope"));
+        Assert.Contains("ROPE", progression.popupAsset.text.text);
+
+        World.Type("kill", 300);
+        Assert.Contains(progression.deathList.GetComponentsInChildren<UI_ProgressionPopup>(), p => p.text.text.Contains("ROPE"));
+
+        UI_ProgressionPopup log = Popup("Log");
+        log.gameObject.AddComponent<UI_ProgressionLog>().unlock = rope;
+        UI_ProgressionPopup locked = Popup("Locked");
+        locked.gameObject.AddComponent<UI_ProgressionLog>().unlock = drill;
+        log.gameObject.SetActive(true);
+        locked.gameObject.SetActive(true);
+        Game.Step(1);
+        Assert.Contains("ROPE LOG", log.text.text);
+        Assert.Contains("REDACTED", locked.text.text);
+        Assert.Contains("Climb more", locked.text.text);
+
+        Restart();
+        Assert.Equal(10, CL_ProgressionManager.playerExperience);
+    }
 }
