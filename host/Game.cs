@@ -342,6 +342,8 @@ namespace Host
             audio.gameMixer = Group("Game");
             audio.soundtrackMixer = Group("Soundtrack");
             audio.UIMixer = Group("UI");
+            // The UI sounds the code plays by name.
+            audio.clips = new List<AudioClip> { Clip("tick1"), Clip("ui_challenge_failed"), Clip("ui_challenge_major_objective_earned") };
             SetField(audio, "audioSourcePrefab", audioSourcePrefab);
             New("SteamManager").AddComponent<SteamManager>();
 

@@ -496,4 +496,69 @@ public class SaveTests
         Restart();
         Assert.Equal(10, CL_ProgressionManager.playerExperience);
     }
+
+    [Fact]
+    public void Race_TimesTheLevel_KeepsTheBestTime_AndObjectivesShowIt()
+    {
+        World.Start();
+        M_Level level = Object.FindObjectOfType<M_Level>();
+        UT_RaceController race = UI<UT_RaceController>("Race", level.transform);
+        UT_ObjectiveController objective = Place<UT_ObjectiveController>("Objective");
+        objective.objectiveID = "goal";
+        objective.objectiveTitle = "Goal";
+        objective.createObjectiveOnStart = true;
+        Game.Step(2);
+        objective.UpdateObjectiveDescription("Reach the top");
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text == "Goal\nReach the top");
+
+        race.RaceTrackerStart();
+        Game.Step(60);
+        race.RaceTrackerEnd();
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text.StartsWith("RACE: "));
+        Assert.Contains(Object.FindObjectsOfType<TMP_Text>(), t => t.text.StartsWith("<color=yellow>New Best Time!"));
+        float best = StatManager.instance.GetLevelStat(level.levelName).bestTime;
+        Assert.InRange(best, 0.9f, 1.1f);
+
+        race.RaceTrackerStart();
+        Game.Step(120);
+        race.RaceTrackerEnd();
+        Assert.Equal(best, StatManager.instance.GetLevelStat(level.levelName).bestTime);
+        Assert.Equal(2, StatManager.instance.GetLevelStat(level.levelName).times.Count);
+
+        Restart();
+        Assert.Equal(best, StatManager.instance.GetLevelStat(level.levelName).bestTime);
+    }
+
+    [Fact]
+    public void TrainingMode_SetsSectorFlags_AndItsStartEventFloods()
+    {
+        World.Start();
+        M_Gamemode mode = CL_GameManager.gamemode;
+        GamemodeModule_Training training = new GamemodeModule_Training();
+        GameObject prefabs = new GameObject("TestPrefabs");
+        prefabs.SetActive(false);
+        Object.DontDestroyOnLoad(prefabs);
+        GameObject flood = new GameObject("Flood");
+        flood.transform.SetParent(prefabs.transform);
+        training.floodAsset = flood.AddComponent<DEN_DeathFloor>();
+        training.floodAsset.deathFloorRenderer = flood.AddComponent<MeshRenderer>();
+        training.floodAsset.deathFloorRenderer.material = new Material(Shader.Find("Standard"));
+        mode.gamemodeModule = training;
+        GamemodeModule_Training.GetSectorSettings().hazardFlood = true;
+        try
+        {
+            NewScene();
+            Assert.True(CL_GameManager.HasActiveFlag("hazardFlood"));
+            Assert.False(CL_GameManager.HasActiveFlag("race"));
+
+            Place<UT_GamemodeEventController>("Events").RunEvent("start");
+            Game.Step(2);
+            Assert.Contains(Object.FindObjectsOfType<DEN_DeathFloor>(), d => d.transform.position.y < -40);
+        }
+        finally
+        {
+            GamemodeModule_Training.sectorSettings = null;
+            mode.gamemodeModule = null;
+        }
+    }
 }
