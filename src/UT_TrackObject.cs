@@ -22,7 +22,8 @@ public class UT_TrackObject : MonoBehaviour
         }
 
         
-        if (updateType == UpdateType.onSpawn)
+        // The everything mode records the spawn too, which the replay needs before any move.
+        if (updateType == UpdateType.onSpawn || updateType == UpdateType.everything)
         {
             // The instance ID tells apart objects that share a name within one run.
             CL_GameTracker.AddEventToSession(CL_GameTracker.CreateEvent(this.name, this.gameObject.GetInstanceID().ToString(), objectType, CL_GameTracker.Session.Tick.Event.EventType.spawn, transform.position));
@@ -40,8 +41,8 @@ public class UT_TrackObject : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Only the onDestroy mode records removal.
-        if (updateType == UpdateType.onDestroy)
+        // The onDestroy and everything modes record removal.
+        if (updateType == UpdateType.onDestroy || updateType == UpdateType.everything)
         {
             CL_GameTracker.AddEventToSession(CL_GameTracker.CreateEvent(this.name, this.gameObject.GetInstanceID().ToString(), objectType, CL_GameTracker.Session.Tick.Event.EventType.destroy, transform.position));
         }

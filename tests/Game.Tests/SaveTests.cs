@@ -561,4 +561,53 @@ public class SaveTests
             mode.gamemodeModule = null;
         }
     }
+
+    [Fact]
+    public void Records_RunRecord_TrackerReplay_AndBugReport_AreWrittenUnderTheDataFolder()
+    {
+        CL_GameTracker.session = null;
+        World.Start();
+        UT_SpeedrunLogger logger = Place<UT_SpeedrunLogger>("Logger");
+        logger.logString = "bell";
+        logger.Log();
+        logger.SaveLog();
+        string[] records = Directory.GetFiles(World.DataFile("Run Records"), "runrecord-ASCEND-*.txt");
+        Assert.Single(records);
+        Assert.Contains("bell - ", File.ReadAllText(records[0]));
+
+        Place<UT_GameStateController>("State").CreateBugReport();
+        string[] reports = Directory.GetDirectories(World.DataFile("Reports"), "Report-*");
+        Assert.Single(reports);
+        Assert.Contains("Gamemode: ASCEND", File.ReadAllText(Path.Combine(reports[0], "sessionreport.txt")));
+
+        UT_TrackObject bell = Place<UT_TrackObject>("Bell");
+        bell.objectType = "bell";
+        bell.updateType = UT_TrackObject.UpdateType.everything;
+        Game.Step(40);
+        bell.transform.position = new Vector3(0, 3, 0);
+        Game.Step(40);
+        World.Type("kill", 300);
+        string data = File.ReadAllText(World.DataFile("gameData.dat"));
+        Assert.Contains("\"id\":\"Bell:", data);
+        Assert.Contains("\"type\":1", data);
+
+        GameObject trackerPrefab = new GameObject("Tracker");
+        trackerPrefab.SetActive(false);
+        trackerPrefab.AddComponent<UnityEngine.UI.Image>();
+        GameObject replayGo = new GameObject("Replay");
+        replayGo.SetActive(false);
+        UI_SessionTracker replay = replayGo.AddComponent<UI_SessionTracker>();
+        replay.trackerObject = trackerPrefab;
+        replay.startPosition = UI<RectTransform>("Start", replayGo.transform);
+        replay.endPosition = UI<RectTransform>("End", replayGo.transform);
+        replay.endPosition.localPosition = new Vector3(0, 100, 0);
+        replay.eventIcons = new List<UI_SessionTracker.EventIcons> { new UI_SessionTracker.EventIcons { name = "default" } };
+        replayGo.SetActive(true);
+        Game.Step(1);
+        Input.StubPressKey(KeyCode.Quote);
+        Game.Step(1);
+        Input.StubReleaseKey(KeyCode.Quote);
+        Game.Step(300);
+        Assert.Contains(replay.trackedObjects, t => t.name == "Bell" && t.objectType == "bell");
+    }
 }
