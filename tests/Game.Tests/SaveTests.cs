@@ -610,4 +610,105 @@ public class SaveTests
         Game.Step(300);
         Assert.Contains(replay.trackedObjects, t => t.name == "Bell" && t.objectType == "bell");
     }
+
+    [Fact]
+    public void GameStateController_Entries_ReachTheManagers()
+    {
+        World.Start();
+        UT_GameStateController state = Place<UT_GameStateController>("State");
+        state.SetTimerState(false);
+        float time = CL_GameManager.gMan.GetGameTime();
+        Game.Step(30);
+        Assert.Equal(time, CL_GameManager.gMan.GetGameTime());
+        state.SetTimerState(true);
+        state.SetPause(true);
+        Assert.True(CL_GameManager.gMan.pauseMenu.activeSelf);
+        state.SetPause(false);
+        Assert.False(CL_GameManager.gMan.pauseMenu.activeSelf);
+        state.SetSafe(true);
+        Assert.True(CL_GameManager.IsSafe());
+
+        state.SaveRun();
+        Assert.True(File.Exists(World.DataFile("Sessions/ascend-save.session")));
+        state.DeleteSave();
+        Assert.False(File.Exists(World.DataFile("Sessions/ascend-save.session")));
+        Place<UT_SaveDataCounter>("Counter").LogData();
+        state.ClearSessionStats();
+        Assert.Empty(StatManager.sessionStats.statistics);
+
+        GameObject seeded = new GameObject("Seeded");
+        seeded.AddComponent<UT_SeededEnable>();
+        Assert.False(seeded.activeSelf);
+
+        state.KillPlayer();
+        Game.Step(2);
+        Assert.True(CL_GameManager.isDead());
+        state.LoadMainMenu();
+        Game.Step(2);
+        Assert.Equal(Game.MainMenu, SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void LevelParts_CustomCommand_Cheats_Spawners_AndAnAddedDatabase()
+    {
+        World.Start();
+        Item_Object rope = ItemPrefab("Item_Rope");
+        UT_CustomCommand command = Place<UT_CustomCommand>("Command");
+        command.commandName = "ring";
+        command.cheat = false;
+        command.AddCommand();
+        int rung = 0;
+        command.commandEvent.AddListener(() => rung++);
+        World.Type("ring");
+        Assert.Equal(1, rung);
+
+        GameObject spawnerGo = new GameObject("Spawner");
+        spawnerGo.SetActive(false);
+        UT_SpawnEntityByID spawner = spawnerGo.AddComponent<UT_SpawnEntityByID>();
+        spawner.idToSpawn = "Item_Rope";
+        spawner.spawnOnStart = true;
+        spawner.useCustomEntityData = true;
+        spawner.entityData = new List<string> { "uses:3" };
+        spawnerGo.SetActive(true);
+        Game.Step(2);
+        Assert.Equal(new List<string> { "uses:3" }, spawnerGo.GetComponentInChildren<Item_Object>().itemData.data);
+
+        SpawnTable table = ScriptableObject.CreateInstance<SpawnTable>();
+        table.spawnList = new List<SpawnTable.SpawnTableAsset> { new SpawnTable.SpawnTableAsset { name = "rope", spawnChance = 1, prefabs = new List<GameObject> { rope.gameObject } } };
+        GameObject tableGo = new GameObject("TableSpawner");
+        tableGo.SetActive(false);
+        UT_SPT_Spawner tableSpawner = tableGo.AddComponent<UT_SPT_Spawner>();
+        tableSpawner.spawnTable = table;
+        tableSpawner.scaleUp = false;
+        tableGo.SetActive(true);
+        Game.Step(2);
+        Assert.Contains(Object.FindObjectOfType<M_Level>().GetComponentsInChildren<Item_Object>(), i => i.name.StartsWith("Item_Rope"));
+
+        WKAssetDatabase mod = ScriptableObject.CreateInstance<WKAssetDatabase>();
+        mod.id = "mod";
+        GameObject modItem = new GameObject("Item_Mod");
+        modItem.SetActive(false);
+        mod.itemPrefabs.Add(modItem);
+        GameObject modGo = new GameObject("ModDatabase");
+        modGo.SetActive(false);
+        modGo.AddComponent<UT_InitializeAssetDatabase>().database = mod;
+        modGo.SetActive(true);
+        try
+        {
+            Assert.Equal(modItem, CL_AssetManager.GetAssetGameObject("Item_Mod"));
+        }
+        finally
+        {
+            CL_AssetManager.RemoveDatabase("mod");
+        }
+
+        int caught = 0;
+        Place<UT_CheatTrigger>("CheatTrigger").hasCheatedEvent.AddListener(() => caught++);
+        World.Type("cheats true");
+        World.Type("noclip");
+        Assert.Equal(1, caught);
+        Assert.True(ENT_Player.playerObject.noclip);
+        Place<UT_StopCheats>("StopCheats").StopCheats();
+        Assert.False(ENT_Player.playerObject.noclip);
+    }
 }
