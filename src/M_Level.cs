@@ -170,7 +170,8 @@ public class M_Level : MonoBehaviourGizmos
                 }
             }
 
-            var saveableObjects = targetLevel.GetComponentsInChildren<SaveableObject>();
+            // Inactive ones are included: a level loads while inactive.
+            var saveableObjects = targetLevel.GetComponentsInChildren<SaveableObject>(true);
 
 
             // When saveInfos is null, no saveable object is restored at all.

@@ -139,6 +139,30 @@ public class SaveTests
     }
 
     [Fact]
+    public void ResumedRun_KeepsAUsedTriggerSpawnerOff()
+    {
+        World.Start();
+        Item_Object rope = ItemPrefab("Item_Rope");
+        GameObject levelPrefab = CL_AssetManager.GetAssetGameObject("M_Level_Blank");
+        UT_TriggerSpawner spawner = UI<UT_TriggerSpawner>("Spawner", levelPrefab.transform);
+        spawner.saveState = true;
+        spawner.saveStateID = "spawner-1";
+        spawner.minSpawnAmount = spawner.maxSpawnAmount = 1;
+        spawner.spawnObjects = new List<GameObject> { rope.gameObject };
+        NewScene();
+        M_Level level = Object.FindObjectOfType<M_Level>();
+        Assert.Single(level.GetComponentsInChildren<Item_Object>());
+
+        Place<UT_GameStateController>("State").SaveRun(false);
+        CL_SaveManager.loadSessionSaveOnLoad = true;
+        NewScene();
+
+        level = Object.FindObjectOfType<M_Level>();
+        Assert.False(level.transform.Find("Spawner").gameObject.activeSelf);
+        Assert.Empty(level.GetComponentsInChildren<Item_Object>());
+    }
+
+    [Fact]
     public void ResetWorld_RefreshesTheResetStateHere_AndReloadsTheRoomWithJustAHammer()
     {
         World.Start();
