@@ -271,7 +271,8 @@ public class M_Level : MonoBehaviourGizmos
         /// </summary>
         public static void ClearGameEntitiesFromLevel(M_Level targetLevel)
         {
-            var children = targetLevel.GetComponentsInChildren<GameEntity>();
+            // Inactive ones are included: a level loads while inactive.
+            var children = targetLevel.GetComponentsInChildren<GameEntity>(true);
 
             for (int i = children.Length - 1; i >= 0; i--)
             {

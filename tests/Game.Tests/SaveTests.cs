@@ -139,7 +139,7 @@ public class SaveTests
     }
 
     [Fact]
-    public void ResumedRun_KeepsAUsedTriggerSpawnerOff()
+    public void ResumedRun_KeepsAUsedTriggerSpawnerOff_AndMovedEntitiesWhereTheyWere()
     {
         World.Start();
         Item_Object rope = ItemPrefab("Item_Rope");
@@ -149,9 +149,14 @@ public class SaveTests
         spawner.saveStateID = "spawner-1";
         spawner.minSpawnAmount = spawner.maxSpawnAmount = 1;
         spawner.spawnObjects = new List<GameObject> { rope.gameObject };
+        GameEntity box = UI<GameEntity>("Ent_Box", levelPrefab.transform);
+        box.entityPrefabID = "Ent_Box";
+        CL_AssetManager.GetDatabase("base").entityPrefabs.Add(box.gameObject);
+        CL_AssetManager.RefreshDatabaseList();
         NewScene();
         M_Level level = Object.FindObjectOfType<M_Level>();
         Assert.Single(level.GetComponentsInChildren<Item_Object>());
+        level.GetComponentInChildren<GameEntity>().transform.localPosition = new Vector3(2, 0, 0);
 
         Place<UT_GameStateController>("State").SaveRun(false);
         CL_SaveManager.loadSessionSaveOnLoad = true;
@@ -160,6 +165,7 @@ public class SaveTests
         level = Object.FindObjectOfType<M_Level>();
         Assert.False(level.transform.Find("Spawner").gameObject.activeSelf);
         Assert.Empty(level.GetComponentsInChildren<Item_Object>());
+        Assert.Equal(new Vector3(2, 0, 0), Assert.Single(level.GetComponentsInChildren<GameEntity>()).transform.localPosition);
     }
 
     [Fact]
