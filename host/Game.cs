@@ -256,7 +256,6 @@ namespace Host
             ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
             ui.tipHeader = Scrawl("TipHeader", canvas.transform);
-            ui.safeAreaText = Child("SafeAreaText", canvas.transform, Vector3.zero).AddComponent<UI_LerpOpen>();
             ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
             ui.cheatTracker.SetActive(false);
             // The game's UI input module, which an in-world computer swaps for its own.
