@@ -741,4 +741,26 @@ public class SaveTests
         Place<UT_StopCheats>("StopCheats").StopCheats();
         Assert.False(ENT_Player.playerObject.noclip);
     }
+
+    [Fact]
+    public void BranchGenerator_GeneratesASideBranch_AndMovesThePlayerIntoIt()
+    {
+        World.Start();
+        M_Level level = Object.FindObjectOfType<M_Level>();
+        M_GenerationBranch side = ScriptableObject.CreateInstance<M_GenerationBranch>();
+        side.id = "side";
+        side.generationType = M_GenerationBranch.GenerationType.singleLevel;
+        side.branchEnd = M_GenerationBranch.BranchEnd.end;
+        side.playlistLevels = new List<M_Level> { CL_AssetManager.GetAssetGameObject("M_Level_Blank").GetComponent<M_Level>() };
+        UT_BranchGenerator generator = Place<UT_BranchGenerator>("Branch");
+        generator.branch = new List<M_GenerationBranch> { side };
+        generator.currentLevel = level;
+        generator.startTransform = level.levelExit;
+
+        generator.Generate();
+        Game.Step(60);
+
+        Assert.StartsWith("side", WorldLoader.instance.GetCurrentBranch().id);
+        Assert.Single(WorldLoader.instance.GetCurrentBranch().levelTracker);
+    }
 }
