@@ -20,6 +20,9 @@ public static class World
         Screen.Clear();
         Game.Output = Screen.Add;
         Game.Setup();
+        // The game's asset manager is static and keeps the databases earlier tests added (with
+        // destroyed prefabs): start again from the built game's one.
+        typeof(CL_AssetManager).GetField("databases", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Game.Load(scene);
         Game.Step(frames);
     }
