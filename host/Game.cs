@@ -24,7 +24,7 @@ namespace Host
         static M_Gamemode gamemode;
         static AchievementCollection achievements;
         static WKAssetDatabase database;
-        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab;
+        static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab, objectivePrefab;
         static int printed;
         static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
 
@@ -82,6 +82,9 @@ namespace Host
             UI_ScoreScreen screen = scoreScreen.AddComponent<UI_ScoreScreen>();
             screen.deathText = Text("DeathText", scoreScreen.transform);
             screen.tipText = Text("TipText", scoreScreen.transform);
+            screen.scoreRankText = Text("ScoreRankText", scoreScreen.transform);
+            screen.scoreRankImage = Child("ScoreRankImage", scoreScreen.transform, Vector3.zero).AddComponent<Image>();
+            screen.timeDifferenceText = Text("TimeDifferenceText", scoreScreen.transform);
             backgroundPrefab = Prefab("MenuBackground");
             audioSourcePrefab = Prefab("PooledAudioSource");
             audioSourcePrefab.AddComponent<AudioSource>();
@@ -91,7 +94,11 @@ namespace Host
             handholdPrefab.AddComponent<CL_Handhold>();
             popupPrefab = Prefab("UI_ProgressionPopup");
             popupPrefab.AddComponent<RectTransform>();
-            popupPrefab.AddComponent<UI_ProgressionPopup>();
+            UI_ProgressionPopup popup = popupPrefab.AddComponent<UI_ProgressionPopup>();
+            popup.icon = Child("Icon", popupPrefab.transform, Vector3.zero).AddComponent<Image>();
+            popup.text = Text("Text", popupPrefab.transform);
+            objectivePrefab = Prefab("Objective");
+            objectivePrefab.AddComponent<TextMeshProUGUI>();
             perkIconPrefab = Prefab("UI_Perk_Icon");
             perkIconPrefab.AddComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
             perkIconPrefab.AddComponent<UI_Perk_Icon>().text = Text("Stacks", perkIconPrefab.transform);
@@ -139,6 +146,7 @@ namespace Host
         {
             GameObject root = Prefab("M_Level_Blank");
             M_Level level = root.AddComponent<M_Level>();
+            // Saves find the level asset again by this name.
             level.levelName = root.name;
             // Generation stops after this piece.
             level.lastLevel = true;
@@ -266,7 +274,13 @@ namespace Host
             Text("DebugText", ui.debugMenu.transform);
             GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);
             pause.SetActive(false);
-            Child("ObjectiveViewer", canvas.transform, Vector3.zero).AddComponent<UI_ObjectiveViewer>();
+            GameObject objectives = Child("ObjectiveViewer", canvas.transform, Vector3.zero);
+            objectives.AddComponent<RectTransform>();
+            UI_ObjectiveViewer viewer = objectives.AddComponent<UI_ObjectiveViewer>();
+            viewer.objectiveParent = Child("Objectives", objectives.transform, Vector3.zero).AddComponent<RectTransform>();
+            viewer.objectiveAsset = objectivePrefab;
+            viewer.objectiveViewerTitle = Text("Title", objectives.transform);
+            viewer.objectiveEarnSound = Clip("objective-earn");
 
             ENT_Player player = BuildPlayer();
             CL_GameManager gm = BuildCommon(true);
@@ -281,7 +295,9 @@ namespace Host
             New("GameTracker").AddComponent<CL_GameTracker>();
             New("SaveManager").AddComponent<CL_SaveManager>();
             CL_ProgressionManager progression = New("ProgressionManager").AddComponent<CL_ProgressionManager>();
+            progression.popupAsset = Obj.Instantiate(popupPrefab, canvas.transform).GetComponent<UI_ProgressionPopup>();
             progression.deathList = Child("DeathList", canvas.transform, Vector3.zero).AddComponent<UI_ProgressionUnlockList>();
+            progression.deathList.gameObject.AddComponent<UI_LerpOpen>();
             progression.deathList.unlockPopupAsset = popupPrefab.GetComponent<UI_ProgressionPopup>();
             progression.deathList.unlockListRoot = progression.deathList.transform;
             New("EventManager").AddComponent<CL_EventManager>();
@@ -326,6 +342,8 @@ namespace Host
             audio.gameMixer = Group("Game");
             audio.soundtrackMixer = Group("Soundtrack");
             audio.UIMixer = Group("UI");
+            // The UI sounds the code plays by name.
+            audio.clips = new List<AudioClip> { Clip("tick1"), Clip("ui_challenge_failed"), Clip("ui_challenge_major_objective_earned") };
             SetField(audio, "audioSourcePrefab", audioSourcePrefab);
             New("SteamManager").AddComponent<SteamManager>();
 
