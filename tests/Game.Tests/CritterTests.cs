@@ -171,9 +171,19 @@ public class CritterTests
         Assert.Equal(p + new Vector3(0, 0, 6), go.transform.position);
         Assert.NotEqual(true, Param(anim, "walking"));
         Assert.True(Played(sounds, "call"));
+        // Its AI states hold the plain wander state, which it can be switched into by that state's name
+        // ("null": it names none) and which adds nothing to its walk.
+        var current = typeof(AIGameEntity).GetField("currentState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        AIC_Wander wander = new AIC_Wander();
+        wander.Initialize(strider, new[] { new DarkMachine.AI.AIStateVariable { id = "speed", data = "9" } });
+        strider.aiStates = new List<DarkMachine.AI.AIStateComponent> { new DarkMachine.AI.AIC_Teeth_Wait(), wander };
+        current.SetValue(strider, strider.aiStates[0]);
+        strider.ChangeState("null");
+        Assert.Same(wander, current.GetValue(strider));
         Game.Step(180);
         Assert.Equal(true, Param(anim, "walking"));
         Assert.True(go.transform.position.z > p.z + 6.5f);
+        Assert.Equal(1f, strider.speed);
 
         // An animation event's footfall: the splash moves to that foot and the player's camera shakes.
         CL_CameraControl cam = Player.camRoot;
