@@ -349,6 +349,8 @@ namespace Host
 
             CL_GameManager gm = New("GameManager").AddComponent<CL_GameManager>();
             gm.defaultGamemode = gamemode;
+            // The entity prefabs the scene's manager lists for `spawnentity`: those of the asset database.
+            gm.gameEntityPrefabs = database.entityPrefabs.ConvertAll(e => e.GetComponent<GameEntity>()).FindAll(e => e != null);
             gm.statManager = stats;
             gm.audMan = audio;
             gm.canPause = gm.allowScores = inGame;

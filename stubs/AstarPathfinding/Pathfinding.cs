@@ -124,6 +124,7 @@ namespace Pathfinding
         public float maxDistance;
         public Transform root;
         readonly List<PointNode> nodes = new List<PointNode>();
+        public int nodeCount => nodes.Count;
 
         public PointNode AddNode(Int3 position)
         {
@@ -147,18 +148,19 @@ namespace Pathfinding
 
     public partial class AstarData
     {
-        readonly List<NavGraph> graphs = new List<NavGraph>();
+        readonly List<NavGraph> graphList = new List<NavGraph>();
+        public NavGraph[] graphs => graphList.ToArray();
 
         public NavGraph AddGraph(Type type)
         {
             var g = (NavGraph)Activator.CreateInstance(type);
-            graphs.Add(g);
+            graphList.Add(g);
             return g;
         }
 
-        public void AddGraph(NavGraph graph) => graphs.Add(graph);
+        public void AddGraph(NavGraph graph) => graphList.Add(graph);
 
-        public bool RemoveGraph(NavGraph graph) => graphs.Remove(graph);
+        public bool RemoveGraph(NavGraph graph) => graphList.Remove(graph);
     }
 
     // Answers a path request on the next frame; a new request cancels the pending one.

@@ -601,4 +601,214 @@ public class CreatureTests
     }
 
     #endregion
+
+    #region Buddy, spawning, door, nightmare, lamps, graphs
+
+    // The buddy drone as its prefab holds it: a drone that won't charge, DEN_Buddy and its sounds
+    // (the event lines on a source of their own); a level controller hands it a speaking event.
+    [Fact]
+    public void BuddyDrone_SpeaksToThePlayerOnTheLevelsEvent_AndDyingClearsItsFlag()
+    {
+        World.Start();
+        CL_GameManager.SetGameFlag("buddy-i1", true);
+        DEN_Drone drone = Flyer<DEN_Drone>("buddy", Player.transform.position + new Vector3(0, 1, 6));
+        drone.flyAudio = drone.GetComponent<AudioSource>();
+        drone.targetTags = new[] { "Player" };
+        drone.willCharge = false;
+        UT_AudioClipHandler.AudioGroup sounds = Sounds("buddy", "bark", "foundplayer", "relocateplayer", "lostplayer", "event");
+        AudioSource voice = sounds.audioSets.Find(a => a.name == "event").aud = drone.gameObject.AddComponent<AudioSource>();
+        drone.GetComponent<UT_AudioClipHandler>().groups.Add(sounds);
+        drone.gameObject.AddComponent<DEN_Buddy>();
+        AudioClip line = AudioClip.Create("buddy-hello", 44100, 1, 44100, false);
+        UT_BuddyController controller = Place<UT_BuddyController>("BuddyController", Vector3.zero);
+        controller.buddyEvent = new DEN_Buddy.BuddyEvent { id = "speak", module = new BuddyModule_SpeakToPlayer { speakClips = new List<AudioClip> { line } } };
+        UnityEvent level = new UnityEvent();
+        level.AddListener(() => controller.SetBuddy(drone.transform));
+        level.AddListener(controller.PlayBuddyEvent);
+        Game.Step(2);
+
+        // It comes to the player and, after 5 s, speaks its line.
+        level.Invoke();
+        Game.Step(60 * 4);
+        Assert.Null(voice.clip);
+        Game.Step(60 * 2);
+        Assert.Same(line, voice.clip);
+        Assert.True(voice.isPlaying);
+
+        // Killed while on its way to speak again: the event stops and the level's flag clears.
+        Game.Step(60 * 2);
+        voice.clip = null;
+        level.Invoke();
+        Game.Step(60);
+        Assert.True(CL_GameManager.GetGameFlag("buddy-i1").state);
+        drone.Damage(10, "Hammer");
+        Game.Step(60 * 6);
+        Assert.False(CL_GameManager.GetGameFlag("buddy-i1").state);
+        Assert.Null(voice.clip);
+    }
+
+    // An entity prefab in the asset database (the scene's manager lists those), spawned at a wall in view.
+    [Fact]
+    public void Spawnentity_PlacesADatabaseEntityOffTheWallInView_AndNamesWhatIsMissing()
+    {
+        World.Start();
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        Object.DontDestroyOnLoad(prefabs);
+        GameObject crate = Child("DEN_Crate", prefabs.transform).gameObject;
+        crate.AddComponent<BoxCollider>();
+        crate.AddComponent<GameEntity>();
+        Resources.Load<WKAssetDatabase>("WK_AssetDatabase").entityPrefabs.Add(crate);
+        Game.Load(Game.GameMain);
+        Game.Step(180);
+        Transform cam = Camera.main.transform;
+        GameObject wall = new GameObject("Wall");
+        wall.transform.position = cam.position + cam.forward * 4;
+        wall.transform.rotation = cam.rotation;
+        wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 0.2f);
+
+        World.Type("cheats true");
+        Assert.Contains("Game Entity : den_crate", World.Type("listentityprefabs"));
+        Assert.Contains("No entity with the name 'DEN_Nothing' exists.", World.Type("spawnentity DEN_Nothing"));
+        World.Type("spawnentity DEN_Crate");
+        GameEntity spawned = System.Array.Find(Object.FindObjectsOfType<GameEntity>(), e => e.name.StartsWith("DEN_Crate"));
+        // Pushed off the wall's face (3.9 ahead) by half its bounds diagonal.
+        Assert.Equal(3.9f - new Vector3(0.5f, 0.5f, 0.5f).magnitude, Vector3.Distance(cam.position, spawned.transform.position), 2);
+    }
+
+    // An engraved door ahead of the player, as its prefab holds it: the eye it pulls toward, its swinging door, sounds.
+    [Fact]
+    public void EngravedDoor_LookedAt_HurtsAndSpeaksItsHeader_AndKillsUpClose()
+    {
+        World.Start();
+        GameObject go = new GameObject("DEN_EngravedDoor");
+        go.SetActive(false);
+        go.transform.position = Player.cam.transform.position + Player.transform.forward * 5;
+        go.AddComponent<AudioSource>();
+        DEN_EngravedDoor door = go.AddComponent<DEN_EngravedDoor>();
+        door.lookTarget = Child("Eye", go.transform);
+        door.door = Child("Door", go.transform);
+        door.doorSwingCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        door.vision.eyeObject = door.lookTarget;
+        door.vision.sightDistance = 20;
+        door.vision.sightMask = 1 << Player.gameObject.layer;
+        door.proximityEffects.id = "door-near";
+        door.lookEffects.id = "door-look";
+        door.damage = 1;
+        door.headerStrings = new List<string> { "COME CLOSER" };
+        door.headerFrequency = 5;
+        door.speakSource = go.AddComponent<AudioSource>();
+        door.speakClips = new List<AudioClip> { AudioClip.Create("whisper", 44100, 1, 44100, false) };
+        go.SetActive(true);
+
+        float health = Player.health;
+        Game.Step(30);
+        Assert.True(Player.health < health);
+        Assert.Contains("[tip] <color=red>COME CLOSER</color>", World.Screen);
+        Assert.True(door.speakSource.isPlaying);
+
+        Player.Teleport(go.transform.position - Player.transform.forward * 0.5f, Player.transform.rotation);
+        Game.Step(2);
+        Assert.NotEqual(Quaternion.identity, door.door.localRotation);
+        Assert.True(Player.IsDead());
+        Assert.Equal("engraveddoor", Player.GetLastHitSource());
+    }
+
+    // The ladder nightmare: gone outside the Ladder mode; in it, it hovers over the player at the
+    // height the level's controller gives and, once allowed, hunts down a long fall.
+    [Fact]
+    public void LadderNightmare_OnlyInTheLadderMode_HoversAbove_AndHuntsALongFall()
+    {
+        World.Start();
+        DEN_LadderNightmare stray = Place<DEN_LadderNightmare>("DEN_LadderNightmare", Vector3.zero);
+        Game.Step(2);
+        Assert.True(stray == null);
+
+        CL_GameManager.GetCurrentGamemode().gamemodeName = "Ladder";
+        UnityEngine.Random.InitState(3);
+        GameObject go = new GameObject("DEN_LadderNightmare");
+        go.transform.position = Player.transform.position + Vector3.up * 15;
+        go.AddComponent<UT_AudioClipHandler>().groups.Add(Sounds("nightmare", "attack", "hide", "breath"));
+        DEN_LadderNightmare nightmare = go.AddComponent<DEN_LadderNightmare>();
+        UT_LadderNightmare_Controller controller = Place<UT_LadderNightmare_Controller>("NightmareController", Vector3.zero);
+        UnityEvent level = new UnityEvent();
+        level.AddListener(() => controller.SetNightmareDistance(4));
+        level.AddListener(() => controller.SetNightmareBreathing(true));
+        Game.Step(2);
+        level.Invoke();
+        Game.Step(240);
+        Assert.InRange(nightmare.transform.position.y - Player.transform.position.y, 3.9f, 5.1f);
+
+        controller.SetNightmareCanAttack(true);
+        // A drop of 35: more than 25, too little to hurt on landing; it comes down after the player.
+        Player.Teleport(Player.transform.position + Vector3.up * 35, Player.transform.rotation);
+        for (int i = 0; i < 600 && !Player.IsDead(); i++)
+        {
+            Game.Step();
+        }
+        Assert.Equal("laddernightmare", Player.GetLastHitSource());
+    }
+
+    // The teeth in a chase, lit by an effector lamp: stunned once, then fear drives it off. Its
+    // model's animator sends the leap event to DEN_Teeth_Animator.
+    [Fact]
+    public void Teeth_LitByALampInTheChase_IsStunned_ThenRetreats()
+    {
+        World.Start();
+        DEN_Teeth teeth = Teeth(Player.transform.position + new Vector3(0, 0, 9));
+        teeth.geoRoot.gameObject.AddComponent<DEN_Teeth_Animator>().teeth = teeth;
+        Game.Step(60 * 5);
+        Assert.Equal("chase", State(teeth));
+        var log = new System.IO.StringWriter();
+        var stderr = System.Console.Error;
+        System.Console.SetError(log);
+        teeth.geoRoot.gameObject.SendMessage("LeapStart");
+        System.Console.SetError(stderr);
+        Assert.DoesNotContain("no receiver", log.ToString());
+
+        GameObject go = new GameObject("Lamp");
+        go.SetActive(false);
+        go.transform.position = Player.transform.position;
+        CL_Lamp lamp = go.AddComponent<CL_Lamp>();
+        lamp.isEffector = true;
+        lamp.range = 30;
+        go.SetActive(true);
+        Game.Step(70);
+        Vector3 stunned = teeth.transform.position;
+        Game.Step(30);
+        Assert.Equal(stunned, teeth.transform.position);
+        Assert.Equal("chase", State(teeth));
+        Game.Step(60 * 4);
+        Assert.Equal("retreat", State(teeth));
+        Object.Destroy(go);
+    }
+
+    // A point graph built at runtime from a node parent's direct children, once the scene's A* exists.
+    [Fact]
+    public void NodeGraphCreator_BuildsAPointGraphOnceAstarExists_AndRemovesItOnDisable()
+    {
+        World.Start();
+        GameObject go = new GameObject("AI_NodeGraphCreator");
+        go.SetActive(false);
+        AI_NodeGraphCreator creator = go.AddComponent<AI_NodeGraphCreator>();
+        creator.parentNode = Child("Nodes", go.transform);
+        for (int i = 0; i < 3; i++)
+        {
+            Child("Node", creator.parentNode).position = new Vector3(i * 4, 1, 0);
+        }
+        Child("NotANode", creator.parentNode.GetChild(0));
+        go.SetActive(true);
+        Game.Step(3);
+        Assert.Null(creator.pointGraph);
+
+        AstarPath astar = new GameObject("AstarPath").AddComponent<AstarPath>();
+        Game.Step(2);
+        Assert.Equal(3, creator.pointGraph.nodeCount);
+        Assert.Contains(creator.pointGraph, astar.data.graphs);
+        go.SetActive(false);
+        Assert.DoesNotContain(creator.pointGraph, astar.data.graphs);
+        Object.Destroy(astar.gameObject);
+    }
+
+    #endregion
 }
