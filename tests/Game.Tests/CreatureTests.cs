@@ -606,19 +606,25 @@ public class CreatureTests
 
     // The buddy drone as its prefab holds it: a drone that won't charge, DEN_Buddy and its sounds
     // (the event lines on a source of their own); a level controller hands it a speaking event.
+    static DEN_Drone Buddy(Vector3 position, out AudioSource voice)
+    {
+        DEN_Drone drone = Flyer<DEN_Drone>("buddy", position);
+        drone.flyAudio = drone.GetComponent<AudioSource>();
+        drone.targetTags = new[] { "Player" };
+        drone.willCharge = false;
+        UT_AudioClipHandler.AudioGroup sounds = Sounds("buddy", "bark", "foundplayer", "relocateplayer", "lostplayer", "event");
+        voice = sounds.audioSets.Find(a => a.name == "event").aud = drone.gameObject.AddComponent<AudioSource>();
+        drone.GetComponent<UT_AudioClipHandler>().groups.Add(sounds);
+        drone.gameObject.AddComponent<DEN_Buddy>();
+        return drone;
+    }
+
     [Fact]
     public void BuddyDrone_SpeaksToThePlayerOnTheLevelsEvent_AndDyingClearsItsFlag()
     {
         World.Start();
         CL_GameManager.SetGameFlag("buddy-i1", true);
-        DEN_Drone drone = Flyer<DEN_Drone>("buddy", Player.transform.position + new Vector3(0, 1, 6));
-        drone.flyAudio = drone.GetComponent<AudioSource>();
-        drone.targetTags = new[] { "Player" };
-        drone.willCharge = false;
-        UT_AudioClipHandler.AudioGroup sounds = Sounds("buddy", "bark", "foundplayer", "relocateplayer", "lostplayer", "event");
-        AudioSource voice = sounds.audioSets.Find(a => a.name == "event").aud = drone.gameObject.AddComponent<AudioSource>();
-        drone.GetComponent<UT_AudioClipHandler>().groups.Add(sounds);
-        drone.gameObject.AddComponent<DEN_Buddy>();
+        DEN_Drone drone = Buddy(Player.transform.position + new Vector3(0, 1, 6), out AudioSource voice);
         AudioClip line = AudioClip.Create("buddy-hello", 44100, 1, 44100, false);
         UT_BuddyController controller = Place<UT_BuddyController>("BuddyController", Vector3.zero);
         controller.buddyEvent = new DEN_Buddy.BuddyEvent { id = "speak", module = new BuddyModule_SpeakToPlayer { speakClips = new List<AudioClip> { line } } };
@@ -645,6 +651,34 @@ public class CreatureTests
         Game.Step(60 * 6);
         Assert.False(CL_GameManager.GetGameFlag("buddy-i1").state);
         Assert.Null(voice.clip);
+    }
+
+    // A level hands the buddy a hangout spot: only a buddy takes it; it is steered back from over 10
+    // away and gives it up (searching again) from over 18.
+    [Fact]
+    public void BuddyDrone_HangoutSpot_PullsItBackFromAfar_AndIsDroppedWhenTooFar()
+    {
+        World.Start();
+        DEN_Drone drone = Buddy(Player.transform.position + new Vector3(0, 1, 6), out _);
+        DEN_Buddy buddy = drone.GetComponent<DEN_Buddy>();
+        UT_BuddyController controller = Place<UT_BuddyController>("BuddyController", Vector3.zero);
+        Transform spot = Child("Spot", controller.transform);
+        spot.position = drone.transform.position + new Vector3(12, 0, 0);
+        Game.Step(2);
+        controller.SetBuddy(Player.transform);
+        controller.SetBuddyHangoutSpot(spot);
+        Assert.False(buddy.IsHanging());
+
+        controller.SetBuddy(drone.transform);
+        controller.SetBuddyHangoutSpot(spot);
+        drone.lookForTarget = false;
+        StepUntil(() => Vector3.Distance(drone.transform.position, spot.position) < 8);
+        Assert.True(buddy.IsHanging());
+
+        drone.transform.position = spot.position + new Vector3(0, 0, 19);
+        Game.Step();
+        Assert.False(buddy.IsHanging());
+        Assert.True(drone.lookForTarget);
     }
 
     // An entity prefab in the asset database (the scene's manager lists those), spawned at a wall in view.
