@@ -84,16 +84,6 @@ public class CreatureTests
 
     #region Creatures
 
-    static int Kills(string objectType)
-    {
-        int n = 0;
-        foreach (var tick in CL_GameTracker.session.ticks)
-        {
-            n += tick.events.FindAll(e => e.type == CL_GameTracker.Session.Tick.Event.EventType.kill && e.objectType == objectType).Count;
-        }
-        return n;
-    }
-
     // A flying hunter (drone or bloodbug) as its prefab sets it up: body, collider, sounds, eyes on the player.
     static T Flyer<T>(string type, Vector3 position) where T : Denizen
     {
@@ -133,11 +123,11 @@ public class CreatureTests
 
         bug.Damage(1, "Hammer");
         Assert.False(bug.IsDead());
-        Assert.Equal(0, Kills(bug.objectType));
+        Assert.Equal(0, World.Kills(bug.objectType));
         bug.Damage(5, "Hammer");
         Assert.True(bug.IsDead());
         bug.Damage(5, "Hammer");
-        Assert.Equal(1, Kills(bug.objectType));
+        Assert.Equal(1, World.Kills(bug.objectType));
     }
 
     [Fact]
@@ -492,15 +482,6 @@ public class CreatureTests
         return p;
     }
 
-    static void StepUntil(System.Func<bool> done, int frames = 900)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Game.Step();
-        }
-        Assert.True(done());
-    }
-
     [Fact]
     public void VentThing_SwitchingToAShorterSmoothedRoute_AtItsEnd_KeepsReaching()
     {
@@ -513,7 +494,7 @@ public class CreatureTests
 
         // Unseen, the hand follows the route the seeker hands over: body, bend, player.
         vent.OnTargetPathComplete(Route(new[] { b, m, p }, b, m, p));
-        StepUntil(() => Vector3.Distance(vent.hand.position, p) < 0.3f);
+        World.StepUntil(() => Vector3.Distance(vent.hand.position, p) < 0.3f);
         // A longer route sharing those three nodes, smoothed to two points, is switched to at its end
         // without indexing past it.
         var log = new System.IO.StringWriter();
@@ -524,7 +505,7 @@ public class CreatureTests
         System.Console.SetError(stderr);
         Assert.DoesNotContain("Exception", log.ToString());
         // It then heads on to the new route's end.
-        StepUntil(() => Vector3.Distance(vent.hand.position, q) < 0.5f, 120);
+        World.StepUntil(() => Vector3.Distance(vent.hand.position, q) < 0.5f, 120);
     }
 
     [Fact]
@@ -672,7 +653,7 @@ public class CreatureTests
         controller.SetBuddy(drone.transform);
         controller.SetBuddyHangoutSpot(spot);
         drone.lookForTarget = false;
-        StepUntil(() => Vector3.Distance(drone.transform.position, spot.position) < 8);
+        World.StepUntil(() => Vector3.Distance(drone.transform.position, spot.position) < 8);
         Assert.True(buddy.IsHanging());
 
         drone.transform.position = spot.position + new Vector3(0, 0, 19);

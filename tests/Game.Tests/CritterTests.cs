@@ -48,25 +48,6 @@ public class CritterTests
         return p.TryGetValue(name, out object v) ? v : null;
     }
 
-    static int Kills(string objectType)
-    {
-        int n = 0;
-        foreach (var tick in CL_GameTracker.session.ticks)
-        {
-            n += tick.events.FindAll(e => e.type == CL_GameTracker.Session.Tick.Event.EventType.kill && e.objectType == objectType).Count;
-        }
-        return n;
-    }
-
-    static void StepUntil(System.Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Game.Step();
-        }
-        Assert.True(done());
-    }
-
     // A critter on the floor (forward along the floor's normal), afraid of the player.
     static DEN_Critter Critter(Vector3 position, float runSpeed, GameObject splat)
     {
@@ -110,7 +91,7 @@ public class CritterTests
         Assert.False(runner.Damage(4, "Hammer"));
         Assert.True(runner.Damage(10, "Hammer"));
         Assert.False(runner.gameObject.activeSelf);
-        Assert.Equal(1, Kills("critter"));
+        Assert.Equal(1, World.Kills("critter"));
     }
 
     [Fact]
@@ -261,7 +242,7 @@ public class CritterTests
         Assert.Null(chaser.transform.parent);
         Assert.Equal(Player.transform.position.y - 40, chaser.transform.position.y, 1);
 
-        StepUntil(() => Player.IsDead(), 60 * 12);
+        World.StepUntil(() => Player.IsDead(), 60 * 12);
         Assert.True(Vector3.Distance(chaser.transform.position, Player.transform.position) < 2.5f);
         Assert.Equal(1, StatManager.GetStatisticInt(StatManager.sessionStats, "deaths"));
         Game.Step(2);
@@ -289,7 +270,7 @@ public class CritterTests
         Assert.Equal(TheClamberer.ClambererAIStates.chasing, clamberer.aiState);
         Assert.True(Played(sounds, "target-sighted"));
         float start = Vector3.Distance(go.transform.position, p);
-        StepUntil(() => clamberer.aiState == TheClamberer.ClambererAIStates.charging, 60 * 5);
+        World.StepUntil(() => clamberer.aiState == TheClamberer.ClambererAIStates.charging, 60 * 5);
         Assert.True(Vector3.Distance(go.transform.position, p) < start - 0.5f);
 
         // Out of sight it keeps chasing for its memory, then goes back to hunting.

@@ -39,4 +39,25 @@ public static class World
     {
         return Path.Combine(Application.persistentDataPath, name);
     }
+
+    /// <summary>Runs frames until done() holds, at most the given number, and asserts it.</summary>
+    public static void StepUntil(Func<bool> done, int frames = 900)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            Game.Step();
+        }
+        Xunit.Assert.True(done());
+    }
+
+    /// <summary>Kills of one object type the game tracker logged this session.</summary>
+    public static int Kills(string objectType)
+    {
+        int n = 0;
+        foreach (var tick in CL_GameTracker.session.ticks)
+        {
+            n += tick.events.FindAll(e => e.type == CL_GameTracker.Session.Tick.Event.EventType.kill && e.objectType == objectType).Count;
+        }
+        return n;
+    }
 }
