@@ -763,4 +763,40 @@ public class SaveTests
         Assert.StartsWith("side", WorldLoader.instance.GetCurrentBranch().id);
         Assert.Single(WorldLoader.instance.GetCurrentBranch().levelTracker);
     }
+
+    [Fact]
+    public void WorldLoaderController_RestartsFromItsList_OnlyWithBothRemoveFlags_AndUnloadsBelowTheCurrentPiece()
+    {
+        World.Start();
+        M_Level blank = CL_AssetManager.GetAssetGameObject("M_Level_Blank").GetComponent<M_Level>();
+        // A copy that does not pause generation, so both pieces of the list are placed.
+        M_Level open = Object.Instantiate(blank, blank.transform.parent);
+        open.lastLevel = false;
+        List<WorldLoader.LevelInfo> tracker() => WorldLoader.instance.GetCurrentBranch().levelTracker;
+        M_Level first = tracker()[0].level;
+        UT_WorldLoaderController controller = Place<UT_WorldLoaderController>("Loader");
+        controller.generationParameters = new WorldLoader.GenerationParameters { generationType = WorldLoader.GenerationParameters.GenerationType.replace, preloadLevels = new List<M_Level> { open, blank } };
+
+        // Restarting removes every piece, so it waits for both the current and previous pieces to be let go.
+        controller.removePreviousLevels = true;
+        controller.SendToWorldLoader();
+        Game.Step(60);
+        Assert.Single(tracker());
+        Assert.Equal(first, tracker()[0].level);
+
+        controller.removeCurrentLevels = true;
+        controller.SendToWorldLoader();
+        Game.Step(60);
+        Assert.True(first == null);
+        Assert.Equal(2, tracker().Count);
+
+        ENT_Player.playerObject.Teleport(tracker()[1].level.spawnPosition.position, Quaternion.identity, false);
+        Game.Step(30);
+        Assert.Equal(tracker()[1], WorldLoader.instance.GetCurrentBranch().currentLevel);
+        M_Level lower = tracker()[0].level;
+        controller.UnloadPreviousLevels();
+        Game.Step(2);
+        Assert.Single(tracker());
+        Assert.True(lower == null);
+    }
 }
