@@ -448,5 +448,25 @@ public class EventsTests
         Assert.False(radio.aud.isPlaying);
     }
 
+
+    [Fact]
+    public void SendMessageToModules_FadesInTheNamedZone_OnStart()
+    {
+        World.Start();
+        SessionEventModule_FXZone fx = new SessionEventModule_FXZone { name = "fx", fxData = new FXManager.FXData { worldBright = 7 } };
+        SessionEventModule_SendMessageToModules send = new SessionEventModule_SendMessageToModules { name = "send", messages = new List<SessionEventModule_SendMessageToModules.Message>
+        {
+            new SessionEventModule_SendMessageToModules.Message { targetID = "fx", message = "fadein" },
+            new SessionEventModule_SendMessageToModules.Message { targetID = "nobody", message = "fadeout" },
+        } };
+        float bright = FXManager.fxData.worldBright;
+
+        EnterLevel("M_Level_Glow", Event("ev_glow", SessionEvent.EventStart.startOfLevel, fx, send));
+        Game.Step(60);
+
+        // Without the fadein (or if the fadeout for another id reached it) the zone stays at 0.
+        Assert.True(FXManager.fxData.worldBright > bright);
+    }
+
     #endregion
 }
