@@ -587,4 +587,27 @@ public class LevelPartsTests
         Host.Game.Step(35);
         Assert.True(flare == null);
     }
+
+    [Fact]
+    public void MovingGeometry_PushesABodyThatLandsOnIt_TheWayItMoves()
+    {
+        World.Start();
+        Place("Platform", new Vector3(20, 5, 0), g =>
+        {
+            g.AddComponent<BoxCollider>().size = new Vector3(4, 0.5f, 4);
+            g.AddComponent<UT_Move>().velocity = new Vector3(3, 0, 0);
+            g.AddComponent<UT_MovingGeometry>().hitForceMult = 50;
+        });
+        Rigidbody crate = Place("Crate", new Vector3(20, 7, 0), g =>
+        {
+            g.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+            g.AddComponent<Rigidbody>();
+        }).GetComponent<Rigidbody>();
+
+        // Unity sends OnCollisionEnter to the platform when the falling crate lands; the push follows
+        // the platform's motion, not the crate's fall.
+        World.StepUntil(() => crate.velocity.x > 0.1f, 120);
+        Assert.InRange(crate.transform.position.y, 5.2f, 5.6f);
+        Assert.Equal(0, crate.velocity.z, 3);
+    }
 }
