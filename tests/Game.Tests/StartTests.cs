@@ -42,4 +42,25 @@ public class StartTests
         Assert.Contains("ASCEND", save);
         Assert.Contains("deaths", save);
     }
+
+    [Fact]
+    public void HandholdManager_CopiesAHoldOntoALevelObject_WhichOwnsTheCopy()
+    {
+        World.Start();
+        HandholdManager holds = Object.FindObjectOfType<HandholdManager>();
+        holds.handholdTypes[0].spawnPrefab = false;
+        GameObject level = new GameObject("Level");
+        GameObject named = new GameObject("handhold.007");
+        named.transform.SetParent(level.transform);
+        named.transform.position = new Vector3(3, 4, 5);
+
+        holds.LoadHandholds(level);
+        Game.Step(2);
+
+        CL_Handhold hold = named.GetComponent<CL_Handhold>();
+        Assert.NotNull(hold);
+        Assert.Same(named, hold.gameObject);
+        Assert.Equal(new Vector3(3, 4, 5), hold.transform.position);
+        Assert.True(hold.isActiveAndEnabled);
+    }
 }

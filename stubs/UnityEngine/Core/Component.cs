@@ -7,7 +7,12 @@ namespace UnityEngine
 {
     public partial class Component : Object
     {
-        internal GameObject go;
+        // Engine state sits in private fields behind get-only properties: reflection over a game
+        // component (HandholdManager copies components field by field) sees a base class's internal
+        // fields and settable properties, but never these.
+        GameObject m_go;
+        internal GameObject go => m_go;
+        internal void SetGameObject(GameObject g) => m_go = g;
 
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
@@ -80,14 +85,20 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledFlag && !(go is null) && go.activeInHierarchy && (!(this is MonoBehaviour mb) || mb.running);
+        public bool isActiveAndEnabled => enabledFlag && !(go is null) && go.activeInHierarchy && (!(this is MonoBehaviour mb) || mb.L.running);
     }
 
     public partial class MonoBehaviour : Behaviour
     {
-        // Lifecycle state kept by Runtime.
-        internal bool awoken, running, started;
-        internal int seq, order;
+        // Lifecycle state kept by Runtime (private, as Component's state above).
+        internal sealed class Lifecycle
+        {
+            internal bool awoken, running, started;
+            internal int seq, order;
+        }
+
+        readonly Lifecycle life = new Lifecycle();
+        internal Lifecycle L => life;
 
         public bool useGUILayout { get; set; } = true;
 

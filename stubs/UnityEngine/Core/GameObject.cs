@@ -22,7 +22,7 @@ namespace UnityEngine
         {
             this.name = name;
             Transform t = new Transform();
-            t.go = this;
+            t.SetGameObject(this);
             comps.Add(t);
             Runtime.Register(this);
             if (components != null)

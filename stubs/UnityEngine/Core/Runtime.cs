@@ -164,7 +164,7 @@ namespace UnityEngine
             orderCache.Clear();
             foreach (MonoBehaviour b in behaviours)
             {
-                b.order = OrderOf(b.GetType());
+                b.L.order = OrderOf(b.GetType());
             }
             Sort(behaviours);
         }
@@ -186,17 +186,17 @@ namespace UnityEngine
         static void Sort(List<MonoBehaviour> l)
         {
             MonoBehaviour[] a = l.ToArray();
-            Array.Sort(a, (x, y) => x.order != y.order ? x.order.CompareTo(y.order) : x.seq.CompareTo(y.seq));
+            Array.Sort(a, (x, y) => x.L.order != y.L.order ? x.L.order.CompareTo(y.L.order) : x.L.seq.CompareTo(y.L.seq));
             l.Clear();
             l.AddRange(a);
         }
 
         internal static void Track(MonoBehaviour mb)
         {
-            mb.seq = ++seqCounter;
-            mb.order = OrderOf(mb.GetType());
+            mb.L.seq = ++seqCounter;
+            mb.L.order = OrderOf(mb.GetType());
             int i = behaviours.Count;
-            while (i > 0 && behaviours[i - 1].order > mb.order)
+            while (i > 0 && behaviours[i - 1].L.order > mb.L.order)
             {
                 i--;
             }
@@ -222,7 +222,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(type, true);
-            c.go = go;
+            c.SetGameObject(go);
             if (c is Transform nt)
             {
                 Transform old = go.transform;
@@ -255,7 +255,7 @@ namespace UnityEngine
         internal static Component CreateComponent(GameObject go, Type type, bool enabled, Component c = null)
         {
             c = c ?? (Component)Activator.CreateInstance(type, true);
-            c.go = go;
+            c.SetGameObject(go);
             go.comps.Add(c);
             Clone.InitFields(c);
             if (c is Behaviour b)
@@ -306,7 +306,7 @@ namespace UnityEngine
             {
                 MonoBehaviour[] list = pendingWake.ToArray();
                 pendingWake.Clear();
-                Array.Sort(list, (x, y) => x.order != y.order ? x.order.CompareTo(y.order) : x.seq.CompareTo(y.seq));
+                Array.Sort(list, (x, y) => x.L.order != y.L.order ? x.L.order.CompareTo(y.L.order) : x.L.seq.CompareTo(y.L.seq));
                 foreach (MonoBehaviour mb in list)
                 {
                     DoWake(mb);
@@ -328,37 +328,37 @@ namespace UnityEngine
 
         static void DoWake(MonoBehaviour mb)
         {
-            if (mb.destroyed || mb.awoken || !mb.go.activeInHierarchy)
+            if (mb.destroyed || mb.L.awoken || !mb.go.activeInHierarchy)
             {
                 return;
             }
-            mb.awoken = true;
+            mb.L.awoken = true;
             CallMessage(mb, "Awake");
-            if (mb.enabledFlag && !mb.destroyed && !mb.running && mb.go.activeInHierarchy)
+            if (mb.enabledFlag && !mb.destroyed && !mb.L.running && mb.go.activeInHierarchy)
             {
-                mb.running = true;
+                mb.L.running = true;
                 CallMessage(mb, "OnEnable");
             }
         }
 
         static void Disable(MonoBehaviour mb)
         {
-            if (mb.running)
+            if (mb.L.running)
             {
-                mb.running = false;
+                mb.L.running = false;
                 CallMessage(mb, "OnDisable");
             }
         }
 
         internal static void EnabledChanged(MonoBehaviour mb)
         {
-            if (!mb.awoken || mb.destroyed)
+            if (!mb.L.awoken || mb.destroyed)
             {
                 return;
             }
-            if (mb.enabledFlag && !mb.running && mb.go.activeInHierarchy)
+            if (mb.enabledFlag && !mb.L.running && mb.go.activeInHierarchy)
             {
-                mb.running = true;
+                mb.L.running = true;
                 CallMessage(mb, "OnEnable");
             }
             else if (!mb.enabledFlag)
@@ -404,7 +404,7 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour mb in Behaviours(go, true))
                 {
-                    if (!mb.awoken)
+                    if (!mb.L.awoken)
                     {
                         Wake(mb);
                     }
@@ -560,7 +560,7 @@ namespace UnityEngine
                     break;
                 case MonoBehaviour mb:
                     Disable(mb);
-                    if (mb.awoken)
+                    if (mb.L.awoken)
                     {
                         CallMessage(mb, "OnDestroy");
                     }
@@ -585,7 +585,7 @@ namespace UnityEngine
         static void Kill(MonoBehaviour mb)
         {
             mb.destroyed = true;
-            mb.running = false;
+            mb.L.running = false;
             Coroutines.StopOwner(mb);
             Coroutines.CancelInvoke(mb, null);
         }
@@ -599,7 +599,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in mbs)
             {
-                if (mb.awoken && !mb.destroyed)
+                if (mb.L.awoken && !mb.destroyed)
                 {
                     CallMessage(mb, "OnDestroy");
                 }
@@ -671,19 +671,19 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
             {
-                if (mb.destroyed || !mb.running)
+                if (mb.destroyed || !mb.L.running)
                 {
                     continue;
                 }
                 if (startPass)
                 {
-                    if (!mb.started)
+                    if (!mb.L.started)
                     {
-                        mb.started = true;
+                        mb.L.started = true;
                         CallMessage(mb, "Start");
                     }
                 }
-                else if (mb.started)
+                else if (mb.L.started)
                 {
                     CallMessage(mb, message);
                 }

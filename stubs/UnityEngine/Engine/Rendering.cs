@@ -61,7 +61,7 @@ namespace UnityEngine
                 foreach (Component c in GetComponents<MonoBehaviour>())
                 {
                     MonoBehaviour mb = (MonoBehaviour)c;
-                    if (mb.enabled && mb.started)
+                    if (mb.enabled && mb.L.started)
                     {
                         Runtime.CallMessage(mb, "OnPreRender");
                     }
