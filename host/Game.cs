@@ -6,13 +6,14 @@ using Febucci.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Obj = UnityEngine.Object;
 
 namespace Host
 {
-    public static class Game
+    public static partial class Game
     {
         public const string MainMenu = "Main-Menu", GameMain = "Game-Main";
 
@@ -24,6 +25,7 @@ namespace Host
         static M_Gamemode gamemode;
         static AchievementCollection achievements;
         static WKAssetDatabase database;
+        static RebindSaveLoad rebind;
         static GameObject prefabs, scoreScreen, backgroundPrefab, audioSourcePrefab, handholdPrefab, popupPrefab, perkIconPrefab, objectivePrefab;
         static int printed;
         static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
@@ -85,6 +87,7 @@ namespace Host
             screen.scoreRankText = Text("ScoreRankText", scoreScreen.transform);
             screen.scoreRankImage = Child("ScoreRankImage", scoreScreen.transform, Vector3.zero).AddComponent<Image>();
             screen.timeDifferenceText = Text("TimeDifferenceText", scoreScreen.transform);
+            WaysOn(scoreScreen.AddComponent<UT_GameStateController>());
             backgroundPrefab = Prefab("MenuBackground");
             audioSourcePrefab = Prefab("PooledAudioSource");
             audioSourcePrefab.AddComponent<AudioSource>();
@@ -103,26 +106,39 @@ namespace Host
             perkIconPrefab.AddComponent<SpriteRenderer>().sharedMaterial = new Material(Shader.Find("Sprites/Default"));
             perkIconPrefab.AddComponent<UI_Perk_Icon>().text = Text("Stacks", perkIconPrefab.transform);
 
-            // The achievement the start reads (settings check it before allowing hard mode).
+            // Every achievement the code sets by its id (settings check ACH_ABYSS before allowing hard mode).
             achievements = ScriptableObject.CreateInstance<AchievementCollection>();
-            achievements.achievements = new List<CL_AchievementManager.GameAchievement> { new CL_AchievementManager.GameAchievement { id = "ACH_ABYSS", name = "Abyss", announceText = "", steamAchievementID = "" }, new CL_AchievementManager.GameAchievement { id = "ACH_GASBAGJUMP", name = "Gasbag Jump", announceText = "", steamAchievementID = "" } };
+            achievements.achievements = new List<CL_AchievementManager.GameAchievement>();
+            foreach (string id in new[] { "ACH_10000_METERS", "ACH_1000_METERS", "ACH_100ROACHES", "ACH_2000_METERS", "ACH_250_METERS", "ACH_5000_METERS", "ACH_500ROACHES",
+                "ACH_500_METERS", "ACH_50GRUBSKILLED", "ACH_50ROACHES", "ACH_ABYSS", "ACH_BARNACLED", "ACH_BLOODBUGKILL", "ACH_CHA_GOLD_5", "ACH_CHA_PLAT_5", "ACH_CRIMINAL",
+                "ACH_CRUSHED", "ACH_FANKILL", "ACH_FLAREJUMP", "ACH_GASBAGJUMP", "ACH_GETPERK", "ACH_GETUNSTABLEPERK", "ACH_HABITATION", "ACH_LONGFALL", "ACH_PATHFINDER",
+                "ACH_PIPEWORKS", "ACH_PITONIST", "ACH_REVIVE", "ACH_ROACHSMASH", "ACH_ROCKETJUMP", "ACH_RODGOD", "ACH_STEAMDEATH", "ACH_TEETHKILL", "ACH_THINGKILL" })
+            {
+                achievements.achievements.Add(new CL_AchievementManager.GameAchievement { id = id, name = id, announceText = "", steamAchievementID = id });
+            }
 
+            // Single-level modes: generation yields the playlist's levels. The default mode posts
+            // its runs to its leaderboards; the level tester that `loadlevels` starts is hidden
+            // from the menu and plays the named levels, then the null level.
             M_Level level = BlankLevel();
-            gamemode = ScriptableObject.CreateInstance<M_Gamemode>();
-            gamemode.name = "GM_Ascend";
-            gamemode.gamemodeName = gamemode.introText = "ASCEND";
-            gamemode.gamemodeScene = GameMain;
-            // A single-level mode: generation yields the one blank level.
-            gamemode.modeType = M_Gamemode.GameType.single;
-            gamemode.playlistLevels = new List<M_Level> { level };
-            gamemode.winScreen = gamemode.loseScreen = scoreScreen.GetComponent<UI_ScoreScreen>();
-            gamemode.gamemodePanel = ModePanel();
+            UI_GamemodeScreen_Panel panel = ModePanel();
+            gamemode = Mode("GM_Ascend", "ASCEND", panel, level);
+            gamemode.steamLeaderboardName = "ascend";
+            M_Gamemode tester = Mode("GM_Level_Tester", "LEVEL TESTER", panel);
+            tester.hiddenUntilUnlocked = true;
+            GameObject nullLevel = Prefab("MX_Level_Null");
+            M_Level blank = nullLevel.AddComponent<M_Level>();
+            blank.levelName = nullLevel.name;
+            blank.lastLevel = true;
+            blank.levelEntrance = blank.levelExit = blank.transform;
 
             WKAssetDatabase db = database = ScriptableObject.CreateInstance<WKAssetDatabase>();
             db.name = "WK_AssetDatabase";
             db.id = "base";
-            db.levelPrefabs.Add(level.gameObject);
-            db.gamemodeAssets.Add(gamemode);
+            db.levelPrefabs.AddRange(new[] { level.gameObject, nullLevel });
+            db.gamemodeAssets.AddRange(new[] { gamemode, tester });
+            db.entityPrefabs.Add(Jack());
+            db.itemPrefabs.Add(Hammer());
             // One plain placeholder perk, so `addperk` and the perk shop have a perk to give.
             Perk perk = ScriptableObject.CreateInstance<Perk>();
             perk.name = perk.id = "Perk_Placeholder";
@@ -141,7 +157,8 @@ namespace Host
             StubHost.RegisterScene(GameMain, BuildGameMain);
         }
 
-        // The placeholder level: entrance, exit, spawn point, a floor and three handholds.
+        // The placeholder level: entrance, exit, spawn point, a floor and three handholds in reach
+        // of the spawn point (the middle one straight ahead, 45 degrees up).
         static M_Level BlankLevel()
         {
             GameObject root = Prefab("M_Level_Blank");
@@ -157,9 +174,60 @@ namespace Host
             floor.size = new Vector3(10, 1, 10);
             for (int i = 0; i < 3; i++)
             {
-                Child(i == 0 ? "handhold" : "handhold." + i.ToString("000"), root.transform, new Vector3(i - 1, 2 + i, 2));
+                Child(i == 0 ? "handhold" : "handhold." + i.ToString("000"), root.transform, new Vector3(i - 1, 1.8f + i * 0.6f, 1.2f));
             }
             return level;
+        }
+
+        static M_Gamemode Mode(string name, string title, UI_GamemodeScreen_Panel panel, params M_Level[] levels)
+        {
+            M_Gamemode mode = ScriptableObject.CreateInstance<M_Gamemode>();
+            mode.name = name;
+            mode.gamemodeName = mode.introText = title;
+            mode.gamemodeScene = GameMain;
+            mode.modeType = M_Gamemode.GameType.single;
+            mode.playlistLevels = new List<M_Level>(levels);
+            mode.winScreen = mode.loseScreen = scoreScreen.GetComponent<UI_ScoreScreen>();
+            mode.gamemodePanel = panel;
+            return mode;
+        }
+
+        // The chase killer that `punishme` and `spawnentity den_jack` send after the player.
+        static GameObject Jack()
+        {
+            GameObject jack = Prefab("DEN_Jack");
+            jack.AddComponent<ObjectTagger>();
+            jack.AddComponent<Rigidbody>().useGravity = false;
+            jack.AddComponent<SphereCollider>().radius = 0.4f;
+            DEN_SimpleChaseKiller chaser = jack.AddComponent<DEN_SimpleChaseKiller>();
+            chaser.objectType = "jack";
+            chaser.sight.eyeObject = jack.transform;
+            chaser.sight.sightDistance = 30;
+            chaser.sight.sightMask = 1 << PlayerLayer;
+            return jack;
+        }
+
+        // The hammer that a disk or reset load leaves in the bag: a prop to pick up, and the hand
+        // item that swings it.
+        static GameObject Hammer()
+        {
+            GameObject hand = Prefab("Item_Hammer_Hand");
+            hand.AddComponent<ViewSway>();
+            HandItem_Hammer hammer = hand.AddComponent<HandItem_Hammer>();
+            hammer.anim = hand.AddComponent<Animator>();
+            hammer.hitMask = ~(1 << PlayerLayer);
+            hammer.hitEffect = Prefab("HammerHitEffect");
+            hammer.aud = hand.AddComponent<UT_AudioClipHandler>();
+            Sounds(hammer.aud, "hammer:swing,hit,hit-barnacle,hit-piton,hit-secure");
+            GameObject go = Prefab("Item_Hammer");
+            go.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+            go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Item", "Prop" });
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<CL_Prop>();
+            Item_Object item = go.AddComponent<Item_Object>();
+            item.itemData.itemName = item.itemData.prefabName = go.name;
+            item.itemData.handItemAsset = hammer;
+            return go;
         }
 
         // The mode screen's panel: description, art, leaderboard, and the buttons shown with a saved run.
@@ -170,14 +238,14 @@ namespace Host
             panel.id = "standard";
             panel.background = root.AddComponent<Image>();
             panel.descriptionField = Text("Description", root.transform);
-            panel.firstSelect = Child("NewRun", root.transform, Vector3.zero).AddComponent<Button>();
-            GameObject cont = Child("Continue", root.transform, Vector3.zero);
-            cont.AddComponent<Button>();
+            panel.firstSelect = Button("NewRun", root.transform, panel.LoadGamemode);
+            Button cont = Button("Continue", root.transform, panel.LoadGamemodeSave);
             panel.continueButtonText = Text("ContinueText", cont.transform);
-            panel.hasSaveObjects.Add(cont);
-            Child("Delete", root.transform, Vector3.zero).AddComponent<Button>();
-            panel.hasSaveObjects.Add(root.transform.Find("Delete").gameObject);
+            panel.hasSaveObjects.Add(cont.gameObject);
+            panel.hasSaveObjects.Add(Button("Delete", root.transform, panel.DeleteGamemodeSave).gameObject);
+            Button("Back", root.transform, panel.CloseWindow);
             Leaderboard_Panel board = panel.leaderboard = Child("Leaderboard", root.transform, Vector3.zero).AddComponent<Leaderboard_Panel>();
+            Button("SwitchScore", board.transform, board.SwitchScore);
             board.scoreRoot = board.transform;
             board.title = Text("Title", board.transform);
             board.scoreTypeText = Text("ScoreType", board.transform);
@@ -204,16 +272,22 @@ namespace Host
             New("ProgressionManager").AddComponent<CL_ProgressionManager>();
 
             // The menu: a Play button opens the mode selection, one capsule per mode of the asset
-            // database; a capsule opens the mode screen. The upgrade dialogue is a screen too.
-            GameObject canvas = New("Canvas");
+            // database; a capsule opens the mode screen. Settings opens the settings screen, Quit
+            // quits. The upgrade dialogue is a screen too; each screen has a Back button.
+            GameObject canvas = UICanvas();
+            New("EventSystem").AddComponent<EventSystem>();
             GameObject root = Child("Menu", canvas.transform, Vector3.zero);
             root.AddComponent<CanvasGroup>();
             GameObject select = Child("GamemodeSelect", canvas.transform, Vector3.zero);
             select.AddComponent<CanvasGroup>();
             select.AddComponent<UI_CapsuleContainer>();
-            Child("Play", root.transform, Vector3.zero).AddComponent<Button>().gameObject.AddComponent<UI_MenuButton>().screen = select.AddComponent<UI_MenuScreen>();
+            Child("Play", root.transform, Vector3.zero).AddComponent<Button>().gameObject.AddComponent<UI_MenuButton>().screen = Back(select.AddComponent<UI_MenuScreen>());
+            Child("Settings", root.transform, Vector3.zero).AddComponent<Button>().gameObject.AddComponent<UI_MenuButton>().screen = SettingsScreen(canvas.transform);
+            Button("Quit", root.transform, menu.Quit);
             menu.saveUpgradeMenu = Child("SaveUpgrade", canvas.transform, Vector3.zero).AddComponent<UI_MenuScreen>();
-            menu.saveUpgradeMenu.gameObject.AddComponent<CanvasGroup>();
+            // Closed until the menu opens it.
+            menu.saveUpgradeMenu.gameObject.AddComponent<CanvasGroup>().interactable = false;
+            Back(menu.saveUpgradeMenu);
             menu.menu = root.AddComponent<UI_Menu>();
             foreach (M_Gamemode mode in database.gamemodeAssets)
             {
@@ -233,11 +307,71 @@ namespace Host
             modeScreen.gamemodeSelectorGroup = select.GetComponent<CanvasGroup>();
             modeScreen.loadingText = Child("Loading", screen.transform, Vector3.zero);
             modeScreen.loadingText.SetActive(false);
+            // Hard and competitive play, each with a label shown while it is on.
+            Child("Hard", screen.transform, Vector3.zero).AddComponent<Toggle>().gameObject.AddComponent<ToggleSettingsBinder>().settingName = "g_hard";
+            TMP_Text label = Text("HardModeLabel", screen.transform);
+            label.text = "HARD MODE";
+            label.gameObject.AddComponent<UT_HardModeEnable>();
+            Child("Competitive", screen.transform, Vector3.zero).AddComponent<Toggle>().gameObject.AddComponent<ToggleSettingsBinder>().settingName = "g_competitive";
+            label = Text("CompetitiveLabel", screen.transform);
+            label.text = "COMPETITIVE";
+            label.gameObject.AddComponent<UT_CompetitiveModeEnable>();
+        }
+
+        // The settings screen: a widget for each kind of setting, bound to the setting it changes.
+        static UI_MenuScreen SettingsScreen(Transform canvas)
+        {
+            GameObject go = Child("SettingsScreen", canvas, Vector3.zero);
+            go.AddComponent<CanvasGroup>();
+            Transform t = go.transform;
+            Child("MusicVolume", t, Vector3.zero).AddComponent<DarkMachine.UI.SubmitSlider>().gameObject.AddComponent<SliderSettingBinder>().settingName = "musicVolume";
+            Slider master = Child("MasterVolume", t, Vector3.zero).AddComponent<Slider>();
+            master.gameObject.AddComponent<SliderSettingBinder>().settingName = "masterVolume";
+            TextSettingsBinder masterText = Text("MasterVolumeText", master.transform).gameObject.AddComponent<TextSettingsBinder>();
+            masterText.settingName = "masterVolume";
+            master.onValueChanged.AddListener(masterText.DisplayFloat);
+            Slider scale = Child("UIScale", t, Vector3.zero).AddComponent<Slider>();
+            scale.minValue = 0.5f;
+            scale.maxValue = 1.5f;
+            scale.gameObject.AddComponent<SliderSettingBinder>().settingName = "UIScale";
+            Child("VSync", t, Vector3.zero).AddComponent<Toggle>().gameObject.AddComponent<ToggleSettingsBinder>().settingName = "vsync";
+            DropdownBinder crosshair = Child("Crosshair", t, Vector3.zero).AddComponent<DropdownBinder>();
+            crosshair.settingName = "crosshair";
+            crosshair.dropdown = crosshair.gameObject.AddComponent<TMP_Dropdown>();
+            crosshair.dropdown.options.AddRange(new[] { new TMP_Dropdown.OptionData { text = "Cross" }, new TMP_Dropdown.OptionData { text = "Dot" } });
+            crosshair.dropdown.onValueChanged.AddListener(v => crosshair.OnUpdateDropDown());
+            Settings_Resolution resolution = Child("Resolution", t, Vector3.zero).AddComponent<Settings_Resolution>();
+            resolution.dropdown = resolution.gameObject.AddComponent<TMP_Dropdown>();
+            resolution.dropdown.onValueChanged.AddListener(v => resolution.OnUpdateDropDown());
+            VoiceSettingsBinder voice = Child("Voice", t, Vector3.zero).AddComponent<VoiceSettingsBinder>();
+            voice.settingName = "voice";
+            voice.voiceToggle = voice.gameObject.AddComponent<Button>();
+            voice.text = Text("VoiceText", voice.transform);
+            voice.voiceExamples = new[] { Clip("voice-1"), Clip("voice-2") };
+            Button("ResetBindings", t, rebind.ResetKeyBindings);
+            return Back(go.AddComponent<UI_MenuScreen>());
+        }
+
+        // A screen's Back button closes it: the menu it came from is usable again, the screen not.
+        static UI_MenuScreen Back(UI_MenuScreen screen)
+        {
+            Button("Back", screen.transform, screen.CloseScreen);
+            screen.closeEvent.AddListener(() => screen.GetComponent<CanvasGroup>().interactable = false);
+            return screen;
+        }
+
+        // A scene's canvas, scaled by the screen's width and the UIScale setting.
+        static GameObject UICanvas()
+        {
+            GameObject canvas = New("Canvas");
+            canvas.AddComponent<CanvasScaler>();
+            canvas.AddComponent<UI_CanvasScaler>().scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            return canvas;
         }
 
         public static void BuildGameMain()
         {
-            GameObject canvas = New("Canvas");
+            GameObject canvas = UICanvas();
             CL_UIManager ui = canvas.AddComponent<CL_UIManager>();
             ui.canvas = canvas.transform;
             foreach (string v in new[] { "fade", "hurt", "bloodied", "whiteout", "roids", "goop", "pills", "freezing", "warming" })
@@ -262,6 +396,12 @@ namespace Host
             ui.standardInputModule = New("EventSystem");
             ui.standardInputModule.AddComponent<UnityEngine.EventSystems.EventSystem>();
             ui.crosshair = Child("Crosshair", canvas.transform, Vector3.zero).AddComponent<Image>();
+            // The crosshair picked in the settings, and the hand icons' size.
+            UI_CrosshairController crosshair = ui.crosshair.gameObject.AddComponent<UI_CrosshairController>();
+            crosshair.crosshair = ui.crosshair.transform;
+            crosshair.crosshairRenderer = ui.crosshair;
+            crosshair.crosshairSprites = new List<Sprite> { Sprite("crosshair-cross"), Sprite("crosshair-dot") };
+            crosshair.handsRoot = Child("HandIcons", canvas.transform, Vector3.zero).transform;
             ui.loadingPopup = Child("LoadingPopup", canvas.transform, Vector3.zero);
             // The "safe area" notice a safe zone shows (CL_GameManager.SetSafe).
             ui.safeAreaText = Child("SafeAreaText", canvas.transform, Vector3.zero).AddComponent<UI_LerpOpen>();
@@ -272,7 +412,12 @@ namespace Host
             ui.reviveGroup.gameObject.SetActive(false);
             ui.debugMenu = Child("DebugMenu", canvas.transform, Vector3.zero).AddComponent<DebugMenu>();
             Text("DebugText", ui.debugMenu.transform);
+            // The pause menu (shown by Pause): resume, restart or leave for the main menu.
             GameObject pause = Child("PauseMenu", canvas.transform, Vector3.zero);
+            Text("PauseTitle", pause.transform).text = "PAUSED";
+            UT_GameStateController state = pause.AddComponent<UT_GameStateController>();
+            Button("Resume", pause.transform, () => state.SetPause(false));
+            WaysOn(state);
             pause.SetActive(false);
             GameObject objectives = Child("ObjectiveViewer", canvas.transform, Vector3.zero);
             objectives.AddComponent<RectTransform>();
@@ -282,7 +427,7 @@ namespace Host
             viewer.objectiveViewerTitle = Text("Title", objectives.transform);
             viewer.objectiveEarnSound = Clip("objective-earn");
 
-            ENT_Player player = BuildPlayer();
+            ENT_Player player = BuildPlayer(crosshair.handsRoot);
             CL_GameManager gm = BuildCommon(true);
             gm.localPlayer = player;
             gm.uiMan = ui;
@@ -326,13 +471,15 @@ namespace Host
             cc.historyText = Text("History", cc.consoleUI.transform);
             cc.inputField = Child("Input", cc.consoleUI.transform, Vector3.zero).AddComponent<TMP_InputField>();
             cc.historyScrollRect = Child("Scroll", cc.consoleUI.transform, Vector3.zero).AddComponent<ScrollRect>();
+            cc.consoleUI.SetActive(false);
 
             GameObject input = New("InputManager");
             PlayerInput pi = input.AddComponent<PlayerInput>();
             pi.actions = actions;
             pi.defaultControlScheme = "KeyboardMouse";
             input.AddComponent<InputManager>();
-            input.AddComponent<RebindSaveLoad>().actions = actions;
+            rebind = input.AddComponent<RebindSaveLoad>();
+            rebind.actions = actions;
 
             New("SettingsManager").AddComponent<SettingsManager>().musicMixer = mixer;
             StatManager stats = New("StatManager").AddComponent<StatManager>();
@@ -357,10 +504,10 @@ namespace Host
             return gm;
         }
 
-        static ENT_Player BuildPlayer()
+        static ENT_Player BuildPlayer(Transform handIcons)
         {
             GameObject go = New("ENT_Player");
-            int playerLayer = Mathf.Max(0, LayerMask.NameToLayer("Player"));
+            int playerLayer = PlayerLayer;
             go.layer = playerLayer;
             go.tag = "Player";
             go.AddComponent<ObjectTagger>().tags.AddRange(new[] { "Player", "Entity", "Damageable" });
@@ -401,7 +548,7 @@ namespace Host
                 model.AddComponent<ViewSway>();
                 h.handModel = model.transform;
                 h.handSprite = Child("HandSprite", model.transform, Vector3.zero).AddComponent<SpriteRenderer>();
-                h.uiInteract = Child("HandIcon" + i, go.transform, Vector3.zero).AddComponent<Image>();
+                h.uiInteract = Child("HandIcon" + i, handIcons, Vector3.zero).AddComponent<Image>();
                 h.openSprite = Sprite("hand-open");
                 h.grabSprite = Sprite("hand-grabbed");
                 h.normalSprite = Sprite("hand-normal");
@@ -420,19 +567,10 @@ namespace Host
             }
             p.footsteps.Add(new ENT_Player.Footsteps { name = "default", audio = new List<AudioClip> { Clip("footstep") } });
 
-            // The sounds the player plays, as "group:set,set...".
-            foreach (string g in new[] { "fatigue:level,drop", "movement:jump,fem-jump,land-soft,land-medium,land-heavy,fem-land-heavy,mantle", "climbing:handhold,drop",
+            // The sounds the player plays.
+            Sounds(clips, "fatigue:level,drop", "movement:jump,fem-jump,land-soft,land-medium,land-heavy,fem-land-heavy,mantle", "climbing:handhold,drop",
                 "perk:jumpboost-prime,jumpboost,doublejump,doublejump-recharge", "player:hurt,fem-hurt,hurt-falling,hurt-heat,cough,fem-cough,death,death-splatter",
-                "inventory:inventory-swap,inventory-drop,inventory-toobig,inventory-overencumbered" })
-            {
-                string[] parts = g.Split(':');
-                var group = new UT_AudioClipHandler.AudioGroup { name = parts[0], audioSets = new List<UT_AudioClipHandler.AudioSet>() };
-                foreach (string set in parts[1].Split(','))
-                {
-                    group.audioSets.Add(new UT_AudioClipHandler.AudioSet { name = set, clips = new List<AudioClip> { Clip(parts[0] + "-" + set) } });
-                }
-                clips.groups.Add(group);
-            }
+                "inventory:inventory-swap,inventory-drop,inventory-toobig,inventory-overencumbered");
             // The fatigue loop has its own source, whose volume follows grip strength.
             clips.groups[0].audioSets[0].aud = Child("FatigueAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
 
@@ -482,7 +620,8 @@ namespace Host
 
         /// <summary>
         /// Types a line into the game's console as a player does: Shift+BackQuote opens it, the
-        /// line goes into its input field and Return submits it; then a few frames run.
+        /// line goes into its input field, Return submits it and Shift+BackQuote closes it again
+        /// (an open console locks the player's input); then a few frames run.
         /// </summary>
         public static void Type(string line, int frames = 120)
         {
@@ -492,17 +631,27 @@ namespace Host
             }
             if (!CommandConsole.IsConsoleVisible())
             {
-                Input.StubPressKey(KeyCode.LeftShift);
-                Input.StubPressKey(KeyCode.BackQuote);
-                Step();
-                Input.StubReleaseKey(KeyCode.BackQuote);
-                Input.StubReleaseKey(KeyCode.LeftShift);
+                ToggleConsole();
             }
             CommandConsole.instance.inputField.text = line;
             Input.StubPressKey(KeyCode.Return);
             Step();
             Input.StubReleaseKey(KeyCode.Return);
-            Step(frames);
+            if (CommandConsole.IsConsoleVisible())
+            {
+                ToggleConsole();
+            }
+            // At least one frame, so the console keys are seen released before the next line.
+            Step(Math.Max(1, frames));
+        }
+
+        static void ToggleConsole()
+        {
+            Input.StubPressKey(KeyCode.LeftShift);
+            Input.StubPressKey(KeyCode.BackQuote);
+            Step();
+            Input.StubReleaseKey(KeyCode.BackQuote);
+            Input.StubReleaseKey(KeyCode.LeftShift);
         }
 
         // Prints new console lines, header texts once fully typed, and a shown score screen.
@@ -572,6 +721,21 @@ namespace Host
             return go;
         }
 
+        // Restart and Main menu buttons beside a game-state controller.
+        static void WaysOn(UT_GameStateController state)
+        {
+            Button("Restart", state.transform, state.RestartScene);
+            Button("MainMenu", state.transform, state.LoadMainMenu);
+        }
+
+        // A button whose click calls the method (on a prefab, the clone's copy calls the clone's).
+        static Button Button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        {
+            Button b = Child(name, parent, Vector3.zero).AddComponent<Button>();
+            b.onClick.AddListener(onClick);
+            return b;
+        }
+
         static TMP_Text Text(string name, Transform parent) => Child(name, parent, Vector3.zero).AddComponent<TextMeshProUGUI>();
 
         static UT_TextScrawl Scrawl(string name, Transform parent)
@@ -580,6 +744,23 @@ namespace Host
             go.AddComponent<TypewriterByCharacter>();
             return go.AddComponent<UT_TextScrawl>();
         }
+
+        // Sound groups as "group:set,set...", a placeholder clip each.
+        static void Sounds(UT_AudioClipHandler clips, params string[] groups)
+        {
+            foreach (string g in groups)
+            {
+                string[] parts = g.Split(':');
+                var group = new UT_AudioClipHandler.AudioGroup { name = parts[0], audioSets = new List<UT_AudioClipHandler.AudioSet>() };
+                foreach (string set in parts[1].Split(','))
+                {
+                    group.audioSets.Add(new UT_AudioClipHandler.AudioSet { name = set, clips = new List<AudioClip> { Clip(parts[0] + "-" + set) } });
+                }
+                clips.groups.Add(group);
+            }
+        }
+
+        static int PlayerLayer => Mathf.Max(0, LayerMask.NameToLayer("Player"));
 
         static AudioClip Clip(string name) => AudioClip.Create(name, 22050, 1, 44100, false);
 

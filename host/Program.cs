@@ -1,5 +1,6 @@
-// The start of the game: loads the first scene and runs the frame loop; standard input is typed
-// into the game's console, the screen goes to standard output and the log to standard error.
+// The start of the game: loads the first scene and runs the frame loop; each line of standard input
+// is a host line (press, click, set, wait, screen) or is typed into the game's console, the screen
+// goes to standard output and the log to standard error.
 using System;
 using UnityEngine;
 
@@ -20,7 +21,7 @@ namespace Host
                 {
                     break;
                 }
-                Game.Type(line);
+                Game.Enter(line);
             }
             Game.Quit();
             return 0;

@@ -679,7 +679,6 @@ public class ComputerTests
     public void SavePage_ListsSaves_ReformatsDisksIntoASave_RunsTheScan_AndLoadsIt()
     {
         World.Start();
-        ItemPrefab("Item_Hammer");
         OS_Window w = Window("SavePage", out App_SavePage page);
         page.floppyText = Add<TextMeshProUGUI>("Saves", w.transform);
         page.diskCardParent = UI("Cards", w.transform).transform;

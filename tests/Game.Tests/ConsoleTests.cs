@@ -167,6 +167,7 @@ public class ConsoleTests
         Assert.False(CL_GameManager.noTarget);
 
         Assert.Equal(new[] { "cheats true", "teleportplayer 1 2", "setroaches", "offsetworld", "spawnentity", "loadlevels", "notarget  true" }, Console.GetCommandHistory());
+        Keys(KeyCode.LeftShift, KeyCode.BackQuote);
         Keys(KeyCode.UpArrow);
         Assert.Equal("notarget  true", Console.inputField.text);
         Keys(KeyCode.UpArrow);
@@ -205,10 +206,6 @@ public class ConsoleTests
     public void LoadLevels_StartsTheLevelTesterWithTheNamedLevels()
     {
         World.Start();
-        // The level tester mode the built game's asset database holds.
-        M_Gamemode tester = UnityEngine.Object.Instantiate(CL_GameManager.gamemode);
-        tester.name = "GM_Level_Tester";
-        Resources.Load<WKAssetDatabase>("WK_AssetDatabase").gamemodeAssets.Add(tester);
         World.Type("cheats true");
 
         try
@@ -217,7 +214,9 @@ public class ConsoleTests
 
             Assert.DoesNotContain("Exception", log);
             Assert.Contains("Loaded Level Into List: M_Level_Blank", string.Join("\n", World.Screen));
-            Assert.Same(tester, CL_GameManager.gamemode);
+            Assert.Equal("GM_Level_Tester", CL_GameManager.gamemode.name);
+            // The named levels, then the null level.
+            Assert.Equal(new[] { "M_Level_Blank", "MX_Level_Null" }, CL_GameManager.gamemode.playlistLevels.ConvertAll(l => l.name));
             Assert.Contains("m_level_blank", World.Type("listloadedlevels"));
         }
         finally

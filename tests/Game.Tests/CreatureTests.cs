@@ -264,7 +264,8 @@ public class CreatureTests
 
         World.Type("cheats true");
         World.Type("resetface", 0);
-        Assert.Equal(face.nodes[0].position, face.transform.position);
+        // Back at its first node, less the frame that closes the console.
+        Assert.True(Vector3.Distance(face.nodes[0].position, face.transform.position) < 0.5f);
     }
 
     // A gasbag drifting just under the player, as its prefab holds it: body, mesh, sounds, tagged to blow on the player.

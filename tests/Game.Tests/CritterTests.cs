@@ -218,29 +218,14 @@ public class CritterTests
         StatManager.instance.SaveStats();
         UnityEngine.SceneManagement.SceneManager.LoadScene(Game.GameMain);
         Game.Step(120);
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        GameObject jack = Child("DEN_Jack", prefabs.transform, Vector3.zero).gameObject;
-        jack.AddComponent<ObjectTagger>();
-        jack.AddComponent<Rigidbody>().useGravity = false;
-        jack.AddComponent<SphereCollider>().radius = 0.4f;
-        DEN_SimpleChaseKiller prefab = jack.AddComponent<DEN_SimpleChaseKiller>();
-        prefab.objectType = "jack";
-        prefab.sight.eyeObject = jack.transform;
-        prefab.sight.sightDistance = 30;
-        prefab.sight.sightMask = 1 << Player.gameObject.layer;
-        WKAssetDatabase db = ScriptableObject.CreateInstance<WKAssetDatabase>();
-        db.id = "test-jack";
-        db.entityPrefabs.Add(jack);
-        CL_AssetManager.AddNewDatabase(db.id, db);
-
         World.Type("cheats true");
         Assert.Contains("Jack Difficulty: <color=red>NIGHTMARE</color>", World.Type("punishme 3", 0));
         DEN_SimpleChaseKiller chaser = Object.FindObjectOfType<DEN_SimpleChaseKiller>();
         Assert.Equal(7f, chaser.speed);
         Assert.True(chaser.ignoreCollisions);
         Assert.Null(chaser.transform.parent);
-        Assert.Equal(Player.transform.position.y - 40, chaser.transform.position.y, 1);
+        // Sent from 40 below the player (it has risen for the frame that closes the console).
+        Assert.InRange(chaser.transform.position.y, Player.transform.position.y - 40, Player.transform.position.y - 39.5f);
 
         World.StepUntil(() => Player.IsDead(), 60 * 12);
         Assert.True(Vector3.Distance(chaser.transform.position, Player.transform.position) < 2.5f);

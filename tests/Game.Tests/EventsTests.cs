@@ -62,7 +62,7 @@ public class EventsTests
             new SessionEventModule_SetGameFlag { gameFlagID = "stormy", data = "" },
             Print("storm rolls in", "listflags"),
             new SessionEventModule_StartEvent { newEvent = banner },
-            new SessionEventModule_FlashVignette { vignetteID = "goop", useCustomColor = true, customColor = Color.red, customSprites = new List<Sprite>() },
+            new SessionEventModule_FlashVignette { vignetteID = "bloodied", useCustomColor = true, customColor = Color.red, customSprites = new List<Sprite>() },
             new SessionEventModule_BasicControls { screenShake = 1f });
         SessionEvent tick = Event("ev_tick", SessionEvent.EventStart.checkEverySecond, Print("tick"), new SessionEventModule_StopEventAfterTime { timer = 1.5f });
 
@@ -72,8 +72,8 @@ public class EventsTests
         // Printed, ran its command (which shows the flag set just before), started the other event.
         Assert.Equal(1, Count("storm rolls in"));
         Assert.Contains(World.Screen, l => l.Contains("Flag: stormy -- True"));
-        Image goop = CL_UIManager.instance.vignettes.First(v => v.name == "goop").image;
-        Assert.Equal(Color.red, goop.color);
+        Image bloodied = CL_UIManager.instance.vignettes.First(v => v.name == "bloodied").image;
+        Assert.Equal(Color.red, bloodied.color);
         Assert.NotEqual(Vector3.zero, ENT_Player.playerObject.camRoot.transform.GetChild(0).localPosition);
         Game.Step(240);
         Assert.Contains("[header] STORM WARNING", World.Screen);
@@ -215,10 +215,7 @@ public class EventsTests
     {
         World.Start();
         AudioSource pa = Speaker("PA", Player.position + Vector3.up * 3).GetComponent<AudioSource>();
-        GameObject prefabs = new GameObject("TestPrefabs");
-        prefabs.SetActive(false);
-        GameObject chaser = new GameObject("DEN_Jack");
-        chaser.transform.SetParent(prefabs.transform);
+        GameObject chaser = CL_AssetManager.GetAssetGameObject("DEN_Jack");
         AudioClip line = Clip("jack-end", 2);
         var jack = new SessionEventModule_Cheatrooms_Jack { name = "jack", startTimer = 0.5f, chaserAsset = chaser, announcements = new List<SessionEventModule_Cheatrooms_Jack.Jack_AnnouncementPeriod>
         {

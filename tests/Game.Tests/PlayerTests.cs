@@ -25,19 +25,8 @@ public class PlayerTests
         Game.Step();
     }
 
-    // Types a console line, then closes the console as a player does (player input is locked while it is open).
-    static string Type(string line, int frames = 1)
-    {
-        string shown = World.Type(line, frames);
-        Input.StubPressKey(KeyCode.LeftShift);
-        Input.StubPressKey(KeyCode.BackQuote);
-        Game.Step();
-        Input.StubReleaseKey(KeyCode.BackQuote);
-        Input.StubReleaseKey(KeyCode.LeftShift);
-        Game.Step();
-        Assert.False(CommandConsole.IsConsoleVisible());
-        return shown;
-    }
+    // Types a console line; the host closes the console after it, as a player does (player input is locked while it is open).
+    static string Type(string line, int frames = 1) => World.Type(line, frames + 1);
 
     // Starts Game-Main with a wide floor (the level's own floor is 10 x 10).
     static ENT_Player Start()
@@ -420,14 +409,7 @@ public class PlayerTests
         Assert.Equal(p.transform.position.z + 1.8f, placed.transform.position.z, 1);
         Assert.False(placed.secure);
 
-        GameObject spark = Prefab(new GameObject("HitEffect"));
-        HandItem_Hammer hammer = Held<HandItem_Hammer>(PickUp(p, ItemPrefab<HandItem_Hammer>("Item_Hammer", h =>
-        {
-            h.hitMask = world;
-            h.hitEffect = spark;
-            h.aud = h.gameObject.AddComponent<UT_AudioClipHandler>();
-            h.aud.groups.Add(new UT_AudioClipHandler.AudioGroup { name = "hammer", audioSets = new System.Collections.Generic.List<UT_AudioClipHandler.AudioSet>() });
-        }), 1));
+        HandItem_Hammer hammer = Held<HandItem_Hammer>(PickUp(p, CL_AssetManager.GetAssetGameObject("Item_Hammer").GetComponent<Item_Object>(), 1));
         for (int i = 0; i < 3; i++)
         {
             Assert.False(placed.secure, "secure after " + i + " strikes");

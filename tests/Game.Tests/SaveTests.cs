@@ -107,7 +107,6 @@ public class SaveTests
     public void DiskCheckpoints_CountLives_AndLoadingOneUsesALifeAndMovesThePlayerBack()
     {
         World.Start();
-        ItemPrefab("Item_Hammer");
         UT_SaveChecker checker = Place<UT_SaveChecker>("SaveChecker");
         checker.saveId = "disk-1";
         checker.saveType = CL_SaveManager.SaveState.SaveType.disk;
@@ -172,7 +171,6 @@ public class SaveTests
     public void ResetWorld_RefreshesTheResetStateHere_AndReloadsTheRoomWithJustAHammer()
     {
         World.Start();
-        ItemPrefab("Item_Hammer");
         Transform player = ENT_Player.playerObject.transform;
         CL_SaveManager.CreateOrUpdateSaveState("reset", "reset", CL_SaveManager.SaveState.SaveType.reset, 1, true);
         Vector3 here = player.position + new Vector3(3, 0, 0);

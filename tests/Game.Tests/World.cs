@@ -27,11 +27,11 @@ public static class World
         Game.Step(frames);
     }
 
-    /// <summary>Types a console line and returns what the screen showed for it.</summary>
+    /// <summary>Enters a line as the host does (a host line, else a console line) and returns what the screen showed for it.</summary>
     public static string Type(string line, int frames = 120)
     {
         int from = Screen.Count;
-        Game.Type(line, frames);
+        Game.Enter(line, frames);
         return string.Join("\n", Screen.GetRange(from, Screen.Count - from));
     }
 
