@@ -171,7 +171,7 @@ namespace Host
             level.levelExit = Child("Exit", root.transform, new Vector3(0, 10, 0)).transform;
             level.spawnPosition = Child("Spawn", root.transform, new Vector3(0, 1, 0)).transform;
             BoxCollider floor = Child("Floor", root.transform, new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>();
-            floor.size = new Vector3(10, 1, 10);
+            floor.size = new Vector3(100, 1, 100);
             for (int i = 0; i < 3; i++)
             {
                 Child(i == 0 ? "handhold" : "handhold." + i.ToString("000"), root.transform, new Vector3(i - 1, 1.8f + i * 0.6f, 1.2f));

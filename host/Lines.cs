@@ -102,7 +102,15 @@ namespace Host
                 }
             }
             held.ForEach(h => h(true));
-            Step(frames);
+            Step();
+            // As a real key press, it lasts until a physics step has seen it: the game reads input
+            // in Update and moves the player in the next physics steps.
+            float fixedTime = Time.fixedTime;
+            Step(frames - 1);
+            for (int i = 0; i < 3 && Time.fixedTime == fixedTime && Time.timeScale > 0; i++)
+            {
+                Step();
+            }
             held.ForEach(h => h(false));
             Step();
         }

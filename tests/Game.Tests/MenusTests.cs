@@ -22,11 +22,22 @@ public class MenusTests
 
     static T Find<T>() where T : Object => Object.FindObjectOfType<T>(true);
 
-    static void OpenMode()
+    // Play, then the mode's capsule, as a player clicks them.
+    static UI_GamemodeScreen_Panel OpenMode()
     {
-        Find<UI_Gamemode_Button>().GetComponent<Button>().onClick.Invoke();
-        Game.Step();
+        World.Type("click Play");
+        World.Type("click GM_Ascend");
+        return UI_GamemodeScreen.instance.activePanels["standard"];
     }
+
+    static void ToMainMenu()
+    {
+        World.Type("press Pause");
+        World.Type("click MainMenu");
+        Game.Step(60);
+    }
+
+    static T Named<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
     [Fact]
     public void ModeSelection_StartsContinuesAndDeletesTheModesRun()
@@ -34,11 +45,10 @@ public class MenusTests
         StartAt(Game.MainMenu);
         Assert.Equal("ASCEND", Find<UI_Gamemode_Button>().title.text);
 
-        OpenMode();
-        UI_GamemodeScreen_Panel panel = UI_GamemodeScreen.instance.activePanels["standard"];
+        UI_GamemodeScreen_Panel panel = OpenMode();
         Assert.True(panel.gameObject.activeInHierarchy);
         Assert.False(panel.hasSaveObjects[0].activeSelf);
-        panel.LoadGamemode();
+        World.Type("click NewRun");
         Game.Step(180);
         Assert.Equal(Game.GameMain, SceneManager.GetActiveScene().name);
         Assert.Contains(World.Screen, l => l == "[header] ASCEND");
@@ -46,24 +56,22 @@ public class MenusTests
         CL_SaveManager.instance.SaveSession(true);
         string file = World.DataFile("Sessions/ascend-save.session");
         Assert.True(File.Exists(file));
-        SceneManager.LoadScene(Game.MainMenu);
-        Game.Step(60);
+        ToMainMenu();
 
-        OpenMode();
-        panel = UI_GamemodeScreen.instance.activePanels["standard"];
+        panel = OpenMode();
         Assert.True(panel.hasSaveObjects[0].activeSelf);
         Assert.StartsWith("Continue: ", panel.continueButtonText.text);
-        panel.LoadGamemodeSave();
+        World.Type("click Continue");
         Game.Step(180);
         Assert.True(CL_SaveManager.isSessionSave);
 
-        SceneManager.LoadScene(Game.MainMenu);
-        Game.Step(60);
-        OpenMode();
-        panel = UI_GamemodeScreen.instance.activePanels["standard"];
-        panel.DeleteGamemodeSave();
+        ToMainMenu();
+        panel = OpenMode();
+        World.Type("click Delete");
         Assert.False(File.Exists(file));
-        OpenMode();
+        World.Type("click Back");
+        Assert.False(panel.gameObject.activeInHierarchy);
+        World.Type("click GM_Ascend");
         Assert.False(panel.hasSaveObjects[0].activeSelf);
     }
 
@@ -73,60 +81,36 @@ public class MenusTests
     public void SettingsWidgets_ChangeSettingsJson_AndApplyIt()
     {
         StartAt(Game.MainMenu);
-        GameObject go = Widget("MusicVolume");
-        DarkMachine.UI.SubmitSlider music = go.AddComponent<DarkMachine.UI.SubmitSlider>();
-        go.AddComponent<SliderSettingBinder>().settingName = "musicVolume";
-        go = Widget("UIScale");
-        Slider scale = go.AddComponent<Slider>();
-        go.AddComponent<SliderSettingBinder>().settingName = "UIScale";
-        Toggle vsync = Widget("VSync").AddComponent<Toggle>();
-        vsync.gameObject.AddComponent<ToggleSettingsBinder>().settingName = "vsync";
-        DropdownBinder crosshair = Widget("Crosshair").AddComponent<DropdownBinder>();
-        crosshair.settingName = "crosshair";
-        crosshair.dropdown = crosshair.gameObject.AddComponent<TMPro.TMP_Dropdown>();
-        crosshair.dropdown.options.AddRange(new[] { new TMPro.TMP_Dropdown.OptionData(), new TMPro.TMP_Dropdown.OptionData() });
-        TMPro.TMP_Text master = Widget("MasterText").AddComponent<TMPro.TextMeshProUGUI>();
-        master.gameObject.AddComponent<TextSettingsBinder>().settingName = "masterVolume";
-        VoiceSettingsBinder voice = Widget("Voice").AddComponent<VoiceSettingsBinder>();
-        voice.settingName = "voice";
-        voice.voiceToggle = voice.gameObject.AddComponent<Button>();
-        voice.text = voice.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-        voice.voiceExamples = new[] { AudioClip.Create("v1", 100, 1, 100, false), AudioClip.Create("v2", 100, 1, 100, false) };
-        Settings_Resolution res = Widget("Resolution").AddComponent<Settings_Resolution>();
-        res.dropdown = res.gameObject.AddComponent<TMPro.TMP_Dropdown>();
         int timerOff = 0;
         UT_SettingEvent ev = Widget("TimerEvent").AddComponent<UT_SettingEvent>();
         ev.settingName = "g_timer";
         ev.inactiveEvent.AddListener(() => timerOff++);
         Transform scaled = Widget("Scaled").AddComponent<UI_UIScaleToSettings>().transform;
-        go = Widget("Canvas");
-        CanvasScaler canvas = go.AddComponent<CanvasScaler>();
-        go.AddComponent<UI_CanvasScaler>().scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
         Game.Step(2);
         Assert.Equal(1, timerOff);
-        Assert.Equal("0.75", master.text);
-        Assert.Equal(0.75f, music.value);
-        Assert.Equal(2, res.dropdown.value);
+        Assert.Equal("0.75", Named<TMPro.TMP_Text>("MasterVolumeText").text);
+        Assert.Equal(0.75f, Named<Slider>("MusicVolume").value);
+        // A first start has no refresh rate saved yet when the menu opens: the current mode is
+        // added after the listed ones and chosen.
+        Assert.Equal(3, Named<TMPro.TMP_Dropdown>("Resolution").value);
 
-        music.value = 0;
-        scale.value = 0.5f;
-        vsync.isOn = false;
-        crosshair.dropdown.value = 1;
-        crosshair.OnUpdateDropDown();
-        voice.voiceToggle.onClick.Invoke();
-        res.dropdown.value = 0;
-        res.OnUpdateDropDown();
-        Game.Step(2);
+        World.Type("click Settings");
+        foreach (string line in new[] { "set MusicVolume 0", "set MasterVolume 0.5", "set UIScale 0.5", "set VSync false", "set Crosshair 1", "click Voice", "set Resolution 0" })
+        {
+            World.Type(line);
+        }
 
         Object.FindObjectOfType<SettingsManager>().musicMixer.GetFloat("MasterVolume", out float db);
         Assert.Equal(-80f, db);
+        Assert.Equal("0.5", Named<TMPro.TMP_Text>("MasterVolumeText").text);
         Assert.Equal(0, QualitySettings.vSyncCount);
-        Assert.Equal("Voice 2", voice.text.text);
+        Assert.Equal("Voice 2", Named<TMPro.TMP_Text>("VoiceText").text);
         Assert.Equal(0.5f, scaled.localScale.x);
-        Assert.Equal(0.6f, canvas.scaleFactor, 3);
+        Assert.Equal(0.6f, Named<CanvasScaler>("Canvas").scaleFactor, 3);
         Game.Quit();
         SettingsManager.GameSettings saved = JsonUtility.FromJson<SettingsManager.GameSettings>(File.ReadAllText(World.DataFile("settings.json")));
         Assert.Equal(0f, saved.musicVolume);
+        Assert.Equal(0.5f, saved.masterVolume);
         Assert.Equal(0.5f, saved.UIScale);
         Assert.False(saved.vsync);
         Assert.Equal(1, saved.crosshair);
@@ -147,7 +131,8 @@ public class MenusTests
         Game.Load(Game.MainMenu);
         jump = Object.FindObjectOfType<UnityEngine.InputSystem.PlayerInput>().actions.FindAction("Jump");
         Assert.Equal("<Keyboard>/j", jump.bindings[0].effectivePath);
-        Object.FindObjectOfType<RebindSaveLoad>().ResetKeyBindings();
+        World.Type("click Settings");
+        World.Type("click ResetBindings");
         Game.Quit();
         Game.Setup();
         Game.Load(Game.MainMenu);
@@ -199,17 +184,10 @@ public class MenusTests
     public void PauseTimescaleFramerateAndFreecam()
     {
         StartAt(Game.GameMain);
-        InputAction pause = Object.FindObjectOfType<PlayerInput>().actions.FindAction("Pause");
-        pause.StubSetPressed(true);
-        Game.Step();
-        pause.StubSetPressed(false);
-        Game.Step();
+        World.Type("press Pause");
         Assert.Equal(0f, Time.timeScale);
         Assert.True(CL_GameManager.gMan.pauseMenu.activeSelf);
-        pause.StubSetPressed(true);
-        Game.Step();
-        pause.StubSetPressed(false);
-        Game.Step();
+        World.Type("click Resume");
         Assert.Equal(1f, Time.timeScale);
         Assert.False(CL_GameManager.gMan.pauseMenu.activeSelf);
 
@@ -230,46 +208,39 @@ public class MenusTests
         Assert.True(cam.position.y > from.y);
         Object.FindObjectOfType<PlayerInput>().actions.FindAction("Fly").StubSetValue(Vector2.zero);
         Assert.Contains("Free Camera set to False", World.Type("freecam false"));
-    }
 
-    static Toggle BoundToggle(string setting)
-    {
-        Toggle t = Widget(setting).AddComponent<Toggle>();
-        t.gameObject.AddComponent<ToggleSettingsBinder>().settingName = setting;
-        return t;
+        ToMainMenu();
+        Assert.Equal(Game.MainMenu, SceneManager.GetActiveScene().name);
     }
 
     [Fact]
     public void HardAndCompetitiveToggles_ShowTheirObjects_OnlyAfterTheAbyss()
     {
         StartAt(Game.MainMenu);
-        Toggle hard = BoundToggle("g_hard");
-        Toggle competitive = BoundToggle("g_competitive");
-        GameObject hardOnly = Widget("HardOnly");
-        hardOnly.AddComponent<UT_HardModeEnable>();
+        OpenMode();
+        GameObject hardOnly = Find<UT_HardModeEnable>().gameObject;
+        GameObject competitiveOnly = Find<UT_CompetitiveModeEnable>().gameObject;
         GameObject notHard = Widget("NotHard");
         notHard.SetActive(false);
         notHard.AddComponent<UT_HardModeEnable>().disable = true;
         notHard.SetActive(true);
-        GameObject competitiveOnly = Widget("CompetitiveOnly");
-        competitiveOnly.AddComponent<UT_CompetitiveModeEnable>();
         Game.Step(2);
         Assert.False(hardOnly.activeSelf);
         Assert.True(notHard.activeSelf);
 
         // Locked until ACH_ABYSS: the refresh turns the setting back off.
-        hard.isOn = true;
+        World.Type("set Hard true");
         Assert.False(SettingsManager.settings.g_hard);
         Assert.False(hardOnly.activeSelf);
 
         CL_AchievementManager.SetAchievementValue("ACH_ABYSS", true);
-        hard.isOn = false;
-        hard.isOn = true;
-        competitive.isOn = true;
+        World.Type("set Hard false");
+        World.Type("set Hard true");
+        World.Type("set Competitive true");
         Assert.True(hardOnly.activeSelf);
         Assert.False(notHard.activeSelf);
         Assert.True(competitiveOnly.activeSelf);
-        hard.isOn = false;
+        World.Type("set Hard false");
         Assert.False(hardOnly.activeSelf);
         Assert.True(notHard.activeSelf);
     }
@@ -282,11 +253,12 @@ public class MenusTests
         UI_MenuButton play = menu.GetComponentInChildren<UI_MenuButton>();
         CanvasGroup select = play.screen.GetComponent<CanvasGroup>();
         Assert.False(select.interactable);
-        play.GetComponent<Button>().onClick.Invoke();
+        World.Type("click Play");
         Assert.True(select.interactable);
         Assert.False(menu.GetComponent<CanvasGroup>().interactable);
-        play.screen.CloseScreen();
+        World.Type("click Back");
         Assert.True(menu.GetComponent<CanvasGroup>().interactable);
+        Assert.False(select.interactable);
 
         GameObject locked = Widget("Locked");
         locked.AddComponent<Button>();
@@ -409,10 +381,6 @@ public class MenusTests
         {
             ChallengeWithSave("GOLD" + i, 30);
         }
-        foreach (string id in new[] { "ACH_CHA_GOLD_5", "ACH_CHA_PLAT_5" })
-        {
-            Find<CL_AchievementManager>().achievementCollections[0].achievements.Add(new CL_AchievementManager.GameAchievement { id = id, name = id, announceText = "", steamAchievementID = "" });
-        }
         SceneManager.LoadScene(Game.MainMenu);
         Game.Step(2);
         Assert.True(CL_AchievementManager.GetAchievementValue("ACH_CHA_GOLD_5"));
@@ -458,7 +426,7 @@ public class MenusTests
         Assert.True(menu.saveUpgradeMenu.GetComponent<CanvasGroup>().interactable);
         Assert.False(menu.menu.GetComponent<CanvasGroup>().interactable);
         Assert.True(File.Exists(World.DataFile("save-demo.json")));
-        menu.saveUpgradeMenu.CloseScreen();
+        World.Type("click Back");
         Assert.True(menu.menu.GetComponent<CanvasGroup>().interactable);
         SceneManager.LoadScene(Game.MainMenu);
         Game.Step(2);
@@ -477,7 +445,7 @@ public class MenusTests
             Input.StubReleaseKey(k);
         }
 
-        menu.Quit();
+        World.Type("click Quit");
         Assert.True(StubHost.QuitRequested);
         Assert.True(SteamManager.hasShutdown);
         SteamManager.hasShutdown = false;

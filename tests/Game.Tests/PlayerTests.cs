@@ -28,7 +28,7 @@ public class PlayerTests
     // Types a console line; the host closes the console after it, as a player does (player input is locked while it is open).
     static string Type(string line, int frames = 1) => World.Type(line, frames + 1);
 
-    // Starts Game-Main with a wide floor (the level's own floor is 10 x 10).
+    // Starts Game-Main with a wider floor than the level's own.
     static ENT_Player Start()
     {
         World.Start();

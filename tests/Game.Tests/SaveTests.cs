@@ -335,27 +335,10 @@ public class SaveTests
         Assert.Contains("Flag: door -- True", World.Type("listflags"));
     }
 
-    static CL_AchievementManager Achievements(params string[] ids)
-    {
-        AchievementCollection collection = ScriptableObject.CreateInstance<AchievementCollection>();
-        collection.achievements = new List<CL_AchievementManager.GameAchievement>();
-        foreach (string id in ids)
-        {
-            collection.achievements.Add(new CL_AchievementManager.GameAchievement { id = id, name = id, announceText = "", steamAchievementID = id, xp = 10 });
-        }
-        GameObject go = new GameObject("Achievements");
-        go.SetActive(false);
-        CL_AchievementManager m = go.AddComponent<CL_AchievementManager>();
-        m.achievementCollections.Add(collection);
-        go.SetActive(true);
-        return m;
-    }
-
     [Fact]
     public void Achievements_FromThresholdsAndSetters_AreSavedAsFlags_AndReachSteam_AndGiveExperience()
     {
         World.Start();
-        Achievements("ACH_50ROACHES", "ACH_VISIT", "ACH_SET");
         int xp = CL_ProgressionManager.playerExperience;
 
         CL_GameManager.roaches = 50;
@@ -364,21 +347,21 @@ public class SaveTests
         Assert.True(new Steamworks.Data.Achievement("ACH_50ROACHES").State);
         Assert.Equal(xp + 10, CL_ProgressionManager.playerExperience);
 
-        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_SET");
+        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_PIPEWORKS");
         UT_LocationDataCollector visit = Place<UT_LocationDataCollector>("Visit");
         visit.locationName = "top";
         visit.unlockAchievement = true;
-        visit.unlockName = "ACH_VISIT";
+        visit.unlockName = "ACH_HABITATION";
         visit.unlockVisitAmount = 2;
         visit.LogData();
-        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_VISIT"));
+        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_HABITATION"));
         visit.LogData();
-        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_VISIT"));
-        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_SET"));
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_HABITATION"));
+        Assert.True(CL_AchievementManager.GetAchievementValue("ACH_PIPEWORKS"));
 
         Restart();
         Assert.True(StatManager.saveData.GetFlagState("ACH_50ROACHES"));
-        Assert.True(StatManager.saveData.GetFlagState("ACH_VISIT"));
+        Assert.True(StatManager.saveData.GetFlagState("ACH_HABITATION"));
         Assert.Equal(xp + 30, StatManager.GetStatisticInt(StatManager.saveData.gameStats, "progression-experience"));
     }
 
@@ -402,7 +385,6 @@ public class SaveTests
             new GamemodeModule_Challenge.Medal { medalTitle = "Gold", scoreRequirement = 100000 },
         };
         mode.gamemodeModule = challenge;
-        mode.steamLeaderboardName = "ascend";
         try
         {
             NewScene();
@@ -429,35 +411,23 @@ public class SaveTests
             Assert.True(mode.HasWonGamemode());
             Assert.Equal(2, ChallengeMode.GetMedalRankFromGamemode(mode));
 
-            GameObject panelGo = new GameObject("Leaderboard");
-            panelGo.SetActive(false);
-            Leaderboard_Panel panel = panelGo.AddComponent<Leaderboard_Panel>();
-            panel.scoresToPull = 3;
-            panel.scoreRoot = panelGo.transform;
-            panel.title = UI<TextMeshProUGUI>("Title", panelGo.transform);
-            panel.scoreTypeText = UI<TextMeshProUGUI>("Type", panelGo.transform);
-            Leaderboard_Score row = UI<Leaderboard_Score>("Row", panelGo.transform);
-            row.nameText = UI<TextMeshProUGUI>("Name", row.transform);
-            row.positionText = UI<TextMeshProUGUI>("Position", row.transform);
-            row.scoreText = UI<TextMeshProUGUI>("Score", row.transform);
-            row.profile = UI<UnityEngine.UI.RawImage>("Avatar", row.transform);
-            panel.scorePrefab = row;
-            panelGo.SetActive(true);
-            Game.Step(2);
-
+            // The run is on the mode screen's leaderboard.
             int score = (int)mode.GetPlayerScore(true);
-            Leaderboard_Score first = panel.GetComponentsInChildren<Leaderboard_Score>()[1];
+            float time = CL_GameManager.gMan.GetGameTime();
+            World.Type("click MainMenu");
+            World.Type("click Play");
+            World.Type("click GM_Ascend");
+            Leaderboard_Panel panel = UI_GamemodeScreen.instance.activePanels["standard"].leaderboard;
+            Leaderboard_Score first = panel.GetComponentsInChildren<Leaderboard_Score>()[0];
             Assert.Equal("Score", panel.scoreTypeText.text);
             Assert.Equal(score.ToString(), first.scoreText.text);
-            panel.SwitchScore();
-            Game.Step(2);
+            World.Type("click SwitchScore");
             Assert.Equal("Time", panel.scoreTypeText.text);
-            Assert.Equal(System.TimeSpan.FromSeconds((int)CL_GameManager.gMan.GetGameTime()).ToString(@"hh\:mm\:ss"), first.scoreText.text);
+            Assert.Equal(System.TimeSpan.FromSeconds((int)time).ToString(@"hh\:mm\:ss"), first.scoreText.text);
         }
         finally
         {
             mode.gamemodeModule = null;
-            mode.steamLeaderboardName = "";
         }
     }
 
@@ -497,10 +467,9 @@ public class SaveTests
         progression.popupAsset = host.popupAsset;
         progression.deathList = host.deathList;
         go.SetActive(true);
-        Achievements("ACH_X");
         Assert.False(CL_ProgressionManager.HasProgressionUnlock("rope"));
 
-        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_X");
+        Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_RODGOD");
         Game.Step(30);
         Assert.Equal(10, CL_ProgressionManager.playerExperience);
         Assert.True(CL_ProgressionManager.HasProgressionUnlock("rope"));

@@ -31,7 +31,7 @@ public class StartTests
     }
 
     [Fact]
-    public void Kill_EndsTheRunWithTheScoreScreen_AndSavesIt()
+    public void Kill_EndsTheRunWithTheScoreScreen_AndSavesIt_AndItsRestartClimbsAgain()
     {
         World.Start();
 
@@ -41,6 +41,13 @@ public class StartTests
         string save = File.ReadAllText(World.DataFile("save.json"));
         Assert.Contains("ASCEND", save);
         Assert.Contains("deaths", save);
+
+        World.Screen.Clear();
+        World.Type("click Restart");
+        Game.Step(180);
+        Assert.Contains(World.Screen, l => l == "[header] ASCEND");
+        Assert.False(ENT_Player.playerObject.IsDead());
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

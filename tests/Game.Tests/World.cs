@@ -17,6 +17,8 @@ public static class World
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
         CommandConsole.cheatsEnabled = false;
         CommandConsole.hasCheated = false;
+        // An earlier test's old save leaves the upgrade dialogue due at the next menu.
+        StatManager.showUpgradeDialogue = false;
         Screen.Clear();
         Game.Output = Screen.Add;
         Game.Setup();
