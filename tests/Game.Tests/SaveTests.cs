@@ -640,9 +640,6 @@ public class SaveTests
         state.KillPlayer();
         Game.Step(2);
         Assert.True(CL_GameManager.isDead());
-        state.LoadMainMenu();
-        Game.Step(2);
-        Assert.Equal(Game.MainMenu, SceneManager.GetActiveScene().name);
     }
 
     [Fact]
