@@ -1,5 +1,6 @@
 // The host: does Unity's part for the game in src/ (registers what the built game would load,
-// builds the scenes, runs the frames, and is the keyboard and screen through the game's console).
+// builds the scenes, runs the frames, and is the keyboard, mouse and screen: host lines in
+// host/Lines.cs, anything else typed into the game's console).
 using System;
 using System.Collections.Generic;
 using Febucci.UI;
@@ -179,6 +180,7 @@ namespace Host
             return level;
         }
 
+        // A single-level mode played in Game-Main, with the mode screen's panel and the score screen.
         static M_Gamemode Mode(string name, string title, UI_GamemodeScreen_Panel panel, params M_Level[] levels)
         {
             M_Gamemode mode = ScriptableObject.CreateInstance<M_Gamemode>();
