@@ -117,17 +117,18 @@ namespace Host
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-        // Buttons and toggles a player can click now: active, enabled and interactable.
-        static List<Selectable> Clickable()
+        // The UI a player can use now: active, enabled and interactable.
+        static List<Selectable> Usable()
         {
-            return new List<Selectable>(Obj.FindObjectsOfType<Selectable>()).FindAll(s => s is IPointerClickHandler && s.isActiveAndEnabled && s.IsInteractable());
+            return new List<Selectable>(Obj.FindObjectsOfType<Selectable>()).FindAll(s => s.isActiveAndEnabled && s.IsInteractable());
         }
 
         // A left click as the event system's pointer gives it: the object is selected, then every
         // click handler on it is told.
         static void Click(string name)
         {
-            List<Selectable> all = Clickable();
+            // Buttons and toggles.
+            List<Selectable> all = Usable().FindAll(s => s is IPointerClickHandler);
             if (name == "")
             {
                 Output("Clickable: " + string.Join(", ", all.ConvertAll(s => s.name)));
@@ -159,12 +160,8 @@ namespace Host
         // event fires.
         static void Set(string name, string value)
         {
-            foreach (Selectable s in Obj.FindObjectsOfType<Selectable>())
+            foreach (Selectable s in Usable().FindAll(u => u.name == name))
             {
-                if (s.name != name || !s.isActiveAndEnabled || !s.IsInteractable())
-                {
-                    continue;
-                }
                 switch (s)
                 {
                     case Slider slider:
