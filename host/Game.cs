@@ -16,7 +16,7 @@ namespace Host
 {
     public static partial class Game
     {
-        public const string MainMenu = "Main-Menu", GameMain = "Game-Main";
+        public const string Intro = "Intro", MainMenu = "Main-Menu", GameMain = "Game-Main";
 
         // Where the screen's lines go (stdout in the program; tests may capture them).
         public static Action<string> Output = Console.WriteLine;
@@ -156,6 +156,7 @@ namespace Host
 
             StubHost.RegisterScene(MainMenu, BuildMainMenu);
             StubHost.RegisterScene(GameMain, BuildGameMain);
+            StubHost.RegisterScene(Intro, BuildIntro);
         }
 
         // The placeholder level: entrance, exit, spawn point, a floor and three handholds in reach
@@ -262,6 +263,18 @@ namespace Host
         #endregion
 
         #region Scenes
+
+        // The intro: a placeholder clip of one second, skipped by any key or ended a second after
+        // the clip, then the loading text under its panel while Main-Menu is let in.
+        public static void BuildIntro()
+        {
+            GameObject canvas = New("Canvas");
+            GameObject intro = New("Intro");
+            intro.AddComponent<UnityEngine.Video.VideoPlayer>().clip = new UnityEngine.Video.VideoClip { name = "intro", length = 1 };
+            UT_Intro ut = intro.AddComponent<UT_Intro>();
+            ut.loadScene = MainMenu;
+            ut.loadPercentageText = Text("LoadingText", Child("LoadingPanel", canvas.transform, Vector3.zero).transform);
+        }
 
         public static void BuildMainMenu()
         {
@@ -392,6 +405,8 @@ namespace Host
             ui.ascentHeader = Scrawl("AscentHeader", canvas.transform);
             ui.highscoreHeader = Scrawl("HighscoreHeader", canvas.transform);
             ui.tipHeader = Scrawl("TipHeader", canvas.transform);
+            // Where CL_AchievementManager.ShowAchievement announces an achievement.
+            Scrawl("AchievementText", canvas.transform).gameObject.AddComponent<UI_AchievementText>();
             ui.cheatTracker = Child("CheatTracker", canvas.transform, Vector3.zero);
             ui.cheatTracker.SetActive(false);
             // The game's UI input module, which an in-world computer swaps for its own.
@@ -656,7 +671,7 @@ namespace Host
             Input.StubReleaseKey(KeyCode.LeftShift);
         }
 
-        // Prints new console lines, header texts once fully typed, and a shown score screen.
+        // Prints new console lines, header and achievement texts once fully typed, and a shown score screen.
         static void Print()
         {
             if (CommandConsole.instance != null)
@@ -679,6 +694,10 @@ namespace Host
                 Show("ascent", ui.ascentHeader);
                 Show("highscore", ui.highscoreHeader);
                 Show("tip", ui.tipHeader);
+            }
+            if (CL_AchievementManager.textInstance != null)
+            {
+                Show("achievement", CL_AchievementManager.textInstance.GetComponent<UT_TextScrawl>());
             }
             if (StatManager.instance != null && StatManager.instance.GetScoreScreen() != null)
             {

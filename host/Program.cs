@@ -11,7 +11,7 @@ namespace Host
         public static int Main(string[] args)
         {
             Game.Setup();
-            Game.Load(args.Length > 0 ? args[0] : Game.MainMenu);
+            Game.Load(args.Length > 0 ? args[0] : Game.Intro);
             // Let the scene settle (loading, intro texts) before the first line.
             Game.Step(180);
             string line;

@@ -345,6 +345,7 @@ public class SaveTests
         Game.Step(90);
         Assert.True(CL_AchievementManager.GetAchievementValue("ACH_50ROACHES"));
         Assert.True(new Steamworks.Data.Achievement("ACH_50ROACHES").State);
+        Assert.Contains(World.Screen, l => l.StartsWith("[achievement] <size=30>ACH_50ROACHES"));
         Assert.Equal(xp + 10, CL_ProgressionManager.playerExperience);
 
         Place<UT_AchievementSetter>("Setter").GetAchievement("ACH_PIPEWORKS");

@@ -6,6 +6,17 @@ using Xunit;
 public class StartTests
 {
     [Fact]
+    public void Intro_AKeyDuringTheClipSkipsIt_ShowsLoading_AndLetsTheMainMenuIn()
+    {
+        World.Start(Game.Intro, 10);
+
+        Assert.Contains("Loading: 0%", World.Type("press Space") + World.Type("screen"));
+        Game.Step(30);
+        Assert.Equal(Game.MainMenu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Contains("Play", World.Type("click"));
+    }
+
+    [Fact]
     public void MainMenu_WritesSettingsAndSave_AndHelpListsCommands()
     {
         World.Start(Game.MainMenu);
