@@ -243,6 +243,8 @@ public class AnnouncementController : MonoBehaviour
 
         // Play tone
         AnnouncementSource announcer = FindClosestAnnouncer(CL_GameManager.gMan.localPlayer.transform.position);
+        if (announcer == null)
+            yield break;
         if (tone != null)
         {
 
