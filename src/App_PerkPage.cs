@@ -62,7 +62,8 @@ public class App_PerkPage : MonoBehaviour
     private void OnEnable()
     {
         GenerateIcons();
-        CheckIronKnuckle();
+        if (window != null)
+            CheckIronKnuckle();
     }
 
 
