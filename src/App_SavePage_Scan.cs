@@ -48,7 +48,7 @@ public class App_SavePage_Scan : MonoBehaviour
         // The foreground swaps twice as often as the image.
         if (foregroundTime >= 0.5f)
         {
-            foreground.sprite = sprites[Random.Range(0, sprites.Count)];
+            foreground.sprite = foregroundSprites[Random.Range(0, foregroundSprites.Count)];
             foregroundTime = 0;
             if (imageAudio != null && imageAudio.Count > 0)
             {

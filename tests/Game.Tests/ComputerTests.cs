@@ -696,6 +696,7 @@ public class ComputerTests
         scan.foreground = Add<Image>("Foreground", scan.transform);
         scan.crosshair = UI("Crosshair", scan.transform).transform;
         scan.sprites = new List<Sprite> { Picture("brain", 8), Picture("skull", 8) };
+        scan.foregroundSprites = new List<Sprite> { Picture("lines", 8) };
         page.scanFinishWindow = Window("ScanFinish", out RectTransform _);
         OS_Computer_Interface ci = Computer("pc6");
         OS_Manager os = ci.GetComputer();
