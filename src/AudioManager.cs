@@ -283,7 +283,7 @@ public class AudioManager : MonoBehaviour
 
         auds[a].clip = musicLibrary[t].clip;
         auds[a].loop = musicLibrary[t].loop;
-        auds[a].volume = musicLibrary[t].volume;
+        auds[a].volume = musicLibrary[t].volume * volume;
         auds[a].Play();
 
         CommandConsole.Log("Playing Track: " + t);
