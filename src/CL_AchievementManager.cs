@@ -328,7 +328,7 @@ public class CL_AchievementManager : MonoBehaviour
 		{
 			if (!instance.achievementDictionary[name].CheckTags(CL_GameManager.GetBaseGamemode()))
 			{
-				if (instance.achievementDictionary[name].CheckTags(CL_GameManager.GetCurrentGamemode()))
+				if (!instance.achievementDictionary[name].CheckTags(CL_GameManager.GetCurrentGamemode()))
 				{
 					return;
 				}

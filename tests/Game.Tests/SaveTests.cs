@@ -359,6 +359,11 @@ public class SaveTests
         visit.LogData();
         Assert.True(CL_AchievementManager.GetAchievementValue("ACH_HABITATION"));
         Assert.True(CL_AchievementManager.GetAchievementValue("ACH_PIPEWORKS"));
+        // One kept to modes with a tag that neither this mode nor its base has is refused.
+        CL_AchievementManager.instance.achievementCollections[0].achievements.Find(a => a.id == "ACH_ROCKETJUMP").modeTagWhitelist = new List<string> { "rockets" };
+        NewScene();
+        CL_AchievementManager.SetAchievementValue("ACH_ROCKETJUMP", true);
+        Assert.False(CL_AchievementManager.GetAchievementValue("ACH_ROCKETJUMP"));
 
         Restart();
         Assert.True(StatManager.saveData.GetFlagState("ACH_50ROACHES"));
