@@ -53,7 +53,7 @@ public class CL_GameTracker : MonoBehaviour
 
             if (CL_GameManager.gMan.localPlayer != null)
             {
-                session.maxHeight = CL_GameManager.gMan.localPlayer.transform.position.y;
+                session.maxHeight = Mathf.Max(session.maxHeight, CL_GameManager.gMan.localPlayer.transform.position.y);
             }
 
         }

@@ -588,11 +588,17 @@ public class SaveTests
         bell.updateType = UT_TrackObject.UpdateType.everything;
         Game.Step(40);
         bell.transform.position = new Vector3(0, 3, 0);
+        // The run's height is the highest the player reached, not where they fell to.
+        Vector3 start = ENT_Player.playerObject.transform.position;
+        ENT_Player.playerObject.Teleport(new Vector3(0, 30, 0));
+        Game.Step(40);
+        ENT_Player.playerObject.Teleport(start);
         Game.Step(40);
         World.Type("kill", 300);
         string data = File.ReadAllText(World.DataFile("gameData.dat"));
         Assert.Contains("\"id\":\"Bell:", data);
         Assert.Contains("\"type\":1", data);
+        Assert.True(CL_GameTracker.session.maxHeight > 25, "max height " + CL_GameTracker.session.maxHeight);
 
         GameObject trackerPrefab = new GameObject("Tracker");
         trackerPrefab.SetActive(false);
@@ -612,6 +618,14 @@ public class SaveTests
         Input.StubReleaseKey(KeyCode.Quote);
         Game.Step(300);
         Assert.Contains(replay.trackedObjects, t => t.name == "Bell" && t.objectType == "bell");
+        // Played again, the replay starts over from its first tick with new icons.
+        Input.StubPressKey(KeyCode.Quote);
+        Game.Step(1);
+        Input.StubReleaseKey(KeyCode.Quote);
+        Game.Step(300);
+        Assert.Single(replay.trackedObjects, t => t.name == "Bell");
+        // Start and End, and an icon per tracked object.
+        Assert.Equal(replay.trackedObjects.Count + 2, replay.transform.childCount);
     }
 
     [Fact]
