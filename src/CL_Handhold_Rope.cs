@@ -157,7 +157,7 @@ public class CL_Handhold_Rope : CL_Handhold
         {
             if (Mathf.Abs(sumMagnitude) > vector1Magnitude)
             {
-                sumMagnitude = -vector1Magnitude * Mathf.Sign(sumMagnitude);
+                sumMagnitude = vector1Magnitude * Mathf.Sign(sumMagnitude);
             }
         }
 
