@@ -85,7 +85,6 @@ public class CL_HoldButton : MonoBehaviour, Clickable, ValueControl
                     canUse = false;
 
                 finishEvent.Invoke();
-                stopEvent.Invoke();
 
                 hasFinished = true;
 
@@ -100,7 +99,6 @@ public class CL_HoldButton : MonoBehaviour, Clickable, ValueControl
                     canUse = false;
 
                 finishEvent.Invoke();
-                stopEvent.Invoke();
 
                 hasFinished = true;
                 Stop();
@@ -149,12 +147,14 @@ public class CL_HoldButton : MonoBehaviour, Clickable, ValueControl
 
     public void StopInteract(ENT_Player p, string s = "")
     {
-        Stop();
+        bool wasHolding = holding;
+        if (wasHolding)
+            Stop();
         player = null;
 
 
-        // Releasing counts as failure unless curValue is above maxValue.
-        if (curValue <= maxValue)
+        // Releasing mid-hold counts as failure unless curValue is above maxValue.
+        if (wasHolding && curValue <= maxValue)
             failEvent.Invoke();
 
 
