@@ -343,10 +343,13 @@ public class CL_Prop : GameEntity, Clickable
 
     public override bool Damage(float amount, string type)
     {
-        var hitSound = GetSoundFromVelocity(hitSounds, amount);
-        hitAud.clip = hitSound.clip[UnityEngine.Random.Range(0, hitSound.clip.Count)];
-        hitAud.volume = volume * hitSound.maxVolume;
-        hitAud.Play();
+        if (hitSounds.Count > 0)
+        {
+            var hitSound = GetSoundFromVelocity(hitSounds, amount);
+            hitAud.clip = hitSound.clip[UnityEngine.Random.Range(0, hitSound.clip.Count)];
+            hitAud.volume = volume * hitSound.maxVolume;
+            hitAud.Play();
+        }
         
         if (type == "drone")
             amount *= 0.25f;
