@@ -226,6 +226,7 @@ public class CL_SaveManager : MonoBehaviour
 
         yield return new WaitForSecondsRealtime(1f);
 
+        Time.timeScale = 1f;
         AudioManager.instance.gameMixer.audioMixer.SetFloat("pitch", 1f);
 
     }
