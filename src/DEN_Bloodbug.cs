@@ -386,7 +386,8 @@ public class DEN_Bloodbug : Denizen
         }
 
         rigid.AddForce(targetMoveVector);
-        ApplyBankingRotation();
+        if (moveState != MovementState.landed)
+            ApplyBankingRotation();
     }
 
     void Crawl()
