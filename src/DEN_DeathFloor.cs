@@ -533,12 +533,16 @@ public class DEN_DeathFloor : GameEntity
         base.OffsetEntity(amount);
         StartCoroutine(ey());
     }
+    private int offsetSuspendCount;
+    private bool activeBeforeOffset;
     IEnumerator ey()
     {
         // Activity is suspended for one second after an offset, then the earlier state comes back.
-        bool wasActive = active;
+        if (offsetSuspendCount == 0) activeBeforeOffset = active;
+        offsetSuspendCount++;
         active = false;
         yield return new WaitForSeconds(1);
-        active = wasActive;
+        offsetSuspendCount--;
+        if (offsetSuspendCount == 0) active = activeBeforeOffset;
     }
 }

@@ -535,6 +535,12 @@ public class CreatureTests
     {
         World.Start();
         DEN_DeathFloor goo = Goo(30);
+        // Two world shifts within a second hold the goo still until a second after the last.
+        goo.OffsetEntity(1);
+        Game.Step(30);
+        goo.OffsetEntity(1);
+        Game.Step(120);
+        Assert.True(goo.IsActive());
         goo.SetActive(false);
         UT_GooController controller = Place<UT_GooController>("GooController", new Vector3(0, 20, 0));
         UT_GooTrigger trigger = Place<UT_GooTrigger>("GooTrigger", new Vector3(0, -5, 0));
