@@ -81,11 +81,14 @@ public class DEN_EngravedDoor : MonoBehaviour
         // With sightDistance 20, a distance of 6 gives 1 - 10/20 = 0.5. The blend reaches 0 at
         // sightDistance - 4 or farther.
         proximityBlend = 1 - Mathf.Clamp01((dist + 4f) / vision.sightDistance);
+        proximityDebuff.SetMultiplier(proximityBlend);
         // Past 1.5 times the sight distance, only the look blend decays and FX keep being queued.
         // There is no pull, swing, damage or kill.
         if (dist > vision.sightDistance * 1.5f)
         {
             lookBlend = Mathf.Lerp(lookBlend, 0, Time.deltaTime * 1f);
+            lookDebuff.SetMultiplier(lookBlend);
+            aud.volume = Mathf.Lerp(0, audioVolume, lookBlend);
             DataLerp();
             return;
         }
