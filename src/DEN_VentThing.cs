@@ -713,7 +713,7 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
                         }
                         dir = ((reachPath.vectorPath[currentWaypoint] + navOffset) - hand.position).normalized;
 
-                    } else if(currentWaypoint == targetWaypointIndex)
+                    } else if(currentWaypoint == targetWaypointIndex && targetPath != null && targetPath.vectorPath != null && targetPath.vectorPath.Count > 0)
                     {
                         reachPath = targetPath;
                         targetWaypointIndex = targetPath.path.Count - 1;
@@ -989,6 +989,10 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
                 arms.Add(Instantiate(armAsset, transform).transform);
                 armRenderers.Add(arms[arms.Count - 1].GetComponent<MeshRenderer>());
             }
+            if (i >= arms.Count)
+            {
+                break;
+            }
 
             if (i == useableArms)
             {
@@ -1057,7 +1061,10 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
     /// </summary>
     public override bool Damage(float amount, string type)
     {
-        DropTarget();
+        if (hasGrabbedTarget)
+        {
+            DropTarget();
+        }
         retreatTime = 5;
         retreating = true;
         if (base.Damage(amount, type))

@@ -515,7 +515,10 @@ public class CreatureTests
         World.Start();
         DEN_VentThing vent = VentThing(Player.transform.position + new Vector3(0, 0.5f, 5));
         float health = Player.health;
-        for (int i = 0; i < 600 && Player.health == health; i++)
+        // Struck before it holds anyone, it only retreats.
+        vent.Damage(1, "Hammer");
+        Assert.Equal(health, Player.health);
+        for (int i = 0; i < 1200 && Player.health == health; i++)
         {
             Game.Step();
         }
