@@ -55,7 +55,7 @@ public class ENV_Rope : MonoBehaviour
     {
         Vector3 basePos = transform.position;
 
-        targetRigidbody = target.GetComponent<Rigidbody>();
+        targetRigidbody = target ? target.GetComponent<Rigidbody>() : null;
         // There is one more node than there are mesh children, because each mesh spans node i to
         // i+1. Four children give five nodes, and the last node has no mesh.
         for (int i = 0; i < meshRoot.transform.childCount + 1; i++)
@@ -69,7 +69,7 @@ public class ENV_Rope : MonoBehaviour
         }
 
         // A small random push so the rope doesn't start out hanging perfectly still.
-        targetRigidbody.AddForce(UnityEngine.Random.insideUnitSphere * 3f);
+        if (targetRigidbody != null) targetRigidbody.AddForce(UnityEngine.Random.insideUnitSphere * 3f);
     }
 
     private void OnEnable()
