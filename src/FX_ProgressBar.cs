@@ -55,9 +55,12 @@ public class FX_ProgressBar : MonoBehaviour
         }
 
         // After SetValue the image alpha drops from 1 to 0 over about one second.
-        Color c = imageRenderer.color;
-        c.a = opacity;
-        imageRenderer.color = c;
+        if (imageRenderer)
+        {
+            Color c = imageRenderer.color;
+            c.a = opacity;
+            imageRenderer.color = c;
+        }
 
         if (opacity > 0)
         {
