@@ -176,6 +176,11 @@ public class HandItem_BlinkEye : HandItem
                     }
                 }
             }
+            else if (hitBlinkable != null)
+            {
+                hitBlinkable.OnBlinkEnd();
+                hitBlinkable = null;
+            }
 
             Physics.queriesHitBackfaces = false;
 
