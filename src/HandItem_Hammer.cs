@@ -107,7 +107,7 @@ public class HandItem_Hammer : HandItem
                     {
                         CL_Handhold handHold = ot.GetComponent<CL_Handhold>();
 
-                        if (handHold.secure == false)
+                        if (handHold != null && handHold.secure == false)
                         {
                             // Direction is measured from a point 1 unit in front of the camera.
                             Vector3 handDir = (handHold.transform.position - (Camera.main.transform.forward + Camera.main.transform.position)).normalized;
@@ -223,7 +223,7 @@ public class HandItem_Hammer : HandItem
                     {
                         entity.AddForceAtPosition(Camera.main.transform.forward * 40, hit.point);
 
-                        CL_Prop p1 = GetComponent<CL_Prop>();
+                        CL_Prop p1 = entity.GetComponent<CL_Prop>();
 
                         if(p1 != null)
                         {
@@ -243,7 +243,7 @@ public class HandItem_Hammer : HandItem
                     {
                         entity.AddForceAtPosition(Camera.main.transform.forward * 40, hit.point);
 
-                        CL_Prop p1 = GetComponent<CL_Prop>();
+                        CL_Prop p1 = entity.GetComponent<CL_Prop>();
 
                         if (p1 != null)
                         {

@@ -421,6 +421,26 @@ public class PlayerTests
         }
         Assert.True(placed.secure);
         Assert.True(placed.transform.position.z > p.transform.position.z + 1.8f, "hammered in to " + placed.transform.position.z);
+
+        // A stuck prop with no hit sounds comes loose: struck as an entity through its breaking
+        // velocity, as a damageable through its stuck health.
+        foreach (string tag in new[] { "Entity", "Damageable" })
+        {
+            GameObject crate = Box("Crate", p.transform.position + new Vector3(0, 0, 1.4f), new Vector3(0.4f, 2, 0.4f));
+            crate.AddComponent<ObjectTagger>().tags.AddRange(new[] { tag, "Prop" });
+            crate.AddComponent<Rigidbody>().useGravity = false;
+            CL_Prop prop = crate.AddComponent<CL_Prop>();
+            prop.stuck = true;
+            prop.stuckHealth = 1;
+            prop.stuckStrength = tag == "Entity" ? 0.5f : 100;
+            Game.Step(2);
+            Press("Fire2");
+            hammer.Hit();
+            hammer.Ready();
+            Game.Step(2);
+            Assert.False(prop.stuck, tag);
+            Object.DestroyImmediate(crate);
+        }
     }
 
     [Fact]
