@@ -77,7 +77,7 @@ public class IK_Controller : MonoBehaviour
 
         private void FindLockSurface()
         {
-            Vector3 castingDir = ik.transform.InverseTransformDirection(raycastDirection);
+            Vector3 castingDir = ik.transform.TransformDirection(raycastDirection);
 
             float radius = 0.5f;
 
