@@ -42,7 +42,7 @@ public class Item_Interactor_Floppy : Item_Interactor
             {
                 // For a reader, the item is dropped at the reader's position first and then handed
                 // to it.
-                if(reader != null)
+                if(reader != null && reader.CanInteract(curhand.GetPlayer(), curhand))
                 {
                     curhand.DropItem(reader.transform.position);
                     reader.InsertFloppy(curhand.GetPlayer(), item);
