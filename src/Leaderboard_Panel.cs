@@ -218,7 +218,7 @@ public class Leaderboard_Panel : MonoBehaviour
             Steamworks.Friend friend = new Steamworks.Friend(scores[i].User.Id);
             // Each avatar is awaited in turn, so later rows stay hidden until this one arrives.
             Steamworks.Data.Image? image = await friend.GetMediumAvatarAsync();
-            Texture2D tex = SteamManager.ConvertSteamIcon(image.Value);
+            Texture2D tex = image.HasValue ? SteamManager.ConvertSteamIcon(image.Value) : null;
             scoreObjects[i].profile.texture = tex;
 
             // Colors are set on both branches because rows are reused between refreshes.
