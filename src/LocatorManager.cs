@@ -38,7 +38,8 @@ public class LocatorManager : MonoBehaviour
     void OnEnable() => StartCoroutine(GridUpdateLoop());
 
     /// <summary>
-    /// Fewer than count results in the scanned cells fall back to a full scan. Locators not yet
+    /// Fewer than count results in the scanned cells, or results that nearer unscanned cells could
+    /// still beat, fall back to a full scan. Locators not yet
     /// bucketed are found only by that fallback.
     /// </summary>
     public List<UT_Locator> GetClosestLocatorsFast(Vector3 pos, int count, bool onlyActive = true)
@@ -51,8 +52,9 @@ public class LocatorManager : MonoBehaviour
 
         var center = WorldToCell(pos);
 
-        // 1) Expand by Chebyshev shells until we have enough
-        for (int r = 0; r <= maxShells && result.Count < count; r++)
+        // 1) Expand by Chebyshev shells until the count closest are known
+        bool settled = false;
+        for (int r = 0; r <= maxShells && !settled; r++)
         {
             foreach (var cell in Shell(center, r))
             {
@@ -68,10 +70,17 @@ public class LocatorManager : MonoBehaviour
                     result.Add(l);
                 }
             }
+
+            // Every locator outside shells 0..r is more than r * cellSize away from pos.
+            if (result.Count >= count)
+            {
+                float kth = result.Select(l => (l.transform.position - pos).sqrMagnitude).OrderBy(v => v).ElementAt(count - 1);
+                settled = kth <= (r * cellSize) * (r * cellSize);
+            }
         }
 
-        // 2) Fallback: if not enough found, do an LINQ full scan (sorted by distance, then cap to count)
-        if (result.Count < count)
+        // 2) Fallback: if not enough found or not settled, do an LINQ full scan (sorted by distance, then cap to count)
+        if (!settled)
         {
             result.AddRange(GetClosestLocatorsFullScan(pos, count, onlyActive));
             // The full scan returns locators already found in the shells, so Distinct drops the
