@@ -208,7 +208,10 @@ public class M_Gamemode : ScriptableObject, WorldGenerator
                 leaderboardTime = leaderboardTime * 100;
                 break;
             case TimeScoreMeasure.minutes:
-                leaderboardTime = leaderboardTime / 10;
+                leaderboardTime = leaderboardTime / 60;
+                break;
+            case TimeScoreMeasure.hours:
+                leaderboardTime = leaderboardTime / 3600;
                 break;
         }
 
