@@ -133,11 +133,16 @@ public class M_Level : MonoBehaviourGizmos
             // them.
             targetLevel.UpdateSeedables();
 
-            // States are only queued at this point. They play a frame after OnLevelActivate,
-            // through ResetOnEnable.
+            // States are marked active for saving and queued at this point. They play a frame
+            // after OnLevelActivate, through ResetOnEnable. "onLoad" and "onDiskReload" stay
+            // unmarked, as every save adds them again.
             foreach(var state in data.activeStates)
             {
                 targetLevel.AddEnableLoadState(state);
+                foreach (var item in targetLevel.loadStates)
+                {
+                    if (item.name == state && state != "onLoad" && state != "onDiskReload") item.state = true;
+                }
             }
 
             if (loadEntities)
