@@ -202,7 +202,7 @@ public class M_Region : ScriptableObject
             {
                 // The level just placed is excluded, so an exhausted pool cannot repeat it back to
                 // back.
-                RefillLevelList(subregionList[subregionListCount], levelList[levelList.Count-1]);
+                RefillLevelList(subregionList[subregionListCount], levelList.Count > 0 ? levelList[levelList.Count-1] : null);
             }
 
             //Grab random level from the level order.
@@ -266,8 +266,9 @@ public class M_Region : ScriptableObject
                 //before we refresh which is what happens if we call refresh after removing it from the list.
                 if(finalSubregionList.Count > 1)
                 {
-                    if(subregionList[subregionListCount] != subregionList[subregionListCount + 1]){ 
-                        RefillLevelList(subregionList[subregionListCount + 1], levelList[levelList.Count-1]);
+                    int nextSubregionIndex = (subregionListCount + 1) % Math.Min(finalSubregionList.Count, subregionList.Count);
+                    if(subregionList[subregionListCount] != subregionList[nextSubregionIndex]){ 
+                        RefillLevelList(subregionList[nextSubregionIndex], levelList[levelList.Count-1]);
                     }
                 }
                 else
@@ -280,7 +281,7 @@ public class M_Region : ScriptableObject
 
 
                 //This check counts the times we go through the full list of subregions. 
-                if (subregionListCount > finalSubregionList.Count-1)
+                if (subregionListCount > Math.Min(finalSubregionList.Count, subregionList.Count)-1)
                 {
                     subRegionFullCycled = true;
                     subregionListCount = 0;
@@ -321,7 +322,7 @@ public class M_Region : ScriptableObject
     private void RefillLevelList(M_Subregion currentSubRegion, M_Level lastLevel = null)
     {
         // Built from allLevels rather than the subregion's own list, so only levels that passed
-        // their spawn roll appear, each once.
+        // their spawn roll appear, each once, unless none of the subregion's levels passed.
         levelOrdering = new List<M_Level>();
         //Create level list
         foreach (M_Level level in allLevels)
@@ -330,6 +331,22 @@ public class M_Region : ScriptableObject
             if (levelOrdering.Contains(level) == false && currentSubRegion.levels.Contains(level) == true)
             {
                 level.region = this;
+                levelOrdering.Add(level);
+            }
+        }
+
+        if (levelOrdering.Count == 0)
+        {
+            // Falls back to the subregion's own levels that may spawn, or all of them, when none
+            // passed their spawn roll.
+            List<M_Level> fallback = currentSubRegion.levels.FindAll(l => l.CanSpawn());
+            foreach (M_Level level in fallback.Count > 0 ? fallback : currentSubRegion.levels)
+            {
+                if (!level.setCustomRegionInfo)
+                {
+                    level.region = this;
+                    level.subRegion = currentSubRegion;
+                }
                 levelOrdering.Add(level);
             }
         }
