@@ -82,7 +82,8 @@ public class OS_Window : MonoBehaviour
 		}
 
         openEvent.Invoke();
-        SetWindowName(file.fileInfo.name);
+        if (file)
+            SetWindowName(file.fileInfo.name);
         openAction?.Invoke();
     }
 
