@@ -47,7 +47,10 @@ public class PerkModule_ItemAdder : PerkModule
 
         foreach(Item_Object o in itemsToAdd)
         {
-            Debug.Log(o.name);
+            if (o != null)
+            {
+                Debug.Log(o.name);
+            }
         }
 
         List<Item> adding = new List<Item>();
