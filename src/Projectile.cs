@@ -200,7 +200,7 @@ public class Projectile : MonoBehaviourGizmos
                             }
                         }
                     }
-                    if (!applied)
+                    if (!applied && useHitEffects && this.hitEffect != null)
                     {
                         GameObject hitEffect = Instantiate(this.hitEffect, hit.point, transform.rotation);
                         hitEffect.transform.parent = WorldLoader.GetCurrentLevelParentRoot();
@@ -218,7 +218,8 @@ public class Projectile : MonoBehaviourGizmos
                     {
                         AudioManager.PlaySound(hitSound, transform.position);
                     }
-                    Destroy(gameObject);
+                    if (destroyOnHit)
+                        Destroy(gameObject);
                 }
             }
         }
