@@ -35,9 +35,11 @@ public class RopeSimulation
     {
         // Apply forces to each rope segment
 
+        Vector3[] previousPositions = new Vector3[ropeSegments.Count];
         for (int i = 1; i < ropeSegments.Count; i++)
         {
             RopeSegment segment = ropeSegments[i];
+            previousPositions[i] = segment.Position;
             Vector3 velocity = segment.Velocity + gravity * Time.deltaTime;
             segment.Velocity = velocity;
             segment.Position += velocity * Time.deltaTime;
@@ -47,6 +49,14 @@ public class RopeSimulation
         for (int i = 0; i < 50; i++)
         {
             ApplyConstraints(startPosition);
+        }
+
+        if (Time.deltaTime > 0f)
+        {
+            for (int i = 1; i < ropeSegments.Count; i++)
+            {
+                ropeSegments[i].Velocity = (ropeSegments[i].Position - previousPositions[i]) / Time.deltaTime;
+            }
         }
     }
 
