@@ -40,7 +40,7 @@ public class SessionEventModule_AddModuleAfterTrigger : SessionEventModule
                         AddModules();
                     }
                 } else {
-                    if (sessionEvent.startSubregion.subregionName != CL_EventManager.currentSubregion.subregionName) {
+                    if (CL_EventManager.currentSubregion == null || sessionEvent.startSubregion.subregionName != CL_EventManager.currentSubregion.subregionName) {
                         AddModules();
                     }
                 }

@@ -28,9 +28,12 @@ public class EventsTests
     }
 
     // A level piece entered the way WorldLoader enters it.
-    static M_Level EnterLevel(string name, params SessionEvent[] events)
+    static M_Level EnterLevel(string name, params SessionEvent[] events) => EnterLevel(name, null, events);
+
+    static M_Level EnterLevel(string name, M_Subregion subregion, params SessionEvent[] events)
     {
         M_Level level = new GameObject(name).AddComponent<M_Level>();
+        level.subRegion = subregion;
         SessionEventList list = ScriptableObject.CreateInstance<SessionEventList>();
         list.events = new List<SessionEvent>(events);
         level.sessionEventLists.Add(list);
@@ -152,6 +155,22 @@ public class EventsTests
         Game.Step(2);
         Assert.Equal(1, Count("left the level"));
         Assert.False(buffs.HasBuffContainer("storm"));
+
+        // Leaving a subregion for a level in none adds the after-subregion modules and stops the
+        // event, so the next level that lists it starts it again.
+        M_Subregion cave = ScriptableObject.CreateInstance<M_Subregion>();
+        cave.subregionName = "cave";
+        SessionEvent inCave = Event("ev_cave", SessionEvent.EventStart.startOfLevel, Print("in the cave"),
+            new SessionEventModule_AddModuleAfterTrigger { triggerEvent = SessionEventModule_AddModuleAfterTrigger.TriggerEvent.afterSubregion, modules = new List<SessionEventModule> { Print("left the cave") } },
+            new SessionEventModule_StopEventAfterExit { exitEvent = SessionEventModule_StopEventAfterExit.ExitEvent.afterSubregion });
+        EnterLevel("M_Level_Cave", cave, inCave);
+        Game.Step(2);
+        EnterLevel("M_Level_Out");
+        Game.Step(2);
+        Assert.Equal(1, Count("left the cave"));
+        EnterLevel("M_Level_Cave2", cave, inCave);
+        Game.Step(2);
+        Assert.Equal(2, Count("in the cave"));
     }
 
     [Fact]
