@@ -38,12 +38,11 @@ public class SessionEventModule_StopEventAfterExit : SessionEventModule
                         sessionEvent.StopEvent();
                     }
                 }
-                else if(sessionEvent.startSubregion.subregionName != CL_EventManager.currentSubregion.subregionName)
+                else if(CL_EventManager.currentSubregion == null || sessionEvent.startSubregion.subregionName != CL_EventManager.currentSubregion.subregionName)
                 {
-                    // Compared by name. currentSubregion has to be non-null here, because its name
-                    // is read.
+                    // Compared by name. Leaving for no current subregion also stops the event.
                     sessionEvent.StopEvent();
-                    Debug.Log($"Ending Event {sessionEvent} - Moved from {sessionEvent.startSubregion.subregionName} to {CL_EventManager.currentSubregion.subregionName}");
+                    Debug.Log($"Ending Event {sessionEvent} - Moved from {sessionEvent.startSubregion.subregionName} to {(CL_EventManager.currentSubregion != null ? CL_EventManager.currentSubregion.subregionName : "none")}");
                 }
                 break;
             case ExitEvent.afterLevel:
