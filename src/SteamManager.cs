@@ -59,6 +59,7 @@ public class SteamManager : MonoBehaviour
             return;
         SteamManager.hasShutdown = true;
         SteamClient.RunCallbacks();
+        SteamClient.Shutdown();
     }
 
     public static Texture2D ConvertSteamIcon(Steamworks.Data.Image image)
