@@ -319,7 +319,7 @@ public class TheClamberer : MonoBehaviour
         {
             Vector3 pToG = (grabTarget-dPos);
             Vector3 pUp = parent.up;
-            float gUpDistance = Vector3.Dot(grabTarget,pUp);
+            float gUpDistance = Vector3.Dot(pToG,pUp);
             float gDistance = Vector3.Distance(parent.position, grabTarget);
 
 
