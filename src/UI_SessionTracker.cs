@@ -219,9 +219,14 @@ public class UI_SessionTracker : MonoBehaviour
     }
 
     /// <summary>
-    /// Resets only the clock and tick queue; trackers from an earlier run stay in the dictionary.
+    /// Resets the clock and tick queue, and removes trackers from an earlier run.
     /// </summary>
     public void StartShowcase(){
+        foreach(ObjectTracker tracker in trackedObjects){
+            Destroy(tracker.trackerGameObject);
+        }
+        trackedObjects.Clear();
+        trackedObjectsDict.Clear();
         readTime = 0;
         loadedSession = CL_GameTracker.LoadData();
         sessionTickQueue = new Queue<CL_GameTracker.Session.Tick>(loadedSession.ticks);
