@@ -25,6 +25,10 @@ public class UI_TextHints : MonoBehaviour
 
         SettingsManager.SettingsRefreshUpdate += ReloadText;
     }
+    private void OnDestroy()
+    {
+        SettingsManager.SettingsRefreshUpdate -= ReloadText;
+    }
     private void OnEnable()
     {
         if (text == null)
