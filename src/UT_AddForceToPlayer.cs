@@ -7,9 +7,9 @@ public class UT_AddForceToPlayer : MonoBehaviourGizmos
 
     public void AddForce()
     {
-        // The force goes through InverseTransformVector, so rotating or scaling this object
+        // The force goes through TransformVector, so rotating or scaling this object
         // changes the vector that is applied.
-        ENT_Player.playerObject.AddForce(transform.InverseTransformVector(force));
+        ENT_Player.playerObject.AddForce(transform.TransformVector(force));
     }
 
     public override void DrawGizmos()
@@ -18,7 +18,7 @@ public class UT_AddForceToPlayer : MonoBehaviourGizmos
         if (GizmoContext.InSelection(this))
         {
             // The arrow draws the same converted vector that AddForce applies.
-            Draw.Arrow(transform.position, transform.position + transform.InverseTransformVector(force), Color.yellow);
+            Draw.Arrow(transform.position, transform.position + transform.TransformVector(force), Color.yellow);
         }
     }
 }
