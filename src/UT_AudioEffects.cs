@@ -78,6 +78,10 @@ public class UT_AudioEffects : MonoBehaviour
         {
 			aud.Play();
         }	
+		if (!lerpVolume)
+		{
+			aud.volume = f;
+		}
 		// The volume only moves toward this target while lerpVolume is on.
 		targetVolume = f;
 	}
