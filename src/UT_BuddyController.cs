@@ -21,6 +21,10 @@ public class UT_BuddyController : MonoBehaviour
 
     public void PlayBuddyEvent()
     {
+        if (buddy == null)
+        {
+            return;
+        }
         buddy.PlayEvent(buddyEvent);
     }
 
