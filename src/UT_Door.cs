@@ -99,10 +99,12 @@ public class UT_Door : MonoBehaviourGizmos
 		if(space == UseSpace.World)
         {
 			transform.position = Vector3.LerpUnclamped(startPos, endPos, multiplier);
+			transform.rotation = Quaternion.SlerpUnclamped(startRot, endRot, multiplier);
         }
         else
         {
 			transform.localPosition = Vector3.LerpUnclamped(startPos, endPos, multiplier);
+			transform.localRotation = Quaternion.SlerpUnclamped(startRot, endRot, multiplier);
 		}
 
 	}
@@ -193,6 +195,7 @@ public class UT_Door : MonoBehaviourGizmos
 			// move.x runs along right, move.y along forward and move.z along up, using the axes at
 			// the moment this runs.
 			Vector3 worldDir = transform.forward * move.y + transform.right * move.x + transform.up * move.z;
+			if (transform.parent != null) { worldDir = transform.parent.InverseTransformVector(worldDir); }
 			endPos = startPos + worldDir;
 			startRot = transform.localRotation;
 			endRot = startRot * Quaternion.Euler(rotate);
