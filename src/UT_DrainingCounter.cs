@@ -14,7 +14,7 @@ public class UT_DrainingCounter : UT_Counter
     {
         // count tracks the rounded curCount, so it falls by about drainSpeed per second.
         count = Mathf.RoundToInt(curCount);
-        if (curCount > 0)
+        if (!locked && curCount > 0)
         {
             curCount -= Time.deltaTime * drainSpeed;
         }
@@ -22,11 +22,12 @@ public class UT_DrainingCounter : UT_Counter
 
     public override void AddCount(int i)
     {
+        if (locked) return;
         base.AddCount(i);
 
         if (count >= maxCount)
         {
-            if (lockAtMax)
+            if (lockAtMax && !resetAtMax)
             {
                 locked = true;
             }
