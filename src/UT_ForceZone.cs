@@ -51,7 +51,9 @@ public class UT_ForceZone : UT_TriggerBase
             // list. The rest of this step is skipped, including the audio and base.FixedUpdate.
             if(e == null)
             {
-                gameEntities.Remove(e);
+                int i = gameEntities.IndexOf(e);
+                base.RemoveIndexFromTrigger(i);
+                gameEntities.RemoveAt(i);
                 return;
             }
 
