@@ -105,6 +105,8 @@ public class UT_Locator : MonoBehaviourGizmos
         /// </summary>
         public UT_Locator GetFirstLocator()
         {
+            if (locators == null || locators.Count == 0)
+                return null;
             return locators[0];
         }
     }
