@@ -58,7 +58,7 @@ public class UT_MeshDecalProjector : MonoBehaviourGizmos
         decal.transform.position = position;
         // Local +Z points into the surface, so local x and y run along it and z measures depth.
         decal.transform.rotation = Quaternion.LookRotation(-normal); // Align decal with the surface normal
-        decal.transform.localScale = Vector3.one * decalSize;
+        decal.transform.localScale = Vector3.one;
 
         // Add mesh filter and renderer
         MeshFilter meshFilter = decal.AddComponent<MeshFilter>();
@@ -92,6 +92,11 @@ public class UT_MeshDecalProjector : MonoBehaviourGizmos
 
         foreach (Renderer renderer in renderers)
         {
+            if (renderer == null)
+            {
+                continue;
+            }
+
             // Layer test: an object on layer 8 needs bit 1 << 8 = 256 set in affectedLayers.
             if (renderer.bounds.Intersects(decalBounds) && (affectedLayers.value & (1 << renderer.gameObject.layer)) != 0)
             {

@@ -487,11 +487,15 @@ public class LevelPartsTests
             d.affectedLayers = ~0;
             d.projectOnStart = true;
             d.decalSize = 2;
+            d.decalDepth = 0.2f;
         }).GetComponent<UT_MeshDecalProjector>();
         Host.Game.Step(1);
         Transform decal = proj.transform.Find("MeshDecal");
         Assert.NotNull(decal);
-        Assert.Equal(6, decal.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+        Mesh cut = decal.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(6, cut.triangles.Length);
+        // The 1 m wall spans the middle half of a 2 m decal.
+        Assert.Equal(0.75f, cut.uv.Max(u => u.x), 3);
     }
 
     [Fact]
