@@ -17,6 +17,7 @@ public class UT_ObjectSnapper : MonoBehaviour
     private GameObject objectToSnap;
     private Rigidbody objectRigidbody;
     private CL_Prop objectProp;
+    private GameObject snapTarget;
 
     void Update()
     {
@@ -49,7 +50,7 @@ public class UT_ObjectSnapper : MonoBehaviour
             objectRigidbody = objectToSnap.GetComponent<Rigidbody>();
 
             // Objects lacking either a CL_Prop or a Rigidbody are left alone.
-            if (objectProp != null && objectRigidbody != null)
+            if (objectProp != null && objectRigidbody != null && objectToSnap != snapTarget)
             {
                 StartCoroutine(SnapObject());
             }
@@ -58,6 +59,9 @@ public class UT_ObjectSnapper : MonoBehaviour
 
     private IEnumerator SnapObject()
     {
+        GameObject target = objectToSnap;
+        snapTarget = target;
+
         // Disable the player's ability to drop the object
         objectProp.enabled = false;
 
@@ -65,17 +69,17 @@ public class UT_ObjectSnapper : MonoBehaviour
         objectRigidbody.isKinematic = true;
 
         // Lerp the object smoothly to the snap point
-        while (Vector3.Distance(objectToSnap.transform.position, snapPoint.position) > 0.01f)
+        while (Vector3.Distance(target.transform.position, snapPoint.position) > 0.01f)
         {
             // This eases out: with snapSpeed 5 at 60 fps each frame closes about 8% of the
             // remaining gap. The loop ends within 0.01 units, and rotation is then set exactly.
-            objectToSnap.transform.position = Vector3.Lerp(objectToSnap.transform.position, snapPoint.position, Time.deltaTime * snapSpeed);
-            objectToSnap.transform.rotation = Quaternion.Lerp(objectToSnap.transform.rotation, snapPoint.rotation, Time.deltaTime * snapSpeed);
+            target.transform.position = Vector3.Lerp(target.transform.position, snapPoint.position, Time.deltaTime * snapSpeed);
+            target.transform.rotation = Quaternion.Lerp(target.transform.rotation, snapPoint.rotation, Time.deltaTime * snapSpeed);
             yield return null;
         }
 
         // Snap the object to the exact position and rotation
-        objectToSnap.transform.position = snapPoint.position;
-        objectToSnap.transform.rotation = snapPoint.rotation;
+        target.transform.position = snapPoint.position;
+        target.transform.rotation = snapPoint.rotation;
     }
 }
