@@ -86,6 +86,7 @@ public class UT_PathMover : Drawing.MonoBehaviourGizmos
         // Adjust position based on offset
         float offsetTime = Mathf.Repeat(offset, totalTravelTime);
         float accumulatedTime = 0f;
+        Transform segmentStartNode = pathPoints[0].node;
 
         for (int i = 0; i < pathPoints.Count; i++)
         {
@@ -97,21 +98,23 @@ public class UT_PathMover : Drawing.MonoBehaviourGizmos
 
             accumulatedTime += totalSegmentTime;
 
-            if (offsetTime < totalSegmentTime)
+            if (offsetTime < accumulatedTime)
             {
-                float timeInSegment = accumulatedTime - offsetTime;
+                float timeInSegment = offsetTime - (accumulatedTime - totalSegmentTime);
+                // As in ArriveAtNode, a node's wait comes before the travel to the next node.
+                currentPointIndex = Mathf.FloorToInt(Mathf.Repeat(i + 1, pathPoints.Count));
+                segmentStartNode = currentPoint.node;
 
-                if (timeInSegment < segmentTravelTime)
+                if (timeInSegment >= currentPoint.waitTime)
                 {
                     // Within segment travel time
-                    currentLerpTime = timeInSegment / segmentTravelTime;
-                    currentPointIndex = i;
+                    currentLerpTime = (timeInSegment - currentPoint.waitTime) / segmentTravelTime;
                 }
                 else
                 {
                     // Within wait time, set lerpTime to 0
                     currentLerpTime = 0f;
-                    currentWaitTime = (timeInSegment - segmentTravelTime) / currentPoint.waitTime;
+                    currentWaitTime = currentPoint.waitTime - timeInSegment;
                 }
 
                 // Set position and rotation
@@ -136,11 +139,11 @@ public class UT_PathMover : Drawing.MonoBehaviourGizmos
 
         // Initialize segment distance and starting positions/rotations
         Transform currentTargetNode = pathPoints[currentPointIndex].node;
-        // Measured from the current position, so a start mid-segment only covers the remaining
-        // distance.
-        currentSegmentDistance = Vector3.Distance(moveObject.position, currentTargetNode.position);
-        segmentStartPosition = moveObject.position;
-        segmentStartRotation = moveObject.rotation;
+        // Measured from the segment's start node, so a start mid-segment goes on from the lerp
+        // time the offset gave.
+        currentSegmentDistance = Vector3.Distance(segmentStartNode.position, currentTargetNode.position);
+        segmentStartPosition = segmentStartNode.position;
+        segmentStartRotation = segmentStartNode.rotation;
 
         // Get Audio
         if (aud == null)
