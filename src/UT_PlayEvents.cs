@@ -10,7 +10,7 @@ public class UT_PlayEvents : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        if(playOnStart)
+        if(playOnStart && !enabled)
         {
             PlayEvent();
         }
