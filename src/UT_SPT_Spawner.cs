@@ -117,7 +117,7 @@ public class UT_SPT_Spawner : Drawing.MonoBehaviourGizmos
         Draw.WireBox(transform.position, spawnBounds.extents, Color.yellow);
         // Calculate required vertical space
         Vector3 halfExtents = spawnBounds.extents;
-        spawnBounds.size.Scale(prefab.transform.localScale);
+        spawnBounds.size = Vector3.Scale(spawnBounds.size, prefab.transform.localScale);
         Vector3 centerPosition = transform.position;
 
         if (dryRun) {
