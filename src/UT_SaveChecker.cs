@@ -11,8 +11,8 @@ public class UT_SaveChecker : MonoBehaviour
 
     private void Update()
     {
-        // checkTime starts at 0, so Check runs on the first frame and then about once a second,
-        // firing one event each time.
+        // checkTime starts at 0, so Check runs on the first frame and then, if CheckEverySecond is set,
+        // about once a second, firing one event each time.
         if(checkTime <= 0)
         {
             // Reset time
@@ -23,7 +23,7 @@ public class UT_SaveChecker : MonoBehaviour
         }
 
         // Subtract time
-        checkTime -= Time.deltaTime;
+        if (CheckEverySecond) checkTime -= Time.deltaTime;
     }
 
     public void Check()
