@@ -122,10 +122,14 @@ public class UT_Spin : MonoBehaviour, Flippable
 
     public void OnFlip(bool flipped)
     {
-        // Only a true flip changes dir; false leaves it as it is.
+        // A true flip reverses dir; false restores it.
         if (flipped)
         {
             dir = -1;
+        }
+        else
+        {
+            dir = 1;
         }
     }
 }
