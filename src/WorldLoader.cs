@@ -347,9 +347,9 @@ public class WorldLoader : MonoBehaviour
                         found = true;
                         if (genParams.preloadLevels.Count > 1)
                         {
-                            // The remaining preload levels are inserted at index j, so they come
-                            // before the matched entry rather than after it.
-                            genList.InsertRange(j, genParams.preloadLevels.GetRange(1, genParams.preloadLevels.Count - 1));
+                            // The remaining preload levels are inserted at index j + 1, so they
+                            // follow the matched entry.
+                            genList.InsertRange(j + 1, genParams.preloadLevels.GetRange(1, genParams.preloadLevels.Count - 1));
                         }
 
                         // worldPreloadStartID becomes the tracker index of the first piece taken
