@@ -23,7 +23,10 @@ public class UT_Wiggle : MonoBehaviour
     void FixedUpdate()
     {
         // The right axis uses randomOffset as its phase and the up axis uses wiggleOffset.
-        transform.localPosition = startPos + transform.right * Mathf.Sin(Time.time * wiggleSpeed + randomOffset) * wiggleAmplitude + transform.up * Mathf.Cos(Time.time * wiggleSpeed + wiggleOffset) * wiggleAmplitude;
+        Vector3 wiggle = transform.right * Mathf.Sin(Time.time * wiggleSpeed + randomOffset) * wiggleAmplitude + transform.up * Mathf.Cos(Time.time * wiggleSpeed + wiggleOffset) * wiggleAmplitude;
+        // The world-space wiggle is turned into the parent's space before it is added to localPosition.
+        if (transform.parent != null) { wiggle = transform.parent.InverseTransformVector(wiggle); }
+        transform.localPosition = startPos + wiggle;
         // Rotation is multiplied in every step, so it accumulates rather than resetting to a start
         // angle.
         transform.localRotation *= Quaternion.Euler(0, 0, Mathf.Sin(Time.time * wiggleSpeed + randomOffset) * wiggleRot * 0.01f);
