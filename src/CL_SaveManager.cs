@@ -34,7 +34,7 @@ public class CL_SaveManager : MonoBehaviour
             // session again.
             loadSessionSaveOnLoad = false;
             isSessionSave = true;
-            StartCoroutine(fl());
+            StartCoroutine(LoadSessionNextFrame());
         }
     }
 
@@ -555,7 +555,7 @@ public class CL_SaveManager : MonoBehaviour
     }
 
 
-    IEnumerator fl()
+    IEnumerator LoadSessionNextFrame()
     {
         // Waiting one frame lets the other objects in the scene finish Start before the session is
         // applied.

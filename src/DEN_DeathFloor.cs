@@ -531,11 +531,11 @@ public class DEN_DeathFloor : GameEntity
     public override void OffsetEntity(float amount)
     {
         base.OffsetEntity(amount);
-        StartCoroutine(ey());
+        StartCoroutine(SuspendAfterOffset());
     }
     private int offsetSuspendCount;
     private bool activeBeforeOffset;
-    IEnumerator ey()
+    IEnumerator SuspendAfterOffset()
     {
         // Activity is suspended for one second after an offset, then the earlier state comes back.
         if (offsetSuspendCount == 0) activeBeforeOffset = active;

@@ -1095,7 +1095,7 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
         {
             chasePlayerPath[i] += Vector3.up * amount;
         }
-        StartCoroutine(ez());
+        StartCoroutine(RepathAfterOffset());
         lastHandPosition += Vector3.up * amount;
     }
 
@@ -1103,7 +1103,7 @@ public class DEN_VentThing : AIGameEntity,AIGameEntity.Grappler
     /// Waits one frame, then paths from the body to the hand, uses that path as the route and puts
     /// the hand back at the body.
     /// </summary>
-    IEnumerator ez()
+    IEnumerator RepathAfterOffset()
     {
 
         currentWaypoint = 0;

@@ -37,10 +37,10 @@ public class HandItem_BlinkEye : HandItem
         clipHandler = GetComponent<UT_AudioClipHandler>();
 
         // Sets the Uses animator value again on the next frame as well.
-        StartCoroutine(ff());
+        StartCoroutine(SetUsesNextFrame());
     }
 
-    IEnumerator ff()
+    IEnumerator SetUsesNextFrame()
     {
         yield return null;
 

@@ -68,9 +68,9 @@ public class HandItem_Piton : HandItem
             {
                 if(handhold.secure == false)
                 {
-                    StartCoroutine(me());
+                    StartCoroutine(HammerInNextFrame());
 
-                    IEnumerator me()
+                    IEnumerator HammerInNextFrame()
                     {
                         // The addPitonSecure buff is read now and applied one frame later, only
                         // for unsecured pitons.

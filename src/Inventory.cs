@@ -769,12 +769,12 @@ public class Inventory : MonoBehaviour
 
         item.GetDropObject().transform.rotation = player.cam.transform.rotation * Quaternion.LookRotation(item.upDirection);
 
-        StartCoroutine(Lb());
+        StartCoroutine(GrowDropObject());
 
 
 
         // Scale grows from 0.1 to 1 at 8 per second, about 0.11 s.
-        IEnumerator Lb()
+        IEnumerator GrowDropObject()
         {
             float time = 0.1f;
             while (time < 1)

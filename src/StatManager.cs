@@ -245,7 +245,7 @@ public class StatManager : MonoBehaviour
 
                                 // The coroutine runs on this component, so it stops if the
                                 // component is destroyed within its 0.5 s wait.
-                                StartCoroutine(final());
+                                StartCoroutine(SaveExperience());
                                 SettingsManager.WipeSettings();
                                 return;
                             }
@@ -274,7 +274,7 @@ public class StatManager : MonoBehaviour
 
                 // Only the dialogue path reaches this line; the flag path starts its own coroutine
                 // and returns early.
-                StartCoroutine(final());
+                StartCoroutine(SaveExperience());
                 //End of player data load.
 
                 return;
@@ -373,7 +373,7 @@ public class StatManager : MonoBehaviour
     }
 
     //Administrative statistics
-    internal static IEnumerator final()
+    internal static IEnumerator SaveExperience()
     {
         // XP is written after a short delay rather than during Awake.
         yield return new WaitForSeconds(0.5f);

@@ -13,7 +13,7 @@ public class UI_CloseButtonOnBack : MonoBehaviour
     }
 
     private void OnEnable() {
-        StartCoroutine(fu());
+        StartCoroutine(ActivateAfterDelay());
     }
 
     private void OnDisable() {
@@ -31,7 +31,7 @@ public class UI_CloseButtonOnBack : MonoBehaviour
     }
 
 
-    IEnumerator fu() {
+    IEnumerator ActivateAfterDelay() {
         // The realtime wait also elapses while paused. The 0.1 s delay keeps a back press from the
         // moment the panel opened from also closing it.
         yield return new WaitForSecondsRealtime(0.1f);

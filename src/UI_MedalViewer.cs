@@ -31,11 +31,11 @@ public class UI_MedalViewer : MonoBehaviour
     }
 
     /// <summary>
-    /// The update runs one frame later through fy, not during OnEnable itself.
+    /// The update runs one frame later through RefreshNextFrame, not during OnEnable itself.
     /// </summary>
     public void Refresh()
     {
-        StartCoroutine(fy());
+        StartCoroutine(RefreshNextFrame());
     }
 
     private void UpdateMedalIcon()
@@ -130,7 +130,7 @@ public class UI_MedalViewer : MonoBehaviour
         }
     }
 
-    IEnumerator fy()
+    IEnumerator RefreshNextFrame()
     {
         yield return null;
         if (!showMedalGoal)

@@ -64,9 +64,9 @@ public class UI_ScoreScreen : MonoBehaviour
 
     public void PlayMedalAnimation()
     {
-        StartCoroutine(fz());
+        StartCoroutine(MedalAnimation());
     }
-    IEnumerator fz()
+    IEnumerator MedalAnimation()
     {
         // The color is captured before it is cleared, so the text can fade back to the color
         // SetMedalInfo set.
@@ -106,8 +106,8 @@ public class UI_ScoreScreen : MonoBehaviour
         {
             return;
         }
-        StartCoroutine(sq());
-        IEnumerator sq()
+        StartCoroutine(TimeReductionAnimation());
+        IEnumerator TimeReductionAnimation()
         {
             // The text flashes white, then ends green.
             Color textColor = Color.green;

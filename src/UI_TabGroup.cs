@@ -75,9 +75,9 @@ public class UI_TabGroup : MonoBehaviour
     {
         // Input stays off until 0.1 s of unscaled time after enabling, so the delay still passes
         // while timeScale is zero.
-        StartCoroutine(fx());
+        StartCoroutine(ActivateAfterDelay());
     }
-    IEnumerator fx()
+    IEnumerator ActivateAfterDelay()
     {
         yield return new WaitForSecondsRealtime(.1f);
         active = true;
