@@ -571,17 +571,17 @@ public class StatManager : MonoBehaviour
                 case StatManager.Statistic.DisplayType.Meters:
                     // The display types other than Default unbox as float, so they suit Float
                     // stats only.
-                    str = Math.Round((double)(float)this.GetValue(), 2).ToString(CultureInfo.InvariantCulture) + " Meters";
+                    str = Math.Round((float)this.GetValue(), 2).ToString(CultureInfo.InvariantCulture) + " Meters";
                     break;
                 case StatManager.Statistic.DisplayType.Rounded:
                     // Math.Round uses banker's rounding by default: 2.5 shows as 2 and 3.5 as 4.
-                    str = Math.Round((double)(float)this.GetValue()).ToString(CultureInfo.InvariantCulture);
+                    str = Math.Round((float)this.GetValue()).ToString(CultureInfo.InvariantCulture);
                     break;
                 case StatManager.Statistic.DisplayType.Speed:
-                    str = Math.Round((double)(float)this.GetValue(), 2).ToString(CultureInfo.InvariantCulture) + " m/s";
+                    str = Math.Round((float)this.GetValue(), 2).ToString(CultureInfo.InvariantCulture) + " m/s";
                     break;
                 case StatManager.Statistic.DisplayType.Time:
-                    TimeSpan timeSpan = TimeSpan.FromSeconds((double)(float)this.GetValue());
+                    TimeSpan timeSpan = TimeSpan.FromSeconds((float)this.GetValue());
                     // Under an hour, 75.5 s shows as "01:15:50", where ff is hundredths. Under a
                     // day, 3723.5 s shows as "H:1 M:2 S:3.500", with milliseconds not padded.
                     if (timeSpan.TotalHours < 1.0)
@@ -672,13 +672,13 @@ public class StatManager : MonoBehaviour
                 else if (modType == StatManager.Statistic.ModType.Add)
                     statistic.AddValue(value);
                 else if (type == StatManager.Statistic.DataType.Float && modType == StatManager.Statistic.ModType.Max)
-                    statistic.SetValue((object)Mathf.Max((float)value, (float)statistic.GetValue()));
+                    statistic.SetValue(Mathf.Max((float)value, (float)statistic.GetValue()));
                 else if (type == StatManager.Statistic.DataType.Float && modType == StatManager.Statistic.ModType.Min)
-                    statistic.SetValue((object)Mathf.Min((float)value, (float)statistic.GetValue()));
+                    statistic.SetValue(Mathf.Min((float)value, (float)statistic.GetValue()));
                 else if (type == StatManager.Statistic.DataType.Int && modType == StatManager.Statistic.ModType.Max)
-                    statistic.SetValue((object)Mathf.Max((int)value, (int)statistic.GetValue()));
+                    statistic.SetValue(Mathf.Max((int)value, (int)statistic.GetValue()));
                 else if (type == StatManager.Statistic.DataType.Int && modType == StatManager.Statistic.ModType.Min)
-                    statistic.SetValue((object)Mathf.Min((int)value, (int)statistic.GetValue()));
+                    statistic.SetValue(Mathf.Min((int)value, (int)statistic.GetValue()));
                 else
                 {
                     Debug.LogError((object)("Unable to apply statistic " + id + " Returning."));

@@ -17,13 +17,13 @@ public class SteamManager : MonoBehaviour
     private void Awake()
     {
         // The first instance survives scene loads, and later duplicates destroy themselves.
-        if ((UnityEngine.Object)SteamManager.instance != (UnityEngine.Object)null && (UnityEngine.Object)SteamManager.instance != (UnityEngine.Object)this)
+        if (SteamManager.instance != null && SteamManager.instance != this)
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object)this.gameObject);
+            UnityEngine.Object.Destroy(this.gameObject);
         }
         else
         {
-            UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object)this.gameObject);
+            UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
             SteamManager.instance = this;
             // This is set even if Init throws; connected is what records success.
             SteamManager.initialized = true;
@@ -48,7 +48,7 @@ public class SteamManager : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (!((UnityEngine.Object)SteamManager.instance == (UnityEngine.Object)this))
+        if (!(SteamManager.instance == this))
             return;
         SteamManager.Shutdown();
     }
@@ -66,14 +66,14 @@ public class SteamManager : MonoBehaviour
     {
         Texture2D texture2d = new Texture2D((int)image.Width, (int)image.Height, TextureFormat.ARGB32, false);
         texture2d.filterMode = FilterMode.Trilinear;
-        for (int x = 0; (long)x < (long)image.Width; ++x)
+        for (int x = 0; x < image.Width; ++x)
         {
-            for (int y = 0; (long)y < (long)image.Height; ++y)
+            for (int y = 0; y < image.Height; ++y)
             {
                 Steamworks.Data.Color pixel = image.GetPixel(x, y);
                 // Rows are flipped because Unity textures start at the bottom. Byte channels
                 // divided by 255 give 0 to 1.
-                texture2d.SetPixel(x, (int)image.Height - 1 - y, new UnityEngine.Color((float)pixel.r / (float)byte.MaxValue, (float)pixel.g / (float)byte.MaxValue, (float)pixel.b / (float)byte.MaxValue, (float)pixel.a / (float)byte.MaxValue));
+                texture2d.SetPixel(x, (int)image.Height - 1 - y, new UnityEngine.Color((float)pixel.r / byte.MaxValue, (float)pixel.g / byte.MaxValue, (float)pixel.b / byte.MaxValue, (float)pixel.a / byte.MaxValue));
             }
         }
         texture2d.Apply();
