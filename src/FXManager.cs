@@ -355,16 +355,16 @@ public class FXManager : MonoBehaviour
 
 	private void FXLights(Camera camera)
 	{
-		int num = 32;
-		CL_Lamp[] array = new CL_Lamp[num];
-		int num2 = 0;
+		int lampSlots = lampInfo.Length;
+		CL_Lamp[] nearLamps = new CL_Lamp[lampSlots];
+		int lampCount = 0;
 		// Removes destroyed lamps before counting, so they never take a slot.
 		lights.RemoveAll((CL_Lamp lamp) => lamp == null);
 		foreach (CL_Lamp light in lights)
 		{
-			// Stops at num - 1, so at most 31 lamps are packed and the last slot always stays
+			// Stops at lampSlots - 1, so at most 31 lamps are packed and the last slot always stays
 			// zero.
-			if (num2 >= num - 1)
+			if (lampCount >= lampSlots - 1)
 			{
 				break;
 			}
@@ -372,33 +372,33 @@ public class FXManager : MonoBehaviour
 			// worldLightDistance win. Outside play mode nothing qualifies and all slots clear.
 			if (light.lampActive && light.enabled && light.gameObject.activeInHierarchy && Application.isPlaying && Vector3.Distance(camera.transform.position, light.transform.position) < defaultLook.worldLightDistance)
 			{
-				array[num2] = light;
-				num2++;
+				nearLamps[lampCount] = light;
+				lampCount++;
 			}
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < lampSlots; i++)
 		{
-			if (array.Length > i && array[i] != null)
+			if (nearLamps.Length > i && nearLamps[i] != null)
 			{
-				CL_Lamp cL_Lamp = array[i];
-				if (cL_Lamp.lampActive && cL_Lamp.gameObject.activeInHierarchy && cL_Lamp.enabled)
+				CL_Lamp lamp = nearLamps[i];
+				if (lamp.lampActive && lamp.gameObject.activeInHierarchy && lamp.enabled)
 				{
-					lampInfo[i].x = cL_Lamp.transform.position.x;
-					lampInfo[i].y = cL_Lamp.transform.position.y;
-					lampInfo[i].z = cL_Lamp.transform.position.z;
-					lampInfo[i].w = cL_Lamp.curRange;
-					lampColor[i] = cL_Lamp.color;
+					lampInfo[i].x = lamp.transform.position.x;
+					lampInfo[i].y = lamp.transform.position.y;
+					lampInfo[i].z = lamp.transform.position.z;
+					lampInfo[i].w = lamp.curRange;
+					lampColor[i] = lamp.color;
 					// The alpha channel carries intensity times fade, so a faded lamp stays in its
 					// slot but gives no light.
-					lampColor[i].w = cL_Lamp.GetCurrentIntensity() * cL_Lamp.GetFade();
-					Vector3 forward = cL_Lamp.transform.forward;
+					lampColor[i].w = lamp.GetCurrentIntensity() * lamp.GetFade();
+					Vector3 forward = lamp.transform.forward;
 					lampDirections[i].x = forward.x;
 					lampDirections[i].y = forward.y;
 					lampDirections[i].z = forward.z;
-					lampDirections[i].w = cL_Lamp.angle;
-					lampEffects[i].x = cL_Lamp.bypassLightmap;
-					lampEffects[i].y = cL_Lamp.attentuation;
-					lampEffects[i].z = cL_Lamp.emissiveMult;
+					lampDirections[i].w = lamp.angle;
+					lampEffects[i].x = lamp.bypassLightmap;
+					lampEffects[i].y = lamp.attentuation;
+					lampEffects[i].z = lamp.emissiveMult;
 					lampEffects[i].w = 0f;
 				}
 				else

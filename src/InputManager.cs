@@ -244,8 +244,8 @@ public class InputManager : MonoBehaviour
     /// <returns></returns>
     public static string GetBindingDisplayStringOrCompositeName(string scheme, InputAction action)
     {
-        int num = action.bindings.Count;
-        for(int i = 0; i < num; i++)
+        int bindingCount = action.bindings.Count;
+        for(int i = 0; i < bindingCount; i++)
         {
             InputBinding inputBinding = action.bindings[i];
             // First choice is the first non-composite binding in this scheme with a non-empty
@@ -261,15 +261,15 @@ public class InputManager : MonoBehaviour
 
             // The part after a composite binding is tested against the scheme. The whole
             // composite's long display string is then returned, with no sprite lookup.
-            if(i + 1 < num && inputBinding.isComposite)
+            if(i + 1 < bindingCount && inputBinding.isComposite)
             {
                 InputBinding compositeBinding = action.bindings[i + 1];
                 if(InputBinding.MaskByGroup(scheme).Matches(compositeBinding))
                 {
-                    string text2 = action.GetBindingDisplayString(i, InputBinding.DisplayStringOptions.DontUseShortDisplayNames);
-                    if(string.IsNullOrEmpty(text2) == false )
+                    string compositeText = action.GetBindingDisplayString(i, InputBinding.DisplayStringOptions.DontUseShortDisplayNames);
+                    if(string.IsNullOrEmpty(compositeText) == false )
                     {
-                        return text2;
+                        return compositeText;
                     }
                 }
             }

@@ -31,17 +31,17 @@ public class SpeedrunManager
 		string text = "";
 		// Second-level timestamp, so two saves of the same mode within one second share a file
 		// name.
-		string text2 = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+		string timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
 		text = text + "White Knuckle Speedrun Report - " + Application.version + "\n";
-		text = text + text2 + " -- " + CL_GameManager.GetGamemodeName(true, false) + "\n";
+		text = text + timestamp + " -- " + CL_GameManager.GetGamemodeName(true, false) + "\n";
 		foreach (SpeedrunManager.SpeedrunEvent speedrunEvent in SpeedrunManager.sessionEvents)
 		{
 			text += string.Format("{0} - {1}\n", speedrunEvent.id, speedrunEvent.time);
 		}
-		string text3 = Path.Combine(Application.persistentDataPath, "Run Records");
-		Directory.CreateDirectory(text3);
+		string recordFolder = Path.Combine(Application.persistentDataPath, "Run Records");
+		Directory.CreateDirectory(recordFolder);
 		// Splitting on '\n' leaves a final empty entry, so the file ends with an extra blank line.
-		File.WriteAllLines(Path.Combine(text3, "runrecord-" + CL_GameManager.GetGamemodeName(true, false) + "-" + text2 + ".txt"), text.Split('\n', StringSplitOptions.None));
+		File.WriteAllLines(Path.Combine(recordFolder, "runrecord-" + CL_GameManager.GetGamemodeName(true, false) + "-" + timestamp + ".txt"), text.Split('\n', StringSplitOptions.None));
 	}
 
 	public static List<SpeedrunManager.SpeedrunEvent> sessionEvents;

@@ -77,8 +77,8 @@ public class UT_TriggerSpawner : MonoBehaviourGizmos, SaveableObject
 
         // The integer Range excludes its maximum, so 1 to 5 yields 1 to 4 objects. When min equals
         // max, it yields min.
-        int num = Random.Range(minSpawnAmount, maxSpawnAmount);
-        for(int i=0;i< num; i++)
+        int spawnAmount = Random.Range(minSpawnAmount, maxSpawnAmount);
+        for(int i=0;i< spawnAmount; i++)
         {
             if (useRays)
             {
