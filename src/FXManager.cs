@@ -541,24 +541,24 @@ public class FXManager : MonoBehaviour
 		{
 			return high;
 		}
-		CL_Lamp cL_Lamp = arr[high];
-		int num = low - 1;
+		CL_Lamp pivot = arr[high];
+		int lastCloser = low - 1;
 		for (int i = low; i < high; i++)
 		{
 			// Outside play, or without a game manager, nothing moves and the pivot just lands at
 			// `low`.
-			if (Application.isPlaying && gMan != null && gMan.PlayerDistance(arr[i].transform.position) < gMan.PlayerDistance(cL_Lamp.transform.position))
+			if (Application.isPlaying && gMan != null && gMan.PlayerDistance(arr[i].transform.position) < gMan.PlayerDistance(pivot.transform.position))
 			{
-				num++;
-				CL_Lamp value = arr[num];
-				arr[num] = arr[i];
+				lastCloser++;
+				CL_Lamp value = arr[lastCloser];
+				arr[lastCloser] = arr[i];
 				arr[i] = value;
 			}
 		}
-		CL_Lamp value2 = arr[num + 1];
-		arr[num + 1] = arr[high];
-		arr[high] = value2;
-		return num + 1;
+		CL_Lamp displaced = arr[lastCloser + 1];
+		arr[lastCloser + 1] = arr[high];
+		arr[high] = displaced;
+		return lastCloser + 1;
 	}
 
 	private IEnumerator QuickSortLoop()

@@ -6,18 +6,18 @@ public class Screenshot
 {
 	public static void TakeScreenshot(int size = 1, string setPath = "")
 	{
-		string text = Path.Combine(Application.persistentDataPath, "Screenshots");
-		Directory.CreateDirectory(text);
+		string folder = Path.Combine(Application.persistentDataPath, "Screenshots");
+		Directory.CreateDirectory(folder);
 		// setPath replaces the default folder, which is still created; the custom folder is not.
 		if (setPath != "")
 		{
-			text = setPath;
+			folder = setPath;
 		}
-		string text2 = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
-		string path = "Screenshot_" + text2 + ".png";
-		string text3 = Path.Combine(text, path);
+		string timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
+		string path = "Screenshot_" + timestamp + ".png";
+		string filePath = Path.Combine(folder, path);
 		// size is passed on as the capture's resolution multiplier.
-		ScreenCapture.CaptureScreenshot(text3, size);
-		Debug.Log("Screenshot saved to: " + text3);
+		ScreenCapture.CaptureScreenshot(filePath, size);
+		Debug.Log("Screenshot saved to: " + filePath);
 	}
 }
