@@ -151,6 +151,8 @@ public class M_Region : ScriptableObject
         }
 
         List<M_Level> levelList = new List<M_Level>();
+        // A cycle spans as many picks as there are usable subregions, at most the ten picked above.
+        int cycleLength = Math.Min(finalSubregionList.Count, subregionList.Count);
         bool complete = false;
         float distance = 0;
         // Unity's integer Random.Range excludes the maximum, so min 2 and max 5 give 2, 3 or 4.
@@ -266,7 +268,7 @@ public class M_Region : ScriptableObject
                 //before we refresh which is what happens if we call refresh after removing it from the list.
                 if(finalSubregionList.Count > 1)
                 {
-                    int nextSubregionIndex = (subregionListCount + 1) % Math.Min(finalSubregionList.Count, subregionList.Count);
+                    int nextSubregionIndex = (subregionListCount + 1) % cycleLength;
                     if(subregionList[subregionListCount] != subregionList[nextSubregionIndex]){ 
                         RefillLevelList(subregionList[nextSubregionIndex], levelList[levelList.Count-1]);
                     }
@@ -281,7 +283,7 @@ public class M_Region : ScriptableObject
 
 
                 //This check counts the times we go through the full list of subregions. 
-                if (subregionListCount > Math.Min(finalSubregionList.Count, subregionList.Count)-1)
+                if (subregionListCount > cycleLength-1)
                 {
                     subRegionFullCycled = true;
                     subregionListCount = 0;
