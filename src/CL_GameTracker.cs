@@ -115,10 +115,10 @@ public class CL_GameTracker : MonoBehaviour
         if (type == Session.Tick.Event.EventType.move ||
             type == Session.Tick.Event.EventType.teleport ||
             type == Session.Tick.Event.EventType.spawn ||
-            type == Session.Tick.Event.EventType.destroy)
+            type == Session.Tick.Event.EventType.destroy ||
+            type == Session.Tick.Event.EventType.kill)
         {
-            var v = (Vector3)data;
-            return (v.x + ":" + v.y + ":" + v.z);
+            return ConvertVector3ToString((Vector3)data);
         }
 
         return (string)data;

@@ -263,6 +263,7 @@ public class CL_UIManager : MonoBehaviour
     }
     IEnumerator FlashImageCoroutine(Sprite s, string n = "hurt")
     {
+        SetVignetteImage(n, s);
         SetVignette(n, 1f);
         yield return new WaitForSeconds(0.1f);
         SetVignetteTarget(n, 0);

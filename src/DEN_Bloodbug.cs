@@ -490,7 +490,9 @@ public class DEN_Bloodbug : Denizen
 
         // PID on position error. Example with default gains: error (2,0,0), no change since last
         // step and a small integral give a signal of about 2. Scaled by flySpeed 1 and clamped to
-        // flySpeedClamp 1, the force is 1.
+        // flySpeedClamp 1, the force is 1. The integral is clamped before this step's error is
+        // added, so it stays near magnitude 1 and can't wind up.
+        positionErrorSum = Vector3.ClampMagnitude(positionErrorSum, 1f);
         positionErrorSum += error * Time.fixedDeltaTime; // Use UnityEngine.Time.fixedDeltaTime for physics-based control
         Vector3 integral = positionErrorSum; // Integral term
 

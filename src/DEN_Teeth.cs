@@ -144,9 +144,6 @@ public class DEN_Teeth : AIGameEntity
 
         seeker = GetComponent<Seeker>();
 
-        currentState = aiStates[0];
-        currentState.Enter(this, null);
-
         lastObjectPosition = geoRoot.transform.position;
 
         screenHandEffectParent = screenHandEffect.transform.parent;
@@ -169,6 +166,9 @@ public class DEN_Teeth : AIGameEntity
         {
             stateComponent.Initialize(this, stateVariables);
         }
+
+        currentState = aiStates[0];
+        currentState.Enter(this, null);
 
         // The player's ascent rate scales speed, clamped between 0.85 and 2. With the default of 3
         // that gives 2.55 to 6, and hard mode then adds 1.

@@ -2675,6 +2675,7 @@ public class ENT_Player : GameEntity
                 if (curhand.grabTarget != null)
                 {
                     holdDistance = curhand.grabTarget.holdDistance;
+                    curhand.grabTarget.anchorPoint = curhand.grabTarget.transform.InverseTransformPoint(hit.point);
                 }
                 else
                 {
@@ -2682,7 +2683,6 @@ public class ENT_Player : GameEntity
                 }
 
                 curhand.interactState = InteractType.grab;
-                curhand.grabTarget.anchorPoint = curhand.grabTarget.transform.InverseTransformPoint(hit.point);
             }
             else if (tagger.HasTag("Door"))
             {
@@ -3911,7 +3911,7 @@ public class ENT_Player : GameEntity
 
                 if(damage > 0)
                 {
-                    Damage(poisonAmount, "poison");
+                    Damage(damage, "poison");
                 }
 
                 if(stamina > 0)

@@ -84,9 +84,9 @@ public class GameEntity : MonoBehaviourGizmos, Damageable
             objectType,
             CL_GameTracker.Session.Tick.Event.EventType.destroy,
         transform.position));
-
-            CL_GameTracker.EventUpdate -= SessionUpdate;
         }
+
+        CL_GameTracker.EventUpdate -= SessionUpdate;
     }
 
     public virtual bool Damage(float amount, string type)

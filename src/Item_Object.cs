@@ -20,7 +20,7 @@ public class Item_Object : MonoBehaviour, SaveableObject
     /// <summary>
     /// Start initializes the data once, which assigns the GUID and looks up itemAsset.
     /// </summary>
-    private void Start()
+    protected virtual void Start()
     {
         itemData.InitializeItemData(this);
     }

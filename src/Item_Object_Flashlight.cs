@@ -13,8 +13,9 @@ public class Item_Object_Flashlight : Item_Object
     public AnimationCurve flashlightBrightnessCurve;
 
 	// Start is called before the first frame update
-	void Start()
+	protected override void Start()
     {
+        base.Start();
         maxCharge = 30f;
         float.TryParse(itemData.GetFirstDataStringByType("maxcharge"), NumberStyles.Float, CultureInfo.InvariantCulture, out maxCharge);
     }

@@ -405,8 +405,8 @@ public class M_Level : MonoBehaviourGizmos
     }
 
     /// <summary>
-    /// A child whose name contains "flip" must also contain a ':' followed by positive or negative,
-    /// as in "flip:positive". Any other suffix is ignored.
+    /// A child whose name contains "flip" and a ':' is sorted by what follows the ':', positive or
+    /// negative, as in "flip:positive". Any other name or suffix is ignored.
     /// </summary>
     private void FindFlips()
     {
@@ -417,7 +417,7 @@ public class M_Level : MonoBehaviourGizmos
 
         foreach (var child in children)
         {
-            if (child.name.Contains("flip"))
+            if (child.name.Contains("flip") && child.name.Contains(":"))
             {
                 string[] split = child.name.Split(":");
 

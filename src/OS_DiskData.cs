@@ -57,10 +57,9 @@ public class OS_DiskData : ScriptableObject
                 chosenDisk = Instantiate(
                     randomDisks[UnityEngine.Random.Range(0, randomDisks.Count)]
                 );
+                // The copy rolls its selector once, so later calls return the same files.
+                chosenDisk.Initialize();
             }
-            // This runs on every call, so a copy that uses random selectors rolls a new selector
-            // each time.
-            chosenDisk.Initialize();
             return chosenDisk.GetFiles();
         }
 

@@ -56,7 +56,7 @@ public class CreatureTests
     }
 
     // The teeth prefab: a root holding the entity, whose model, particles and eye are children.
-    static DEN_Teeth Teeth(Vector3 position)
+    static DEN_Teeth Teeth(Vector3 position, params DarkMachine.AI.AIStateVariable[] variables)
     {
         GameObject root = new GameObject("Teeth");
         root.SetActive(false);
@@ -78,6 +78,7 @@ public class CreatureTests
         teeth.fxZone = Child("FX", root.transform).gameObject.AddComponent<FX_Zone>();
         teeth.sight.eyeObject = teeth.geoRoot;
         teeth.sight.sightMask = 1 << Player.gameObject.layer;
+        teeth.stateVariables = variables;
         root.SetActive(true);
         return teeth;
     }
@@ -153,6 +154,21 @@ public class CreatureTests
         bug.chargeDistance = 6;
         bug.chargeWindup = 0.1f;
         HuntChargeHitAndDie(bug, () => bug.aiState == DEN_Bloodbug.AIStates.wandering);
+
+        // A slow bug closes on the player for seconds on end; it stops by them instead of flying
+        // metres past on the error built up on the way.
+        World.Start();
+        DEN_Bloodbug trailer = Flyer<DEN_Bloodbug>("bloodbug", Player.transform.position + new Vector3(0, 1, 10));
+        trailer.animator = trailer.gameObject.AddComponent<Animator>();
+        trailer.GetComponent<Rigidbody>().drag = 20;
+        trailer.alwaysTargetPlayer = true;
+        float nearest = float.MaxValue;
+        for (int i = 0; i < 60 * 25; i++)
+        {
+            Game.Step();
+            nearest = Mathf.Min(nearest, trailer.transform.position.z - Player.transform.position.z);
+        }
+        Assert.True(nearest > -3, "flew on to " + nearest);
     }
 
     [Fact]
@@ -198,6 +214,11 @@ public class CreatureTests
         new GameObject("TeethController").AddComponent<UT_TeethController>().RemoveTeeth();
         Game.Step(2);
         Assert.True(DEN_Teeth.instance == null);
+
+        // The state variables reach the wander it starts in: 12 away with burrowDistance 5, it burrows.
+        DEN_Teeth near = Teeth(Player.transform.position + new Vector3(0, 0, 12), new DarkMachine.AI.AIStateVariable { id = "burrowDistance", data = "5" });
+        Game.Step(10);
+        Assert.Equal("burrow", State(near));
     }
 
     // A roach on the floor by the player, afraid of it.

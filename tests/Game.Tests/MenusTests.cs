@@ -178,6 +178,12 @@ public class MenusTests
         Game.Step(60);
         float a = ui.vignettes.Find(v => v.name == "whiteout").image.color.a;
         Assert.InRange(a, 0.5f, 0.8f);
+
+        // A flash with an image shows that image.
+        Sprite splash = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        ui.FlashVignetteImage("hurt", splash);
+        Game.Step(1);
+        Assert.Same(splash, ui.vignettes.Find(v => v.name == "hurt").image.sprite);
     }
 
     [Fact]

@@ -368,6 +368,14 @@ public class PlayerTests
         }
         Assert.Null(p.curBuffs.GetBuffContainer("short"));
         Assert.True(p.curBuffs.GetBuff("addSpeed") > 1.9f, "addSpeed " + p.curBuffs.GetBuff("addSpeed"));
+
+        // A poison tick deals its poisonDamage.
+        BuffContainer venom = Buff("venom", "poisoned", 1, 0.01f);
+        venom.buffs.Add(new BuffContainer.Buff { id = "poisonDamage", maxAmount = 0.25f });
+        float health = p.health;
+        p.curBuffs.AddBuff(venom);
+        Game.Step();
+        Assert.InRange(health - p.health, 0.2f, 0.3f);
     }
 
     // A prefab: an object under an inactive root, as assets are.
@@ -490,6 +498,8 @@ public class PlayerTests
                 o.lamp = lamp.AddComponent<CL_Lamp>();
             }, "charge:5", "maxcharge:20", "chargerate:5");
         Item item = PickUp(p, prefab);
+        // Lying in the world, it took its own id as every item does.
+        Assert.False(string.IsNullOrEmpty(item.itemGUID));
         HandItem_Flashlight light = Held<HandItem_Flashlight>(item);
         Game.Step(60);
         Assert.InRange(Charge(item), 3.2f, 4.6f);
@@ -632,6 +642,21 @@ public class PlayerTests
         Assert.Null(p.hands[0].grabTarget);
         Assert.True(prop.GetRigidbody().velocity.z > 1f, "thrown at " + prop.GetRigidbody().velocity);
         Hold("Fire1", false);
+
+        // A pickupable body with no prop on it (here a button) is let go of again without a fault.
+        GameObject lever = Box("Lever", p.transform.position + new Vector3(0, 0.45f, 1.2f), Vector3.one * 0.4f);
+        lever.AddComponent<ObjectTagger>().tags.Add("Pickupable");
+        lever.AddComponent<Rigidbody>().useGravity = false;
+        lever.AddComponent<CL_Button>();
+        Game.Step(2);
+        System.IO.TextWriter log = System.Console.Error;
+        System.IO.StringWriter faults = new System.IO.StringWriter();
+        System.Console.SetError(faults);
+        Press("Fire1", 3);
+        System.Console.SetError(log);
+        Assert.DoesNotContain("Exception", faults.ToString());
+        Assert.Null(p.hands[0].grabTarget);
+        Object.DestroyImmediate(lever);
 
         // Shattered pieces: pushed away from the pivot, shrinking, gone after their lifetime.
         GameObject shards = new GameObject("Shards");

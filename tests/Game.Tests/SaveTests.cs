@@ -626,6 +626,11 @@ public class SaveTests
         Assert.Single(replay.trackedObjects, t => t.name == "Bell");
         // Start and End, and an icon per tracked object.
         Assert.Equal(replay.trackedObjects.Count + 2, replay.transform.childCount);
+
+        // A kill's place, composed for an event, reads back as the same point.
+        var kill = CL_GameTracker.Session.Tick.Event.EventType.kill;
+        string place = CL_GameTracker.ComposeData(kill, new Vector3(1.5f, 2, -3));
+        Assert.Equal(new Vector3(1.5f, 2, -3), CL_GameTracker.DecomposeData(CL_GameTracker.CreateEvent("Bell", "1", "bell", kill, place)));
     }
 
     [Fact]
