@@ -84,7 +84,7 @@ public class OS_DiskData : ScriptableObject
         {
             if (chosenDisk == null)
             {
-                chosenDisk = randomDisks[UnityEngine.Random.Range(0, randomDisks.Count)];
+                chosenDisk = Instantiate(randomDisks[UnityEngine.Random.Range(0, randomDisks.Count)]);
             }
             return chosenDisk.GetDiskName();
         }
